@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using TCPClient;
 
 public class dbActive {
     public delegate void HostIpChangeEvent(System.Net.IPAddress NewIP);

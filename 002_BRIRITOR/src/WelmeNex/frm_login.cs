@@ -11,7 +11,6 @@ using System.Data.Sql;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
-using GALLATROLib;
 using System.Security.Principal;
 using System.Reflection;
 using System.Linq;
