@@ -49,6 +49,11 @@ public sealed class Dialogs : IDisposable
         return (T)parent.Controls.Find(name, true).Single();
     }
 
+    public static IEnumerable<Control> All(Control parent)
+    {
+        return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+    }
+
     public void Dispose()
     {
         timer.Dispose();

@@ -33,7 +33,7 @@ public class sysinfo
     private readonly List<product_info> products = new List<product_info>
     {
         new product_info { Cust = 0x00, Prod = 0x16, Start = 0x00000, End = 0x03FFF, Description = "MCS-32 Boot" },
-        new product_info { Cust = 0x00, Prod = 0x17, HostCust = 0x00, HostProd = 0x16, Start = 0x04000, End = 0x7FFFF, Description = "MCS-32" },
+        new product_info { Cust = 0x00, Prod = 0x17, HostCust = 0x00, HostProd = 0x16, Start = 0x04000, End = 0x77FFF, Description = "MCS-32" },
         new product_info { Cust = 0x00, Prod = 0x78, Start = 0x00000, End = 0x03FFF, Description = "MCS-16 Boot" },
         new product_info { Cust = 0x00, Prod = 0x79, HostCust = 0x00, HostProd = 0x78, Start = 0x04000, End = 0x3FFFF, Description = "MCS-16" },
         new product_info { Cust = 0x00, Prod = 0xBA, Start = 0x00000, End = 0x01FFF, Description = "MCS-8 Boot" },

@@ -400,7 +400,6 @@ namespace BRIRITOR
             if (my_args.Length < 1)
             {
                 MessageBox.Show("Invalid Source File, no arguments passed");
-                close_app();
                 // The constructor can't close a form that isn't shown yet, so load_close makes
                 // Form1_Load close it.
                 load_close = true;
@@ -435,7 +434,7 @@ namespace BRIRITOR
 
             // last, but not least .. process any other command line options
 
-            if (my_args.Length > 1)
+            if (my_arg_idx > 1)
             {
                 for (int i = 1; i < my_args.Length; i++)
                 {
@@ -522,51 +521,56 @@ namespace BRIRITOR
                 return;
             }
 
-            // In auto mode a borderless WPF dialog asks for the link type. Both choices start the
-            // same sequence after their own instruction, and any other result closes the form.
-            // Setting prog_seq is enough, because the timer picks it up.
             if (auto_prog)
             {
-                Form focus_form = new Form();
-                ModeCtrl elhost_update = new ModeCtrl();
-                elhost_update.FormsWindow = focus_form;
-                System.Windows.Forms.Integration.ElementHost elHost = new System.Windows.Forms.Integration.ElementHost();
-                elHost.Location = new System.Drawing.Point(0, 0);
-                elHost.Name = "elementHost1";
-                elHost.Size = new System.Drawing.Size(765, 170);
-                elHost.Text = "elementHost1";
-                elHost.Child = elhost_update;
-                focus_form.Width = 765;
-                focus_form.Height = 170;
-                focus_form.FormBorderStyle = FormBorderStyle.None;
-                focus_form.StartPosition = FormStartPosition.CenterScreen;
-                focus_form.BackColor = Color.Black;
-                focus_form.Controls.Add(elHost);
+                auto_mode_choice();
+            }
+        }
 
-                try
+        // In auto mode a borderless WPF dialog asks for the link type. Both choices start the
+        // same sequence after their own instruction, and any other result closes the form.
+        // Setting prog_seq is enough, because the timer picks it up.
+        private void auto_mode_choice()
+        {
+            Form focus_form = new Form();
+            ModeCtrl elhost_update = new ModeCtrl();
+            elhost_update.FormsWindow = focus_form;
+            System.Windows.Forms.Integration.ElementHost elHost = new System.Windows.Forms.Integration.ElementHost();
+            elHost.Location = new System.Drawing.Point(0, 0);
+            elHost.Name = "elementHost1";
+            elHost.Size = new System.Drawing.Size(765, 170);
+            elHost.Text = "elementHost1";
+            elHost.Child = elhost_update;
+            focus_form.Width = 765;
+            focus_form.Height = 170;
+            focus_form.FormBorderStyle = FormBorderStyle.None;
+            focus_form.StartPosition = FormStartPosition.CenterScreen;
+            focus_form.BackColor = Color.Black;
+            focus_form.Controls.Add(elHost);
+
+            try
+            {
+                focus_form.ShowDialog();
+                if (elhost_update.res == ModeCtrl.Selection.USB)
                 {
-                    focus_form.ShowDialog();
-                    if (elhost_update.res == ModeCtrl.Selection.USB)
-                    {
-                        MessageBox.Show("Please press and hold the Diagnostic button while resetting/powering the MCS device, THEN click OK.");
-                        prog_seq = prg_seq.open_serial;
-                        auto_start_time = System.DateTime.Now.Ticks;
-                    }
-                    else if (elhost_update.res == ModeCtrl.Selection.RS485)
-                    {
-                        MessageBox.Show("Click OK, THEN immediatly reset or cycle the power on the MCS device.");
-                        prog_seq = prg_seq.open_serial;
-                        auto_start_time = System.DateTime.Now.Ticks;
-                    }
-                    else
-                    {
-                        Close();
-                    }
+                    MessageBox.Show("Please press and hold the Diagnostic button while resetting/powering the MCS device, THEN click OK.");
+                    prog_seq = prg_seq.open_serial;
+                    auto_start_time = System.DateTime.Now.Ticks;
                 }
-                catch (Exception exc)
+                else if (elhost_update.res == ModeCtrl.Selection.RS485)
                 {
-                    MessageBox.Show(exc.Message);
+                    MessageBox.Show("Click OK, THEN immediatly reset or cycle the power on the MCS device.");
+                    prog_seq = prg_seq.open_serial;
+                    auto_start_time = System.DateTime.Now.Ticks;
                 }
+                else
+                {
+                    Close();
+                }
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.Message);
             }
         }
 
@@ -1300,6 +1304,7 @@ namespace BRIRITOR
             {
                 rtb_add("Load Error", Color.Black);
                 appFlash.Erase();
+                btnUpload.Enabled = false;
             }
             else
             {
@@ -1343,6 +1348,7 @@ namespace BRIRITOR
                         else
                         {
                             appFlash.app_pi = this.si.get_prod(appFlash.data[si + 128], appFlash.data[si + 129]);
+                            btnUpload.Enabled = false;
                             textBox1.Text = " Unknown Device - CID: " + appFlash.data[si + 128].ToString() + " PID: " + appFlash.data[si + 129].ToString();
                         }
                     }
@@ -1359,9 +1365,12 @@ namespace BRIRITOR
                     // then update the boot loader pointer to the file.
 
                     appFlash.app_pi = this.si.get_prod(appFlash.AppCust, appFlash.AppProd);
-                    appFlash.UpdateBootPi(this.si);
-                    btnUpload.Enabled = true;
-                    boot_hold = true;
+                    btnUpload.Enabled = (appFlash.app_pi != null);
+                    if (appFlash.app_pi != null)
+                    {
+                        appFlash.UpdateBootPi(this.si);
+                        boot_hold = true;
+                    }
                 }
 
                 if (appFlash.app_pi != null)
@@ -1553,13 +1562,13 @@ namespace BRIRITOR
             if (enc_send_ptr < enc_send_list_start.Count)
             {
                 ack_addr = (uint)enc_send_list_start[(int)enc_send_ptr];
+                // seq36 starts the ack window for this block. It is set before the block goes
+                // out, since the ack arrives on the serial thread and may come at once.
+                prog_seq = prg_seq.seq36;
                 // Type 2 is the one handle_packet accepts in a PgmAck. The ack carries the block
                 // start in bytes 2 to 5, which is why ack_addr holds the start sent here.
                 send_pgm_pkt(2, (uint)enc_send_list_start[(int)enc_send_ptr], (uint)enc_send_list_size[(int)enc_send_ptr], TotalEncBytesToSend);
                 rtbv("Program @ " + ((uint)enc_send_list_start[(int)enc_send_ptr]).ToString("X8") + " ~ " + ((uint)enc_send_list_size[(int)enc_send_ptr]).ToString() + " Bytes", Color.Black);
-
-                // seq36 starts the ack window for this block.
-                prog_seq = prg_seq.seq36;
             }
             else
             {
@@ -1731,7 +1740,7 @@ namespace BRIRITOR
                         // at once.
                         if(inhibitResetPulseToolStripMenuItem.Checked)
                         {
-                            prog_seq = prg_seq.sysinfo_request;
+                            prog_seq = prg_seq.sysinfo_setup;
                         }
                         else
                         {
@@ -2241,7 +2250,8 @@ namespace BRIRITOR
 
 
             }
-            timer1.Enabled = true;
+            // A step that closed the window (close_app) leaves the timer stopped.
+            timer1.Enabled = !IsDisposed;
             return;
        }
 
@@ -2298,7 +2308,7 @@ namespace BRIRITOR
             wsEncMsg(new wsMsgType("Status", "Logging Out"));
 
             // Closes the port on exit if the sequence left it open.
-            if (pkt.Port_Open == true)
+            if (pkt != null && pkt.Port_Open == true)
             {
                 pkt.port_close();
             }
