@@ -234,7 +234,7 @@ public class dbActive {
 
     public string GetLastActRequest(string name, string company) {
         string tmp = xmlsettings.GetString(str_ActReq);
-        if (tmp != null) {
+        if (tmp != "") {
             return tmp;
         }
         GenerateActivationCode(name, company, false);
@@ -244,7 +244,7 @@ public class dbActive {
 
     public void ActivationCopyClip() {
         string tmp = xmlsettings.GetString(str_ActReq);
-        if (tmp != null) {
+        if (tmp != "") {
             System.Windows.Forms.Clipboard.SetText(tmp);
         } else {
             System.Windows.Forms.MessageBox.Show("No Activation Code found, Generate a new one.");
@@ -252,7 +252,7 @@ public class dbActive {
     }
     public void ActivationEmail(string Email, string Subject) {
         string tmp = xmlsettings.GetString(str_ActReq);
-        if (tmp != null) {
+        if (tmp != "") {
             System.Diagnostics.Process.Start("mailto:" + Email + "?subject=" + Subject + "&body=%0D%0D" + xmlsettings.GetString(str_ActReq));
         } else {
             System.Windows.Forms.MessageBox.Show("No Activation Code found, Generate a new one.");
@@ -349,7 +349,7 @@ public class dbActive {
             key[i] = tmp[i];
         }
         for (byte i = 0; i < 8; i++) {
-            iv[i] = (byte)tmp[i + 8];
+            iv[i] = (byte)tmp[i + 24];
         }
 
         //decrypt the input data
