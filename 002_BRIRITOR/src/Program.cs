@@ -24,7 +24,10 @@ namespace BRIRITOR
             setup.ValidPermissions = Array.ConvertAll(settings.ValidPermissions.Split(','), int.Parse);
             setup.AppArgs = args;
             frm_login login = new frm_login(setup);
-            login.ValidLogin += (user, arguments) => new frmBoot(arguments).ShowDialog();
+            login.ValidLogin += (user, arguments) =>
+            {
+                using (frmBoot boot = new frmBoot(arguments)) { boot.ShowDialog(); }
+            };
             return login;
         }
     }

@@ -7,6 +7,11 @@ using Xunit;
 
 public class LoginTests
 {
+    static void Release(Form login)
+    {
+        ActivationTests.Release(ActivationTests.Field<ActivationForm.ActivateForm>(login, "frmAct"));
+    }
+
     [Fact]
     public void Start_shows_the_login_gated_by_station_activation()
     {
@@ -19,6 +24,7 @@ public class LoginTests
             Assert.False(Dialogs.Find<ComboBox>(login, "cbUsers").Enabled);
             Assert.False(Dialogs.Find<TextBox>(login, "tbPwd").Enabled);
             Assert.False(Dialogs.Find<Button>(login, "btnLogin").Enabled);
+            Release(login);
         }
     }
 
@@ -55,6 +61,7 @@ public class LoginTests
             Dialogs.Find<Button>(login, "btnLogin").PerformClick();
             Assert.Equal("Invalid Source File, Cannot Find: /no/app.ehex", d.Seen[4]);
             Assert.True(login.Visible);
+            Release(login);
         }
     }
 }
