@@ -19,8 +19,7 @@ public class ActivationTests : IDisposable
     /// </summary>
     internal static void Release(ActivateForm form)
     {
-        ((System.Net.Sockets.UdpClient)typeof(dbActive).GetField("udp_shout_listen", BindingFlags.NonPublic | BindingFlags.Instance)
-            .GetValue(Field<dbActive>(form, "act"))).Close();
+        Field<System.Net.Sockets.UdpClient>(Field<dbActive>(form, "act"), "udp_shout_listen").Close();
     }
 
     public void Dispose()
@@ -119,6 +118,11 @@ public class ActivationTests : IDisposable
                 Dialogs.Pump(() => false, 500);
                 Assert.False(form.IsActive());
                 Assert.Empty(d.Seen);
+                // Letting the port go ends the pending listen with the code's own message; it is
+                // awaited here so that it does not fall into a later test.
+                Release(form);
+                opened.Remove(form);
+                Assert.True(Dialogs.Pump(() => d.Seen.Any(m => m.StartsWith("UPD Error 2: "))));
             }
             finally { server.Kill(); }
         }

@@ -121,8 +121,14 @@ public sealed class Bootloader : IDisposable
         if (!File.Exists("com0"))
             System.Diagnostics.Process.Start("ln", "-sf /dev/ttyS0 com0").WaitForExit();
         // The sequence state is static: a run that an earlier test left aborted is cleared.
-        typeof(frmBoot).GetField("prog_seq", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+        Sequence(0);
         return new frmBoot(args);
+    }
+
+    /// <summary>Sets frmBoot's static sequence state (0 idle, 1 open_serial).</summary>
+    public static void Sequence(int state)
+    {
+        typeof(frmBoot).GetField("prog_seq", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, state);
     }
 
     public static string Log(frmBoot boot)

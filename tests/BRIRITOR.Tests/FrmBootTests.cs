@@ -187,7 +187,7 @@ public class FrmBootTests
                 Assert.False(Dialogs.Find<Button>(boot, "btnUpload").Visible);
                 IntPtr handle = boot.Handle;
                 // ModeCtrl's choice (WPF) starts the sequence at open_serial.
-                typeof(frmBoot).GetField("prog_seq", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 1);
+                Bootloader.Sequence(1);
                 Assert.True(Dialogs.Pump(() => boot.IsDisposed, 20000));
                 Assert.Equal(3, device.Sent(0x20).Select(b => BitConverter.ToUInt32(b, 2)).Distinct().Count());
                 Assert.Equal(new[] { "Programming is now complete. Please reset the device, or cycle the device power." }, d.Seen);
