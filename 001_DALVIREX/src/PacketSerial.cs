@@ -63,7 +63,7 @@ public class PacketSerial
   }
 
   //-----------------------------//
-  public UInt16 crc_ccitt_update(UInt16 crc, byte data)
+  public static UInt16 crc_ccitt_update(UInt16 crc, byte data)
   {
     data ^= (byte)crc;
 

@@ -3,6 +3,91 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using OutFuncEd;
+
+namespace OutFuncEd
+{
+    public class func_const
+    {
+        /// <summary>
+        /// Must equal the number of entries the constructor fills, because the dialog loops up
+        /// to this count.
+        /// </summary>
+        public const int func_list_size = 9; //!< Total number of output functions available for configuration.
+
+        //! List of output functions available for configuration.
+        public list_opt[] func_list;
+
+        //! Configuration list of output functions and their attributes.
+        public func_const()
+        {
+            func_list = new list_opt[func_list_size];
+            func_list[0] = new list_opt("Off", 0, 1);
+            func_list[1] = new list_opt("Steady On", 0, 1);
+            func_list[2] = new list_opt("Alternating", 3, 2);
+            func_list[2].options[0] = "60 BPM";
+            func_list[2].options[1] = "90 BPM";
+            func_list[2].options[2] = "120 BPM";
+            func_list[3] = new list_opt("MultiFlash", 0, 2);
+            func_list[4] = new list_opt("Penta Pulse", 3, 2);
+            func_list[4].options[0] = "Slow";
+            func_list[4].options[1] = "Medium";
+            func_list[4].options[2] = "Fast";
+            func_list[5] = new list_opt("Penta Pulse (With Pause)", 3, 2);
+            func_list[5].options[0] = "Slow";
+            func_list[5].options[1] = "Medium";
+            func_list[5].options[2] = "Fast";
+            func_list[6] = new list_opt("Cyclic", 3, 2);
+            func_list[6].options[0] = "Slow";
+            func_list[6].options[1] = "Medium";
+            func_list[6].options[2] = "Fast";
+            func_list[7] = new list_opt("Arrow / Director", 0, 8);
+            func_list[8] = new list_opt("Double Flash", 4, 2);
+            func_list[8].options[0] = "60 BPM";
+            func_list[8].options[1] = "75 BPM";
+            func_list[8].options[2] = "90 BPM";
+            func_list[8].options[3] = "120 BPM";
+            return;
+        }
+    }
+
+    public class funcEdParams
+    {
+        public byte Func;
+        public byte Opt;
+        public byte Channel;
+        public UInt32 PwmFreq;
+        public UInt32 PwmVal;
+        public bool Polarity;
+        public funcEdParams() { }
+    }
+
+    public class list_opt
+    {
+        public string name;
+        public string[] options;
+        public int opt_count;
+        public int channels;
+        public int ch_count;
+        public list_opt(string new_name, int opt_size, int num_channels)
+        {
+            this.opt_count = 0;
+            this.opt_count = opt_size;
+            this.ch_count = 0;
+            this.ch_count = num_channels;
+            this.name = new_name;
+            // Every slot gets an empty string so each option entry is non-null; opt_size 0
+            // gives an empty array and the option box is hidden.
+            this.options = new string[opt_size];
+            for (int i = 0; i < opt_size; i++)
+            {
+                this.options[i] = "";
+            }
+            this.channels = 0;
+            this.channels = num_channels;
+        }
+    }
+}
 
 namespace DALVIREX
 {
@@ -12,87 +97,6 @@ namespace DALVIREX
         bool _AllowPwmEdit;
         funcEdParams _edParam;
         func_const f_list;
-        public class func_const
-        {
-            /// <summary>
-            /// Must equal the number of entries the constructor fills, because the dialog loops up
-            /// to this count.
-            /// </summary>
-            public const int func_list_size = 9; //!< Total number of output functions available for configuration.
-
-            //! List of output functions available for configuration.
-            public list_opt[] func_list;
-
-            //! Configuration list of output functions and their attributes.
-            public func_const()
-            {
-                func_list = new list_opt[func_list_size];
-                func_list[0] = new list_opt("Off", 0, 1);
-                func_list[1] = new list_opt("Steady On", 0, 1);
-                func_list[2] = new list_opt("Alternating", 3, 2);
-                func_list[2].options[0] = "60 BPM";
-                func_list[2].options[1] = "90 BPM";
-                func_list[2].options[2] = "120 BPM";
-                func_list[3] = new list_opt("MultiFlash", 0, 2);
-                func_list[4] = new list_opt("Penta Pulse", 3, 2);
-                func_list[4].options[0] = "Slow";
-                func_list[4].options[1] = "Medium";
-                func_list[4].options[2] = "Fast";
-                func_list[5] = new list_opt("Penta Pulse (With Pause)", 3, 2);
-                func_list[5].options[0] = "Slow";
-                func_list[5].options[1] = "Medium";
-                func_list[5].options[2] = "Fast";
-                func_list[6] = new list_opt("Cyclic", 3, 2);
-                func_list[6].options[0] = "Slow";
-                func_list[6].options[1] = "Medium";
-                func_list[6].options[2] = "Fast";
-                func_list[7] = new list_opt("Arrow / Director", 0, 8);
-                func_list[8] = new list_opt("Double Flash", 4, 2);
-                func_list[8].options[0] = "60 BPM";
-                func_list[8].options[1] = "75 BPM";
-                func_list[8].options[2] = "90 BPM";
-                func_list[8].options[3] = "120 BPM";
-                return;
-            }
-        };
-
-        public class funcEdParams
-        {
-            public byte Func;
-            public byte Opt;
-            public byte Channel;
-            public UInt32 PwmFreq;
-            public UInt32 PwmVal;
-            public bool Polarity;
-            public funcEdParams() { }
-        }
-
-        public class list_opt
-        {
-            public string name;
-            public string[] options;
-            public int opt_count;
-            public int channels;
-            public int ch_count;
-            public list_opt(string new_name, int opt_size, int num_channels)
-            {
-                this.opt_count = 0;
-                this.opt_count = opt_size;
-                this.ch_count = 0;
-                this.ch_count = num_channels;
-                this.name = new_name;
-                // Every slot gets an empty string so each option entry is non-null; opt_size 0
-                // gives an empty array and the option box is hidden.
-                this.options = new string[opt_size];
-                for (int i = 0; i < opt_size; i++)
-                {
-                    this.options[i] = "";
-                }
-                this.channels = 0;
-                this.channels = num_channels;
-            }
-        }
-
         
         public OutFuncEd(func_const Functions, funcEdParams EditParameters, bool AllowPolarityEdit, bool AllowPwmEdit)
         {
@@ -108,7 +112,7 @@ namespace DALVIREX
             
             comboBox1.Items.Clear();
             // Relies on the list holding func_list_size filled entries, each with a non-null name.
-            for (ushort c = 0; c < OutFuncEd.func_const.func_list_size; c++)
+            for (ushort c = 0; c < func_const.func_list_size; c++)
             {
                 comboBox1.Items.Add(this.f_list.func_list[c].name);
             }

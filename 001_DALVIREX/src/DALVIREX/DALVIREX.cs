@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
-namespace DALVIREX 
+namespace canlib
 {
     /// <summary>
     /// A function entry of a connection point; the same type also serves as a library-wide flag or
@@ -54,12 +54,16 @@ namespace DALVIREX
         }
         public string Notes;
         public string Units;
+        public bool FD;
+        public bool STD;
         
         public long Stamp;
         public canlib_conpoint Owner;
     
-        public canlib_const(canlib_conpoint theOwner,byte anID, string aName, string aNote, string aUnit)
+        public canlib_const(canlib_conpoint theOwner,byte anID, string aName, string aNote, string aUnit, bool isFD, bool isSTD)
         {
+            FD = isFD;
+            STD = isSTD;
             ID = anID;
             // Passing null here makes the name follow the library flag with the same ID.
             Name = aName;
@@ -70,8 +74,10 @@ namespace DALVIREX
             Owner = theOwner;
         }
 
-        public canlib_const(canlib_conpoint theOwner, byte anID, string aName, string aNote, string aUnit, long aStamp)
+        public canlib_const(canlib_conpoint theOwner, byte anID, string aName, string aNote, string aUnit, bool isFD, bool isSTD, long aStamp)
         {
+            FD = isFD;
+            STD = isSTD;
             ID = anID;
             Name = aName;
             Notes = aNote;
@@ -83,16 +89,18 @@ namespace DALVIREX
 
     public class canlib_conpoint
     {
-        public byte ID;
+        public int ID;
         public string Name;
         public byte Make;
         public string Details;
         public byte[] Bin;
         public can_library Owner;
         public long mru;
+        public bool FD_CAN;
+        public bool STD_CAN;
         public List<canlib_const> Functions;
 
-        public canlib_conpoint(can_library theOwner, byte aMake, byte anID, string aName, string someDetail, byte[] BinData)
+        public canlib_conpoint(can_library theOwner, byte aMake, int anID, string aName, string someDetail, byte[] BinData)
         {
             ID = anID;
             Name = aName;
@@ -104,6 +112,11 @@ namespace DALVIREX
             Functions = new List<canlib_const>();
         }
     }
+}
+
+namespace DALVIREX
+{
+    using canlib;
 
     public class can_library
     {
@@ -121,10 +134,10 @@ namespace DALVIREX
     public class a_node_helper
     {
         public node_click Click;
-        public branelor_bool_func Enabled;
+        public mcs_bool_func Enabled;
         public int index;
 
-        public a_node_helper(node_click ClickFunc, branelor_bool_func BoolFunc, int Index)
+        public a_node_helper(node_click ClickFunc, mcs_bool_func BoolFunc, int Index)
         {
             Click = ClickFunc;
             Enabled = BoolFunc;

@@ -1,5 +1,4 @@
 using canlib;
-using optfunc;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

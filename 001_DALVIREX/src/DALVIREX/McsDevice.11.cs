@@ -715,7 +715,7 @@ namespace DALVIREX
                 DebounceTime.Limit = 0;
                 ann_sec_fault.Option = false;
                 // Announcements default to the sys_on input rather than sys like the other inputs.
-                EnableAnnouncements.InputBit = mcs_bit.sys_on;
+                EnableAnnouncements.InputBit = mcs_bit.SystemOn;
             }
 
             ///writes a description of this object in the information window

@@ -422,12 +422,12 @@ namespace DALVIREX
 				// trailing spaces, which is why userName is trimmed before editing.
 				renForm.maskedTextBox1.Mask = new string('a', 32);
 				renForm.maskedTextBox1.Text = info.userName.TrimEnd(' ');
-				renForm.mcb.Text = info.userName.TrimEnd(' ');
-				renForm.mcb.Items.Clear();
+				renForm.ChoiceBox.Text = info.userName.TrimEnd(' ');
+				renForm.ChoiceBox.Items.Clear();
 
 				if (parent.btn_names != null)
 				{
-					renForm.mcb.Items.AddRange(parent.btn_names);
+					renForm.ChoiceBox.Items.AddRange(parent.btn_names);
 				}
 
 				renForm.maskedTextBox1.PromptChar = ' ';
@@ -446,7 +446,7 @@ namespace DALVIREX
 				renForm.ShowDialog();
 				if (renForm.ok_pressed)
 				{
-					info.userName = renForm.mcb.Text;
+					info.userName = renForm.ChoiceBox.Text;
 					update_node();
 				}
 			}

@@ -3,99 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Deployment.Application;
 using System.IO.Ports;
 
 namespace DALVIREX
 {
     public partial class McsDevice
     {
-        public mcs_tamper tamper;
-        public mcs_saloon saloon;
-        public mcs_opti opti;
-
-        public mcsTreeNode Node;
-        public mcs_lbc[] LbcModules = new mcs_lbc[1];
-
-        public mcs_io DigitalIo = new mcs_io(0);
-        public mcs_io[] SerialIo = new mcs_io[2];
-
-        public mcs_handset_btn[] HandsetButtons = new mcs_handset_btn[16];
-
-        public mcs_input_select rs485_Illum;
-        public mcs_input_select rs485_RunStat;
-        public mcs_input_select rs485_Combo_Change;
-        public mcs_boolean rs485_Type;
-        public mcs_can_handset[] can_hs = new mcs_can_handset[4];
-        public mcs_sfunc[] sfuncs = new mcs_sfunc[8];
-        public ElbcChannel ExtendedLbc = new ElbcChannel();
-        public mcs_name progname;
-
-        mcsTreeNode mcs_node;
-
-        mcsTreeNode handset_node;
-        mcsTreeNode hs_legacy_node;
-        mcsTreeNode tn_hs_can;
-        mcsTreeNode tn_hs_can_dis;
-        mcsTreeNode group_node;
-        mcsTreeNode group_node_dis;
-
-        mcsTreeNode modules_node;
-        public mcs_warn[] warn = new mcs_warn[1];
-
-        mcsTreeNode ext_can;
-
-        mcsTreeNode lbc_node;
-        mcsTreeNode lbc_node_dis;
-
-        mcsTreeNode sfunc_node;
-        mcsTreeNode sfunc_node_dis;
-
-        public mcs_audio[] AudioTriggers = new mcs_audio[64];
-        public mcs_audio[] ExternalAudio = new mcs_audio[80];
-        mcsTreeNode aud_node;
-        mcsTreeNode aud_int_node;
-        mcsTreeNode aud_int_node_dis;
-        mcsTreeNode aud_ext_node;
-        mcsTreeNode aud_ext_node_dis;
-
-        public mcs_stream tx_stream;
-
-        public FanChannel[] Fans = new FanChannel[4];
-        mcsTreeNode fan_node;
-        mcsTreeNode fan_node_dis;
-
-        public OrGate[] OrLogic = new OrGate[8];
-        mcsTreeNode or_node;
-        mcsTreeNode or_node_dis;
-
-        public mcs_and[] AndLogic = new mcs_and[8];
-        mcsTreeNode and_node;
-        mcsTreeNode and_node_dis;
-
-        public mcs_car_can car_can;
-
-        public mcs_modbus modbus;
-
-        public mcs_grp_btn[] GroupButtons = new mcs_grp_btn[8];
-
-        public mcs_siren siren;
-
-        public mcs_split split;
-
-        public mcs_system system;
-
-        public mcs_runlock runlock;
-
-        public mcs_arrow arrow;
-
-        public mcs_gateway gateway;
-
-        public mcs_battmon battmon;
-
-        TreeViewFast externalTree;
-
-
         /// <summary>
         /// Indexes into the tree image list. They stay -1 until tv_add_images has run, so node
         /// images must not be chosen before that.
@@ -296,11 +209,7 @@ namespace DALVIREX
             return rtn_val;
         }
 
-        public static List<void_func> lst_Refresh;
-        public static List<void_func> lst_Clear;
 
-        public nordatec.mcs_flash FlashMemory;
-        System.IO.FileStream mcs_file;
 
         /// <summary>
         /// The program name is set from the file name before the image is built, so the saved name
@@ -386,8 +295,6 @@ namespace DALVIREX
             this.populateTree();
         }
 
-        private long startTicks;
-        private long elapsedTicks;
         public string OpenedFileName;
 
         public void clear_all()

@@ -9,21 +9,6 @@ namespace DALVIREX
 {
     public partial class McsDevice
     {
-        public  mcs_lbc[] LbcModules;
-        public mcs_io DigitalIo;
-        public mcs_io[] SerialIo;
-        public mcs_audio[] AudioTriggers;
-        public SoftRemoteControl DataTerminal;
-        public mcs_car_can car_can;
-        public mcs_siren siren;
-        public mcs_system system;
-        public mcs_gateway gateway;
-        public mcs_battmon battmon;
-        public nordatec.mcs_flash FlashMemory;
-        public byte[] mcs32_update_flash;
-        public byte[] mcs16_update_flash;
-        public byte[] mcs8_update_flash;
-        public byte[] mcsh16_update_flash;
         void from_std_hdr(ref byte[] from_data, mcs_root mcsr)
         {
 
@@ -64,6 +49,19 @@ namespace DALVIREX
 
 
 
+        }
+
+        /// <summary>
+        /// The standard record header: the record id (low byte first), the index, the user name
+        /// in 32 space-padded bytes, and the enable in bit 0 of the option byte 35.
+        /// </summary>
+        void to_std_hdr(nordatec.mcs_rec id, byte index, ref byte[] packet, mcs_root mcsr)
+        {
+            packet[0] = (byte)id;
+            packet[1] = (byte)((UInt16)id >> 8);
+            packet[2] = index;
+            fixed_copy(mcsr.info.userName, 32, ref packet, 3);
+            packet[35] = (byte)(mcsr.enable ? 0x01 : 0x00);
         }
 
         void add_aud2(byte[] aud, mcsaudio.aud_id ID)

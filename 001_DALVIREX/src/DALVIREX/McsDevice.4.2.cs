@@ -327,6 +327,32 @@ namespace DALVIREX
                 }
                 else thread_pop();
             }
+
+            /// <summary>
+            /// Hangs the block under its parent with the device type and the four channel groups,
+            /// each ending in its own Unused node, then places every channel by its enable.
+            /// </summary>
+            void thread_pop()
+            {
+                parentNode.setAsParent(ioNode);
+                ioNode.setAsParent(typeList.Node);
+                foreach (mcsTreeNode group in new[] { ip_pos, ip_neg, op_hi, op_lo })
+                    ioNode.setAsParent(group);
+                ip_pos.setAsParent(ip_pos_dis);
+                ip_neg.setAsParent(ip_neg_dis);
+                op_hi.setAsParent(op_hi_dis);
+                op_lo.setAsParent(op_lo_dis);
+                for (int i = 0; i < 12; i++)
+                {
+                    inp_pos[i].populate();
+                    inp_neg[i].populate();
+                }
+                for (int i = 0; i < 16; i++)
+                {
+                    highpow[i].populate();
+                    lowpow[i].populate();
+                }
+            }
         }
     }
 }

@@ -27,6 +27,27 @@ namespace DALVIREX
             }
         }
 
+        /// <summary>
+        /// Copies the text into len bytes at offset, one byte per char, padded with spaces and
+        /// cut at len.
+        /// </summary>
+        private static void fixed_copy(string s, int len, ref byte[] pkt, int offset)
+        {
+            for (int i = 0; i < len; i++)
+            {
+                pkt[offset + i] = (byte)(i < s.Length ? s[i] : ' ');
+            }
+        }
+
+        private byte[] ReadFully(System.IO.Stream input)
+        {
+            using (var ms = new System.IO.MemoryStream())
+            {
+                input.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
+
         private static mcs_bit mcs_bit_from_array(ref byte[] src_data, UInt16 idx)
         {
             try

@@ -10,7 +10,7 @@ namespace DALVIREX
     public partial class McsDevice
     {
         /// <summary>
-        /// Rebuilds ControllerData.inp_items from the current device configuration. The list is
+        /// Rebuilds mcsd.inp_items from the current device configuration. The list is
         /// cleared first, so each call gives a fresh list and never adds to an earlier one. Items
         /// are added in a fixed order: system bits, local inputs, slaves, expansion modules,
         /// vehicle CAN, MODBus, handsets, combo buttons, output status, then module bits. A section
@@ -19,14 +19,14 @@ namespace DALVIREX
         public void build_input_list()
         {
             // Clearing first keeps repeated calls from filling the list with duplicate entries.
-            ControllerData.inp_items.Clear();
+            mcsd.inp_items.Clear();
             // The fixed system bits are added before anything else and do not depend on any device
             // being configured, so the list is never empty after this call.
-            ControllerData.inp_items.Add(new input_item("System - Always Off", mcs_bit.sys_off));
-            ControllerData.inp_items.Add(new input_item("System - Always On", mcs_bit.sys_on));
-            ControllerData.inp_items.Add(new input_item("Button - Self", mcs_bit.cdu_self, "Special"));
+            mcsd.inp_items.Add(new input_item("System - Always Off", mcs_bit.sys_off));
+            mcsd.inp_items.Add(new input_item("System - Always On", mcs_bit.SystemOn));
+            mcsd.inp_items.Add(new input_item("Button - Self", mcs_bit.sys_self, "Special"));
 
-            ControllerData.inp_items.Add(new input_item("System - Microphone PTT", mcs_bit.cdu_ptt, "Local"));
+            mcsd.inp_items.Add(new input_item("System - Microphone PTT", mcs_bit.DigitalIoWatchdogLowPtt, "Local"));
 
             // s is reused by the handset button loop, and found is reset before each section that
             // needs it.
@@ -39,11 +39,11 @@ namespace DALVIREX
             {
                 foreach (InputChannel inp in DigitalIo.inp_pos)
                 {
-                    ControllerData.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "Local", "Positive Inputs"));
+                    mcsd.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "Local", "Positive Inputs"));
                 }
                 foreach (InputChannel inp in DigitalIo.inp_neg)
                 {
-                    ControllerData.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "Local", "Negative Inputs"));
+                    mcsd.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "Local", "Negative Inputs"));
                 }
             }
             // Slave inputs are grouped under "Slave N", where N is the array index plus one. Index
@@ -60,12 +60,12 @@ namespace DALVIREX
                         found = false;
                         foreach (InputChannel inp in SerialIo[slaveId].inp_pos)
                         {
-                            ControllerData.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "MCS Slaves", "Slave " + (slaveId + 1), "Positive Inputs"));
+                            mcsd.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "MCS Slaves", "Slave " + (slaveId + 1), "Positive Inputs"));
                             if (inp.enable) found = true;
                         }
                         foreach (InputChannel inp in SerialIo[slaveId].inp_neg)
                         {
-                            ControllerData.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "MCS Slaves", "Slave " + (slaveId + 1), "Negative Inputs"));
+                            mcsd.inp_items.Add(new input_item(inp.info.fullName, inp.flag_pos, inp.isEnabled, "MCS Slaves", "Slave " + (slaveId + 1), "Negative Inputs"));
                             if (inp.enable) found = true;
                         }
                         foreach (mcs_out outp in SerialIo[slaveId].highpow)
@@ -79,7 +79,7 @@ namespace DALVIREX
                         // The presence bit sits 15 past this slave's first positive input bit. For
                         // example, if inp_pos[0].flag_pos is 100, the item uses bit 115. This
                         // needs inp_pos to hold at least one element, or the index fails.
-                        if (found) ControllerData.inp_items.Add(new input_item("Device Present", (mcs_bit)((ushort)SerialIo[slaveId].inp_pos[0].flag_pos + (15)), "MCS Slaves", "Slave " + (slaveId + 1)));
+                        if (found) mcsd.inp_items.Add(new input_item("Device Present", (mcs_bit)((ushort)SerialIo[slaveId].inp_pos[0].flag_pos + (15)), "MCS Slaves", "Slave " + (slaveId + 1)));
                     }
                 }
             }
@@ -95,7 +95,7 @@ namespace DALVIREX
                         {
                             // The module name is put in front of the input name, so the same input
                             // name on different modules stays distinct in the list.
-                            ControllerData.inp_items.Add(new input_item(LbcModules[lbcSlave].info.fullName + " " + inp.info.fullName, inp.flag_pos, inp.isEnabled, "Expansion Modules", "MCS-LBC Module " + lbcSlave, "Wired", "Positive Inputs"));
+                            mcsd.inp_items.Add(new input_item(LbcModules[lbcSlave].info.fullName + " " + inp.info.fullName, inp.flag_pos, inp.isEnabled, "Expansion Modules", "MCS-LBC Module " + lbcSlave, "Wired", "Positive Inputs"));
                         }
                     }
                 }
@@ -104,7 +104,7 @@ namespace DALVIREX
 
 
             // sys_on is not used anywhere below.
-            flag_type sys_on = new flag_type("", mcs_bit.sys_on);
+            flag_type sys_on = new flag_type("", mcs_bit.SystemOn);
             // Vehicle CAN entries depend on the selected vehicle having a matching connection
             // point in canlib.conpoints.
             if (car_can != null && car_can.isEnabled())
@@ -134,17 +134,17 @@ namespace DALVIREX
                                     inp.col = Color.Red;
                                     inp.note += " ERR: The External CAN-FD Module has not been selected.";
                                 }
-                                ControllerData.inp_items.Add(inp);
+                                mcsd.inp_items.Add(inp);
                             }
                             else if (conpoint.Functions[i1].STD)
                             {
                                 input_item inp = new input_item("CAN: " + conpoint.Functions[i1].Name, (mcs_bit)(1232 + conpoint.Functions[i1].ID), new string[] { "Vehicle CAN" }, conpoint.Functions[i1].Notes);
-                                ControllerData.inp_items.Add(inp);
+                                mcsd.inp_items.Add(inp);
                             }
                             else
                             {
                                 input_item inp = new input_item(conpoint.Functions[i1].Name, (mcs_bit)(1232 + conpoint.Functions[i1].ID), new string[] { "Vehicle CAN" }, conpoint.Functions[i1].Notes);
-                                ControllerData.inp_items.Add(inp);
+                                mcsd.inp_items.Add(inp);
                             }
                         }
                     }
@@ -157,7 +157,7 @@ namespace DALVIREX
                         {
                             if (car_can.SetPoints[i1].source.Option >= 40 && car_can.SetPoints[i1].enable)
                             {
-                                ControllerData.inp_items.Add(new input_item("CAN: " + car_can.SetPoints[i1].point.Desc + " (" + car_can.SetPoints[i1].point.Limit.ToString() + " " + car_can.SetPoints[i1].source.selectedDetail + ")", (mcs_bit)(1168 + i1), car_can.isEnabled, "Vehicle CAN"));
+                                mcsd.inp_items.Add(new input_item("CAN: " + car_can.SetPoints[i1].point.Desc + " (" + car_can.SetPoints[i1].point.Limit.ToString() + " " + car_can.SetPoints[i1].source.selectedDetail + ")", (mcs_bit)(1168 + i1), car_can.isEnabled, "Vehicle CAN"));
                             }
                         }
                     }
@@ -179,7 +179,7 @@ namespace DALVIREX
                     {
                         // Sensor fault bits are 2016 plus the temperature index, so index 2 gives
                         // bit 2018. The label adds a ")" with no matching "(".
-                        ControllerData.inp_items.Add(new input_item("MODBus Fault: " + modbus.Temps[i1].Node.Text + ")", (mcs_bit)(2016 + i1), "MODBus", "Sensor Faults"));
+                        mcsd.inp_items.Add(new input_item("MODBus Fault: " + modbus.Temps[i1].Node.Text + ")", (mcs_bit)(2016 + i1), "MODBus", "Sensor Faults"));
                     }
                 }
                 for (int i1 = 0; i1 < modbus.SetPoints.Length; i1++)
@@ -187,7 +187,7 @@ namespace DALVIREX
                     if (modbus.SetPoints[i1].enable)
                     {
                         // Set points use their own flag_pos field rather than a computed offset.
-                        ControllerData.inp_items.Add(new input_item("MODBus: " + modbus.SetPoints[i1].point.Node.Text, modbus.SetPoints[i1].flag_pos, modbus.isEnabled, "MODBus"));
+                        mcsd.inp_items.Add(new input_item("MODBus: " + modbus.SetPoints[i1].point.Node.Text, modbus.SetPoints[i1].flag_pos, modbus.isEnabled, "MODBus"));
                     }
                 }
             }
@@ -199,12 +199,12 @@ namespace DALVIREX
                     if (handsetBtn != null)
                     {
                         string name = handsetBtn.info.fullName;
-                        ControllerData.inp_items.Add(new input_item(name, handsetBtn.flag_pos, handsetBtn.isEnabled, "Handsets", "RS485 Handset"));
+                        mcsd.inp_items.Add(new input_item(name, handsetBtn.flag_pos, handsetBtn.isEnabled, "Handsets", "RS485 Handset"));
                     }
                 }
             }
             // The RS485 handset PTT entry is always added, even when HandsetButtons is null.
-            ControllerData.inp_items.Add(new input_item("RS485 Handset - Microphone PTT", mcs_bit.cdu_mhe485_ptt, "Handsets", "RS485 Handset"));
+            mcsd.inp_items.Add(new input_item("RS485 Handset - Microphone PTT", mcs_bit.EshOnePtt, "Handsets", "RS485 Handset"));
 
 
             // Only the first four CAN handset slots are read. PTT uses bits 8 to 11, PreWalk uses
@@ -215,9 +215,9 @@ namespace DALVIREX
                 {
                     if (can_hs[i1] != null)
                     {
-                        ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " PTT", (mcs_bit)(8 + i1), can_hs[i1].PTTEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
-                        ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " PreWalk", (mcs_bit)(400 + i1), can_hs[i1].WalkEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
-                        ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " Walking", (mcs_bit)(404 + i1), can_hs[i1].WalkEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                        mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " PTT", (mcs_bit)(8 + i1), can_hs[i1].PTTEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                        mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " PreWalk", (mcs_bit)(400 + i1), can_hs[i1].WalkEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                        mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " Walking", (mcs_bit)(404 + i1), can_hs[i1].WalkEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
                         foreach (mcs_can_btn button in can_hs[i1].btns)
                         {
                             s = button.info.fullName;
@@ -228,18 +228,18 @@ namespace DALVIREX
                             switch (button.mode8 & 15)
                             {
                                 case 0:
-                                    ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Momentary", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                                    mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Momentary", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
                                     break;
                                 case 4:
-                                    ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Latching", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                                    mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Latching", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
                                     break;
                                 case 5:
-                                    ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Latching", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
-                                    ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Double Press", button.dbl_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                                    mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Latching", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                                    mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Double Press", button.dbl_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
                                     break;
                                 case 6:
-                                    ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Latching", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
-                                    ControllerData.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Long Hold", button.long_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                                    mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Latching", button.btn_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
+                                    mcsd.inp_items.Add(new input_item("CAN Handset " + (i1 + 1) + " " + button.info.fullName + " Long Hold", button.long_pos, button.isEnabled, "Handsets", "CAN Handset " + (i1 + 1)));
                                     break;
                                 // Any other mode adds no entry; continue moves on to the next
                                 // button.
@@ -265,14 +265,14 @@ namespace DALVIREX
                         // cases states must have at least four elements.
                         if (!GroupButtons[0].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[0].info.fullName, (mcs_bit)625, GroupButtons[0].states[0].isEnabled, "Handsets", "Combo 1"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[0].info.fullName, (mcs_bit)625, GroupButtons[0].states[0].isEnabled, "Handsets", "Combo 1"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[0].info.fullName, (mcs_bit)624, GroupButtons[0].states[0].isEnabled, "Handsets", "Combo 1"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[1].info.fullName, (mcs_bit)625, GroupButtons[0].states[1].isEnabled, "Handsets", "Combo 1"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[2].info.fullName, (mcs_bit)626, GroupButtons[0].states[2].isEnabled, "Handsets", "Combo 1"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[3].info.fullName, (mcs_bit)627, GroupButtons[0].states[3].isEnabled, "Handsets", "Combo 1"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[0].info.fullName, (mcs_bit)624, GroupButtons[0].states[0].isEnabled, "Handsets", "Combo 1"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[1].info.fullName, (mcs_bit)625, GroupButtons[0].states[1].isEnabled, "Handsets", "Combo 1"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[2].info.fullName, (mcs_bit)626, GroupButtons[0].states[2].isEnabled, "Handsets", "Combo 1"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[0].info.fullName + " " + GroupButtons[0].states[3].info.fullName, (mcs_bit)627, GroupButtons[0].states[3].isEnabled, "Handsets", "Combo 1"));
                         }
                     }
                 }
@@ -282,14 +282,14 @@ namespace DALVIREX
                     {
                         if (!GroupButtons[1].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[1].info.fullName, (mcs_bit)629, GroupButtons[1].states[0].isEnabled, "Handsets", "Combo 2"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[1].info.fullName, (mcs_bit)629, GroupButtons[1].states[0].isEnabled, "Handsets", "Combo 2"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[0].info.fullName, (mcs_bit)628, GroupButtons[1].states[0].isEnabled, "Handsets", "Combo 2"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[1].info.fullName, (mcs_bit)629, GroupButtons[1].states[1].isEnabled, "Handsets", "Combo 2"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[2].info.fullName, (mcs_bit)630, GroupButtons[1].states[2].isEnabled, "Handsets", "Combo 2"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[3].info.fullName, (mcs_bit)631, GroupButtons[1].states[3].isEnabled, "Handsets", "Combo 2"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[0].info.fullName, (mcs_bit)628, GroupButtons[1].states[0].isEnabled, "Handsets", "Combo 2"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[1].info.fullName, (mcs_bit)629, GroupButtons[1].states[1].isEnabled, "Handsets", "Combo 2"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[2].info.fullName, (mcs_bit)630, GroupButtons[1].states[2].isEnabled, "Handsets", "Combo 2"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[1].info.fullName + " " + GroupButtons[1].states[3].info.fullName, (mcs_bit)631, GroupButtons[1].states[3].isEnabled, "Handsets", "Combo 2"));
                         }
                     }
                 }
@@ -299,14 +299,14 @@ namespace DALVIREX
                     {
                         if (!GroupButtons[2].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[2].info.fullName, (mcs_bit)633, GroupButtons[2].states[0].isEnabled, "Handsets", "Combo 3"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[2].info.fullName, (mcs_bit)633, GroupButtons[2].states[0].isEnabled, "Handsets", "Combo 3"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[0].info.fullName, (mcs_bit)632, GroupButtons[2].states[0].isEnabled, "Handsets", "Combo 3"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[1].info.fullName, (mcs_bit)633, GroupButtons[2].states[1].isEnabled, "Handsets", "Combo 3"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[2].info.fullName, (mcs_bit)634, GroupButtons[2].states[2].isEnabled, "Handsets", "Combo 3"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[3].info.fullName, (mcs_bit)635, GroupButtons[2].states[3].isEnabled, "Handsets", "Combo 3"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[0].info.fullName, (mcs_bit)632, GroupButtons[2].states[0].isEnabled, "Handsets", "Combo 3"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[1].info.fullName, (mcs_bit)633, GroupButtons[2].states[1].isEnabled, "Handsets", "Combo 3"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[2].info.fullName, (mcs_bit)634, GroupButtons[2].states[2].isEnabled, "Handsets", "Combo 3"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[2].info.fullName + " " + GroupButtons[2].states[3].info.fullName, (mcs_bit)635, GroupButtons[2].states[3].isEnabled, "Handsets", "Combo 3"));
                         }
                     }
                 }
@@ -316,14 +316,14 @@ namespace DALVIREX
                     {
                         if (!GroupButtons[3].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[3].info.fullName, (mcs_bit)637, GroupButtons[3].states[0].isEnabled, "Handsets", "Combo 4"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[3].info.fullName, (mcs_bit)637, GroupButtons[3].states[0].isEnabled, "Handsets", "Combo 4"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[0].info.fullName, (mcs_bit)636, GroupButtons[3].states[0].isEnabled, "Handsets", "Combo 4"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[1].info.fullName, (mcs_bit)637, GroupButtons[3].states[1].isEnabled, "Handsets", "Combo 4"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[2].info.fullName, (mcs_bit)638, GroupButtons[3].states[2].isEnabled, "Handsets", "Combo 4"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[3].info.fullName, (mcs_bit)639, GroupButtons[3].states[3].isEnabled, "Handsets", "Combo 4"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[0].info.fullName, (mcs_bit)636, GroupButtons[3].states[0].isEnabled, "Handsets", "Combo 4"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[1].info.fullName, (mcs_bit)637, GroupButtons[3].states[1].isEnabled, "Handsets", "Combo 4"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[2].info.fullName, (mcs_bit)638, GroupButtons[3].states[2].isEnabled, "Handsets", "Combo 4"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[3].info.fullName + " " + GroupButtons[3].states[3].info.fullName, (mcs_bit)639, GroupButtons[3].states[3].isEnabled, "Handsets", "Combo 4"));
                         }
                     }
                 }
@@ -333,14 +333,14 @@ namespace DALVIREX
                     {
                         if (!GroupButtons[4].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[4].info.fullName, (mcs_bit)641, GroupButtons[4].states[0].isEnabled, "Handsets", "Combo 5"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[4].info.fullName, (mcs_bit)641, GroupButtons[4].states[0].isEnabled, "Handsets", "Combo 5"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[0].info.fullName, (mcs_bit)640, GroupButtons[4].states[0].isEnabled, "Handsets", "Combo 5"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[1].info.fullName, (mcs_bit)641, GroupButtons[4].states[1].isEnabled, "Handsets", "Combo 5"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[2].info.fullName, (mcs_bit)642, GroupButtons[4].states[2].isEnabled, "Handsets", "Combo 5"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[3].info.fullName, (mcs_bit)643, GroupButtons[4].states[3].isEnabled, "Handsets", "Combo 5"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[0].info.fullName, (mcs_bit)640, GroupButtons[4].states[0].isEnabled, "Handsets", "Combo 5"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[1].info.fullName, (mcs_bit)641, GroupButtons[4].states[1].isEnabled, "Handsets", "Combo 5"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[2].info.fullName, (mcs_bit)642, GroupButtons[4].states[2].isEnabled, "Handsets", "Combo 5"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[4].info.fullName + " " + GroupButtons[4].states[3].info.fullName, (mcs_bit)643, GroupButtons[4].states[3].isEnabled, "Handsets", "Combo 5"));
                         }
                     }
                 }
@@ -350,14 +350,14 @@ namespace DALVIREX
                     {
                         if (!GroupButtons[5].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[5].info.fullName, (mcs_bit)645, GroupButtons[5].states[0].isEnabled, "Handsets", "Combo 6"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[5].info.fullName, (mcs_bit)645, GroupButtons[5].states[0].isEnabled, "Handsets", "Combo 6"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[0].info.fullName, (mcs_bit)644, GroupButtons[5].states[0].isEnabled, "Handsets", "Combo 6"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[1].info.fullName, (mcs_bit)645, GroupButtons[5].states[1].isEnabled, "Handsets", "Combo 6"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[2].info.fullName, (mcs_bit)646, GroupButtons[5].states[2].isEnabled, "Handsets", "Combo 6"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[3].info.fullName, (mcs_bit)647, GroupButtons[5].states[3].isEnabled, "Handsets", "Combo 6"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[0].info.fullName, (mcs_bit)644, GroupButtons[5].states[0].isEnabled, "Handsets", "Combo 6"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[1].info.fullName, (mcs_bit)645, GroupButtons[5].states[1].isEnabled, "Handsets", "Combo 6"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[2].info.fullName, (mcs_bit)646, GroupButtons[5].states[2].isEnabled, "Handsets", "Combo 6"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[5].info.fullName + " " + GroupButtons[5].states[3].info.fullName, (mcs_bit)647, GroupButtons[5].states[3].isEnabled, "Handsets", "Combo 6"));
                         }
                     }
                 }
@@ -367,14 +367,14 @@ namespace DALVIREX
                     {
                         if (!GroupButtons[6].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[6].info.fullName, (mcs_bit)649, GroupButtons[6].states[0].isEnabled, "Handsets", "Combo 7"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[6].info.fullName, (mcs_bit)649, GroupButtons[6].states[0].isEnabled, "Handsets", "Combo 7"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[0].info.fullName, (mcs_bit)648, GroupButtons[6].states[0].isEnabled, "Handsets", "Combo 7"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[1].info.fullName, (mcs_bit)649, GroupButtons[6].states[1].isEnabled, "Handsets", "Combo 7"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[2].info.fullName, (mcs_bit)650, GroupButtons[6].states[2].isEnabled, "Handsets", "Combo 7"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[3].info.fullName, (mcs_bit)651, GroupButtons[6].states[3].isEnabled, "Handsets", "Combo 7"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[0].info.fullName, (mcs_bit)648, GroupButtons[6].states[0].isEnabled, "Handsets", "Combo 7"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[1].info.fullName, (mcs_bit)649, GroupButtons[6].states[1].isEnabled, "Handsets", "Combo 7"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[2].info.fullName, (mcs_bit)650, GroupButtons[6].states[2].isEnabled, "Handsets", "Combo 7"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[6].info.fullName + " " + GroupButtons[6].states[3].info.fullName, (mcs_bit)651, GroupButtons[6].states[3].isEnabled, "Handsets", "Combo 7"));
                         }
                     }
                 }
@@ -384,14 +384,14 @@ namespace DALVIREX
                     {
                         if (!GroupButtons[7].group_type.Option)
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[7].info.fullName, (mcs_bit)653, GroupButtons[7].states[0].isEnabled, "Handsets", "Combo 8"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[7].info.fullName, (mcs_bit)653, GroupButtons[7].states[0].isEnabled, "Handsets", "Combo 8"));
                         }
                         else
                         {
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[0].info.fullName, (mcs_bit)652, GroupButtons[7].states[0].isEnabled, "Handsets", "Combo 8"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[1].info.fullName, (mcs_bit)653, GroupButtons[7].states[1].isEnabled, "Handsets", "Combo 8"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[2].info.fullName, (mcs_bit)654, GroupButtons[7].states[2].isEnabled, "Handsets", "Combo 8"));
-                            ControllerData.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[3].info.fullName, (mcs_bit)655, GroupButtons[7].states[3].isEnabled, "Handsets", "Combo 8"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[0].info.fullName, (mcs_bit)652, GroupButtons[7].states[0].isEnabled, "Handsets", "Combo 8"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[1].info.fullName, (mcs_bit)653, GroupButtons[7].states[1].isEnabled, "Handsets", "Combo 8"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[2].info.fullName, (mcs_bit)654, GroupButtons[7].states[2].isEnabled, "Handsets", "Combo 8"));
+                            mcsd.inp_items.Add(new input_item(GroupButtons[7].info.fullName + " " + GroupButtons[7].states[3].info.fullName, (mcs_bit)655, GroupButtons[7].states[3].isEnabled, "Handsets", "Combo 8"));
                         }
                     }
                 }
@@ -409,7 +409,7 @@ namespace DALVIREX
                 for (byte outp = 0; outp < 16; outp++)
                 {
                     mcs_bit inpBit = (mcs_bit)(1360 + outp);
-                    ControllerData.inp_items.Add(new input_item("Master Current Fault: " + DigitalIo.highpow[outp].info.fullName, inpBit, DigitalIo.highpow[outp].isEnabled, "Local", "Output Status", "Over Current Fault"));
+                    mcsd.inp_items.Add(new input_item("Master Current Fault: " + DigitalIo.highpow[outp].info.fullName, inpBit, DigitalIo.highpow[outp].isEnabled, "Local", "Output Status", "Over Current Fault"));
                     if (DigitalIo.highpow[outp].enable) found = true;
                 }
             }
@@ -422,7 +422,7 @@ namespace DALVIREX
                     for (byte outp = 0; outp < 16; outp++)
                     {
                         mcs_bit inpBit = (mcs_bit)(1648 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 1 Current Fault: " + SerialIo[0].highpow[outp].info.fullName, inpBit, SerialIo[0].highpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Over Current Fault"));
+                        mcsd.inp_items.Add(new input_item("Slave 1 Current Fault: " + SerialIo[0].highpow[outp].info.fullName, inpBit, SerialIo[0].highpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Over Current Fault"));
                         if (SerialIo[0].highpow[outp].enable) found = true;
                     }
                 }
@@ -431,14 +431,14 @@ namespace DALVIREX
                     for (byte outp = 0; outp < 16; outp++)
                     {
                         mcs_bit inpBit = (mcs_bit)(1760 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 2 Current Fault: " + SerialIo[1].highpow[outp].info.fullName, inpBit, SerialIo[1].highpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Over Current Fault"));
+                        mcsd.inp_items.Add(new input_item("Slave 2 Current Fault: " + SerialIo[1].highpow[outp].info.fullName, inpBit, SerialIo[1].highpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Over Current Fault"));
                         if (SerialIo[1].highpow[outp].enable) found = true;
                     }
                 }
             }
             // The global current status bit 1456 is listed only when at least one high-power
             // output in these sections is enabled.
-            if (found) ControllerData.inp_items.Add(new input_item("Current Status: Global", (mcs_bit)1456, "Special"));
+            if (found) mcsd.inp_items.Add(new input_item("Current Status: Global", (mcs_bit)1456, "Special"));
 
 
             // found is reset again so that the undervoltage global bit covers both high-power and
@@ -451,9 +451,9 @@ namespace DALVIREX
                     // For master high-power outputs, undervoltage bits are 1392 to 1407 and output
                     // state bits are 1904 to 1919.
                     mcs_bit inpBit = (mcs_bit)(1392 + outp);
-                    ControllerData.inp_items.Add(new input_item("Master Undervoltage Fault: " + DigitalIo.highpow[outp].info.fullName, inpBit, DigitalIo.highpow[outp].isEnabled, "Local", "Output Status", "Under Voltage Fault"));
+                    mcsd.inp_items.Add(new input_item("Master Undervoltage Fault: " + DigitalIo.highpow[outp].info.fullName, inpBit, DigitalIo.highpow[outp].isEnabled, "Local", "Output Status", "Under Voltage Fault"));
                     inpBit = (mcs_bit)(1904 + outp);
-                    ControllerData.inp_items.Add(new input_item("Master Output State: " + DigitalIo.highpow[outp].info.fullName, inpBit, DigitalIo.highpow[outp].isEnabled, "Local", "Output Status", "Output On"));
+                    mcsd.inp_items.Add(new input_item("Master Output State: " + DigitalIo.highpow[outp].info.fullName, inpBit, DigitalIo.highpow[outp].isEnabled, "Local", "Output Status", "Output On"));
                     if (DigitalIo.highpow[outp].enable) found = true;
                 }
                 for (byte outp = 0; outp < 16; outp++)
@@ -461,9 +461,9 @@ namespace DALVIREX
                     // For master low-power outputs, undervoltage bits are 1408 to 1423 and output
                     // state bits are 1920 to 1935. This needs at least 16 low-power entries.
                     mcs_bit inpBit = (mcs_bit)(1408 + outp);
-                    ControllerData.inp_items.Add(new input_item("Master Undervoltage Fault: " + DigitalIo.lowpow[outp].info.fullName, inpBit, DigitalIo.lowpow[outp].isEnabled, "Local", "Output Status", "Under Voltage Fault"));
+                    mcsd.inp_items.Add(new input_item("Master Undervoltage Fault: " + DigitalIo.lowpow[outp].info.fullName, inpBit, DigitalIo.lowpow[outp].isEnabled, "Local", "Output Status", "Under Voltage Fault"));
                     inpBit = (mcs_bit)(1920 + outp);
-                    ControllerData.inp_items.Add(new input_item("Master Output State: " + DigitalIo.lowpow[outp].info.fullName, inpBit, DigitalIo.lowpow[outp].isEnabled, "Local", "Output Status", "Output On"));
+                    mcsd.inp_items.Add(new input_item("Master Output State: " + DigitalIo.lowpow[outp].info.fullName, inpBit, DigitalIo.lowpow[outp].isEnabled, "Local", "Output Status", "Output On"));
                     if (DigitalIo.lowpow[outp].enable) found = true;
                 }
             }
@@ -477,9 +477,9 @@ namespace DALVIREX
                         // for high-power outputs. For low-power outputs it uses 1680 to 1695 and
                         // 1952 to 1967.
                         mcs_bit inpBit = (mcs_bit)(1664 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 1 Undervoltage Fault: " + SerialIo[0].highpow[outp].info.fullName, inpBit, SerialIo[0].highpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Under Voltage Fault"));
+                        mcsd.inp_items.Add(new input_item("Slave 1 Undervoltage Fault: " + SerialIo[0].highpow[outp].info.fullName, inpBit, SerialIo[0].highpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Under Voltage Fault"));
                         inpBit = (mcs_bit)(1936 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 1 Output State: " + SerialIo[0].highpow[outp].info.fullName, inpBit, SerialIo[0].highpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Output On"));
+                        mcsd.inp_items.Add(new input_item("Slave 1 Output State: " + SerialIo[0].highpow[outp].info.fullName, inpBit, SerialIo[0].highpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Output On"));
                         if (SerialIo[0].highpow[outp].enable) found = true;
                     }
                 }
@@ -488,9 +488,9 @@ namespace DALVIREX
                     if (SerialIo[0] != null)
                     {
                         mcs_bit inpBit = (mcs_bit)(1680 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 1 Undervoltage Fault: " + SerialIo[0].lowpow[outp].info.fullName, inpBit, SerialIo[0].lowpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Under Voltage Fault"));
+                        mcsd.inp_items.Add(new input_item("Slave 1 Undervoltage Fault: " + SerialIo[0].lowpow[outp].info.fullName, inpBit, SerialIo[0].lowpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Under Voltage Fault"));
                         inpBit = (mcs_bit)(1952 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 1 Output State: " + SerialIo[0].lowpow[outp].info.fullName, inpBit, SerialIo[0].lowpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Output On"));
+                        mcsd.inp_items.Add(new input_item("Slave 1 Output State: " + SerialIo[0].lowpow[outp].info.fullName, inpBit, SerialIo[0].lowpow[outp].isEnabled, "MCS Slaves", "Slave 1", "Output Status", "Output On"));
                         if (SerialIo[0].lowpow[outp].enable) found = true;
                     }
                 }
@@ -502,9 +502,9 @@ namespace DALVIREX
                         // for high-power outputs. For low-power outputs it uses 1792 to 1807 and
                         // 1984 to 1999.
                         mcs_bit inpBit = (mcs_bit)(1776 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 2 Undervoltage Fault: " + SerialIo[1].highpow[outp].info.fullName, inpBit, SerialIo[1].highpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Under Voltage Fault"));
+                        mcsd.inp_items.Add(new input_item("Slave 2 Undervoltage Fault: " + SerialIo[1].highpow[outp].info.fullName, inpBit, SerialIo[1].highpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Under Voltage Fault"));
                         inpBit = (mcs_bit)(1968 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 2 Output State: " + SerialIo[1].highpow[outp].info.fullName, inpBit, SerialIo[1].highpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Output On"));
+                        mcsd.inp_items.Add(new input_item("Slave 2 Output State: " + SerialIo[1].highpow[outp].info.fullName, inpBit, SerialIo[1].highpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Output On"));
                         if (SerialIo[1].highpow[outp].enable) found = true;
                     }
                 }
@@ -513,56 +513,56 @@ namespace DALVIREX
                     if (SerialIo[1] != null)
                     {
                         mcs_bit inpBit = (mcs_bit)(1792 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 2 Undervoltage Fault: " + SerialIo[1].lowpow[outp].info.fullName, inpBit, SerialIo[1].lowpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Under Voltage Fault"));
+                        mcsd.inp_items.Add(new input_item("Slave 2 Undervoltage Fault: " + SerialIo[1].lowpow[outp].info.fullName, inpBit, SerialIo[1].lowpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Under Voltage Fault"));
                         inpBit = (mcs_bit)(1984 + outp);
-                        ControllerData.inp_items.Add(new input_item("Slave 2 Output State: " + SerialIo[1].lowpow[outp].info.fullName, inpBit, SerialIo[1].lowpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Output On"));
+                        mcsd.inp_items.Add(new input_item("Slave 2 Output State: " + SerialIo[1].lowpow[outp].info.fullName, inpBit, SerialIo[1].lowpow[outp].isEnabled, "MCS Slaves", "Slave 2", "Output Status", "Output On"));
                         if (SerialIo[1].lowpow[outp].enable) found = true;
                     }
                 }
             }
             // Bit 1457 sits next to the current global bit 1456 and is listed only when an enabled
             // output was seen in this section.
-            if (found) ControllerData.inp_items.Add(new input_item("Undervoltage:  Global", (mcs_bit)1457, "Special"));
+            if (found) mcsd.inp_items.Add(new input_item("Undervoltage:  Global", (mcs_bit)1457, "Special"));
 
             //Adding Siren Bits to the inp_item List
             if (siren != null)
             {
-                ControllerData.inp_items.Add(new input_item("Siren Status - Output Valid Data", mcs_bit.siren_output_valid, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - Tones Active", mcs_bit.siren_output_tone_active, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - PTT Active", mcs_bit.siren_output_ptt_active, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - Tone 1 Active", mcs_bit.siren_output_tone1_active, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - Tone 2 Active", mcs_bit.siren_output_tone2_active, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - Tone 3 Active", mcs_bit.siren_output_tone3_active, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - Tone 4 Active", mcs_bit.siren_output_tone4_active, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - Overcurrent Fault", mcs_bit.siren_output_overcurrent, siren.isEnabled, "Local", "Siren"));
-                ControllerData.inp_items.Add(new input_item("Siren Status - Under Voltage Fault", mcs_bit.siren_output_undervoltage, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Output Valid Data", mcs_bit.isl_out_ok, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Tones Active", mcs_bit.isl_main_active, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - PTT Active", mcs_bit.isl_ptt_active, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Tone 1 Active", mcs_bit.isl_tone1_active, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Tone 2 Active", mcs_bit.isl_tone2_active, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Tone 3 Active", mcs_bit.isl_tone3_active, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Tone 4 Active", mcs_bit.isl_tone4_active, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Overcurrent Fault", mcs_bit.isl_over_current, siren.isEnabled, "Local", "Siren"));
+                mcsd.inp_items.Add(new input_item("Siren Status - Under Voltage Fault", mcs_bit.isl_under_voltage, siren.isEnabled, "Local", "Siren"));
             }
             if (split != null)
             {
-                ControllerData.inp_items.Add(new input_item("Split Charge - Charge 2nd Batt", mcs_bit.split_charge_2nd_batt, split.isEnabled, "Modules", "Split Charger"));
+                mcsd.inp_items.Add(new input_item("Split Charge - Charge 2nd Batt", mcs_bit.scl_charge2_out, split.isEnabled, "Modules", "Split Charger"));
                 // The third-battery entry has its own enable check, separate from the one for the
                 // split charger as a whole.
-                ControllerData.inp_items.Add(new input_item("Split Charge - Charge 3rd Batt", mcs_bit.split_charge_3rd_batt, split.Charge3IsEnabled, "Modules", "Split Charger"));
+                mcsd.inp_items.Add(new input_item("Split Charge - Charge 3rd Batt", mcs_bit.scl_charge3_out, split.Charge3IsEnabled, "Modules", "Split Charger"));
             }
             if (runlock != null)
             {
-                ControllerData.inp_items.Add(new input_item("Runlock Module - Runlock Active", mcs_bit.runlock_active, runlock.isEnabled, "Modules", "Runlock"));
-                ControllerData.inp_items.Add(new input_item("Runlock Module - Runlock Ready", mcs_bit.runlock_ready, runlock.isEnabled, "Modules", "Runlock"));
+                mcsd.inp_items.Add(new input_item("Runlock Module - Runlock Active", mcs_bit.rll_out, runlock.isEnabled, "Modules", "Runlock"));
+                mcsd.inp_items.Add(new input_item("Runlock Module - Runlock Ready", mcs_bit.RelayReady, runlock.isEnabled, "Modules", "Runlock"));
             }
             if (gateway != null)
             {
-                ControllerData.inp_items.Add(new input_item("Gateway Module - Gateway Radio", mcs_bit.gateway_radio, gateway.isEnabled, "Modules", "Gateway"));
-                ControllerData.inp_items.Add(new input_item("Gateway Module - Main Radio", mcs_bit.gateway_main_power, gateway.isEnabled, "Modules", "Gateway"));
-                ControllerData.inp_items.Add(new input_item("Gateway Module - Waiting", mcs_bit.gateway_waiting, gateway.isEnabled, "Modules", "Gateway"));
+                mcsd.inp_items.Add(new input_item("Gateway Module - Gateway Radio", mcs_bit.gwl_gateway, gateway.isEnabled, "Modules", "Gateway"));
+                mcsd.inp_items.Add(new input_item("Gateway Module - Main Radio", mcs_bit.gwl_main, gateway.isEnabled, "Modules", "Gateway"));
+                mcsd.inp_items.Add(new input_item("Gateway Module - Waiting", mcs_bit.gwl_wait, gateway.isEnabled, "Modules", "Gateway"));
             }
             if (battmon != null)
             {
-                ControllerData.inp_items.Add(new input_item("Battery Monitor - Primary Nominal", mcs_bit.primary_nominal, battmon.isEnabled, "Modules", "Battery Monitor"));
-                ControllerData.inp_items.Add(new input_item("Battery Monitor - Primary Warning", mcs_bit.primary_warning, battmon.isEnabled, "Modules", "Battery Monitor"));
-                ControllerData.inp_items.Add(new input_item("Battery Monitor - Primary Fault", mcs_bit.primary_fault, battmon.isEnabled, "Modules", "Battery Monitor"));
-                ControllerData.inp_items.Add(new input_item("Battery Monitor - Secondary Nominal", mcs_bit.secondary_nominal, battmon.isEnabled, "Modules", "Battery Monitor"));
-                ControllerData.inp_items.Add(new input_item("Battery Monitor - Secondary Warning", mcs_bit.secondary_warning, battmon.isEnabled, "Modules", "Battery Monitor"));
-                ControllerData.inp_items.Add(new input_item("Battery Monitor - Secondary Fault", mcs_bit.secondary_fault, battmon.isEnabled, "Modules", "Battery Monitor"));
+                mcsd.inp_items.Add(new input_item("Battery Monitor - Primary Nominal", mcs_bit.BatteryPrimaryOk, battmon.isEnabled, "Modules", "Battery Monitor"));
+                mcsd.inp_items.Add(new input_item("Battery Monitor - Primary Warning", mcs_bit.bml_pri_warn, battmon.isEnabled, "Modules", "Battery Monitor"));
+                mcsd.inp_items.Add(new input_item("Battery Monitor - Primary Fault", mcs_bit.bml_pri_fault, battmon.isEnabled, "Modules", "Battery Monitor"));
+                mcsd.inp_items.Add(new input_item("Battery Monitor - Secondary Nominal", mcs_bit.bml_sec_ok, battmon.isEnabled, "Modules", "Battery Monitor"));
+                mcsd.inp_items.Add(new input_item("Battery Monitor - Secondary Warning", mcs_bit.bml_sec_warn, battmon.isEnabled, "Modules", "Battery Monitor"));
+                mcsd.inp_items.Add(new input_item("Battery Monitor - Secondary Fault", mcs_bit.bml_sec_fault, battmon.isEnabled, "Modules", "Battery Monitor"));
             }
             if (sfuncs != null)
             {
@@ -570,7 +570,7 @@ namespace DALVIREX
                 {
                     if (sfunc != null)
                     {
-                        ControllerData.inp_items.Add(new input_item(sfunc.info.fullName, sfunc.flag_pos, sfunc.isEnabled, "Modules", "Delays"));
+                        mcsd.inp_items.Add(new input_item(sfunc.info.fullName, sfunc.flag_pos, sfunc.isEnabled, "Modules", "Delays"));
                     }
                 }
             }
@@ -582,12 +582,12 @@ namespace DALVIREX
                     {
                         // Each fan uses six consecutive bits from flag_base. With a base of 200,
                         // forward indicator is 200 and reverse relay is 205.
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName + " Forward Indicator", (mcs_bit)((ushort)device.flag_base + 0), device.isEnabled, "Modules", "Fan Controller"));
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName + " Reverse Indicator", (mcs_bit)((ushort)device.flag_base + 1), device.isEnabled, "Modules", "Fan Controller"));
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName + " Motor Power", (mcs_bit)((ushort)device.flag_base + 2), device.isEnabled, "Modules", "Fan Controller"));
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName + " Polarity Relay", (mcs_bit)((ushort)device.flag_base + 3), device.isEnabled, "Modules", "Fan Controller"));
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName + " Forward Relay", (mcs_bit)((ushort)device.flag_base + 4), device.isEnabled, "Modules", "Fan Controller"));
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName + " Reverse Relay", (mcs_bit)((ushort)device.flag_base + 5), device.isEnabled, "Modules", "Fan Controller"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName + " Forward Indicator", (mcs_bit)((ushort)device.flag_base + 0), device.isEnabled, "Modules", "Fan Controller"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName + " Reverse Indicator", (mcs_bit)((ushort)device.flag_base + 1), device.isEnabled, "Modules", "Fan Controller"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName + " Motor Power", (mcs_bit)((ushort)device.flag_base + 2), device.isEnabled, "Modules", "Fan Controller"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName + " Polarity Relay", (mcs_bit)((ushort)device.flag_base + 3), device.isEnabled, "Modules", "Fan Controller"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName + " Forward Relay", (mcs_bit)((ushort)device.flag_base + 4), device.isEnabled, "Modules", "Fan Controller"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName + " Reverse Relay", (mcs_bit)((ushort)device.flag_base + 5), device.isEnabled, "Modules", "Fan Controller"));
                     }
                 }
             }
@@ -597,23 +597,23 @@ namespace DALVIREX
                 // over-current range, which starts at 1360.
                 for (byte inp = 0; inp < 16; inp++)
                 {
-                    ControllerData.inp_items.Add(new input_item("Tamper " + (inp + 1) + " State", (mcs_bit)(1344 + inp), tamper.isEnabled, "Modules", "Tamper"));
+                    mcsd.inp_items.Add(new input_item("Tamper " + (inp + 1) + " State", (mcs_bit)(1344 + inp), tamper.isEnabled, "Modules", "Tamper"));
                 }
-                ControllerData.inp_items.Add(new input_item("Any Tamper", mcs_bit.TAMPER_ON, tamper.isEnabled, "Modules", "Tamper"));
+                mcsd.inp_items.Add(new input_item("Any Tamper", mcs_bit.sys_tamper_any, tamper.isEnabled, "Modules", "Tamper"));
             }
             if (saloon != null)
             {
-                ControllerData.inp_items.Add(new input_item("Saloon - Master 1 Indicator", mcs_bit.saloon_master_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Button 1 Indicator", mcs_bit.saloon_b1_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Button 2 Indicator", mcs_bit.saloon_b2_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Dim Indicator", mcs_bit.saloon_dim_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Trauma Indicator", mcs_bit.saloon_trauma_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Timer Indicator", mcs_bit.saloon_timer_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Lamp 1 Bright", mcs_bit.saloon_l1_bri, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Lamp 1 Dim", mcs_bit.saloon_l1_dim, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Lamp 2 Bright", mcs_bit.saloon_l2_bri, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Lamp 2 Dim", mcs_bit.saloon_l2_dim, saloon.isEnabled, "Modules", "Saloon Lighting"));
-                ControllerData.inp_items.Add(new input_item("Saloon - Trauma Lamp", mcs_bit.saloon_trauma_lamp, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Master 1 Indicator", mcs_bit.sal_master_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Button 1 Indicator", mcs_bit.sal_btn1_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Button 2 Indicator", mcs_bit.sal_btn2_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Dim Indicator", mcs_bit.SalDimIndicator, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Trauma Indicator", mcs_bit.sal_trauma_ind, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Timer Indicator", mcs_bit.SalTimerIndicator, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Lamp 1 Bright", mcs_bit.sal_on1_out, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Lamp 1 Dim", mcs_bit.sal_dim1_out, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Lamp 2 Bright", mcs_bit.sal_on2_out, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Lamp 2 Dim", mcs_bit.sal_dim2_out, saloon.isEnabled, "Modules", "Saloon Lighting"));
+                mcsd.inp_items.Add(new input_item("Saloon - Trauma Lamp", mcs_bit.sal_trauma_out, saloon.isEnabled, "Modules", "Saloon Lighting"));
             }
             if (ExternalAudio != null)
             {
@@ -629,8 +629,8 @@ namespace DALVIREX
                 }
                 if (audExtEnable)
                 {
-                    ControllerData.inp_items.Add(new input_item("AIC - Left Play", mcs_bit.AEL_PLAY, "Expansion Modules", "AIC"));
-                    ControllerData.inp_items.Add(new input_item("AIC - Right Play", mcs_bit.AER_PLAY, "Expansion Modules", "AIC"));
+                    mcsd.inp_items.Add(new input_item("AIC - Left Play", mcs_bit.aic0_LeftPlay, "Expansion Modules", "AIC"));
+                    mcsd.inp_items.Add(new input_item("AIC - Right Play", mcs_bit.aic0_RightPlay, "Expansion Modules", "AIC"));
                 }
             }
             if (OrLogic != null)
@@ -639,7 +639,7 @@ namespace DALVIREX
                 {
                     if (device != null)
                     {
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName, device.flag_pos, device.isEnabled, "Modules", "OR Logic"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName, device.flag_pos, device.isEnabled, "Modules", "OR Logic"));
                     }
                 }
             }
@@ -649,7 +649,7 @@ namespace DALVIREX
                 {
                     if (device != null)
                     {
-                        ControllerData.inp_items.Add(new input_item(device.info.fullName, device.flag_pos, device.isEnabled, "Modules", "AND Logic"));
+                        mcsd.inp_items.Add(new input_item(device.info.fullName, device.flag_pos, device.isEnabled, "Modules", "AND Logic"));
                     }
                 }
             }

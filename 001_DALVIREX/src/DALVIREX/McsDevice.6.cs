@@ -419,7 +419,7 @@ namespace DALVIREX
 
                 if (this.enable == true)
                 {
-                    if (this.mod_desc == ChangeOptions.Always && this.inh_rename == false)
+                    if (this.mod_desc == ChangeOptions.AllowChange && this.inh_rename == false)
                         this.ev_rename(sender, e);
                     if (this.col_btn == true)
                         this.ev_colour(sender, e);
@@ -448,7 +448,7 @@ namespace DALVIREX
                     {
                         if (this.inh_disable == false)
                             m.MenuItems.Add("Disable", this.ev_enable);
-                        if (this.mod_desc == ChangeOptions.Always && this.inh_rename == false)
+                        if (this.mod_desc == ChangeOptions.AllowChange && this.inh_rename == false)
                             m.MenuItems.Add("Rename...", this.ev_rename);
                         if (this.col_btn == true)
                         {
@@ -533,7 +533,7 @@ namespace DALVIREX
             public void_func input_changed;
             public uint linkref;
 
-            public mcs_input_select(McsDevice Parent, string NewDesc, byte img_idx, mcs_bool_func ownerEnable, int PosIndex)
+            public mcs_input_select(McsDevice Parent, string NewDesc, int img_idx, mcs_bool_func ownerEnable, int PosIndex = 0)
             {
                 this.parent = Parent;
                 this.owner_enable = ownerEnable;
@@ -544,7 +544,7 @@ namespace DALVIREX
                 this.Node.SelectedImageIndex = img_idx;
                 // _input_bit is first set to something other than sys, so assigning sys goes
                 // through the setter and draws the initial text.
-                this._input_bit = mcs_bit.sys_on;
+                this._input_bit = mcs_bit.SystemOn;
                 this.InputBit = mcs_bit.sys;
                 // Every selector is added to the static refresh list and is never taken out, so
                 // the list keeps growing as more selectors are created.

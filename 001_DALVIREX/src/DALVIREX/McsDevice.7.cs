@@ -23,8 +23,8 @@ namespace DALVIREX
             /// modes. Each mode lists the input names, by slot index, that the selected mode
             /// exposes in the tree.
             /// </summary>
-            public ElbcChannel(McsDevice Parent, ushort flag_position, string Desc, mcs_root.ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent, mcsTreeNode DisParent)
-                : base(Parent, (mcs_bit)flag_position, -1, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, mcs_root.NotesOption.NoNotes)
+            public ElbcChannel(McsDevice Parent, ushort flag_position, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent, mcsTreeNode DisParent)
+                : base(Parent, (mcs_bit)flag_position, -1, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
             {
                 // There are nine models, and update_mode_model lists them by array index. The
                 // Model option stores that index, so reordering entries changes what saved options
@@ -149,17 +149,17 @@ namespace DALVIREX
                 update_mode_model();
                 // Flash Order and Director Order accept 0 to 15 and default to 0. They appear in
                 // the tree only for one model and mode pair (see thread_pop).
-                FlashOrder = new UInt16Setting("Flash Order", 0, 15, "", 0, mcs_root.u16_edit.norm, 2);
-                DirectorOrder = new UInt16Setting("Director Order", 0, 15, "", 0, mcs_root.u16_edit.norm, 3);
+                FlashOrder = new UInt16Setting("Flash Order", 0, 15, "", 0, u16_edit.norm, 2);
+                DirectorOrder = new UInt16Setting("Director Order", 0, 15, "", 0, u16_edit.norm, 3);
                 flag_pos = (mcs_bit)flag_position;
 
                 // This registers with device-wide lists that drive summary, clear and input passes
                 // for every item. Each construction adds one more entry.
-                McsDevice.lst_Summary.Add(new McsDevice.rtb_func(this.Summary));
-                McsDevice.lst_Clear.Add(new McsDevice.void_func(this.Clear));
-                McsDevice.lst_Inputs.Add(new McsDevice.void_func(this.Add_Inputs));
+                McsDevice.lst_Summary.Add(new rtb_func(this.Summary));
+                McsDevice.lst_Clear.Add(new void_func(this.Clear));
+                McsDevice.lst_Inputs.Add(new void_func(this.Add_Inputs));
                 // Toggling enable rebuilds this item's part of the settings tree.
-                this.enable_changed = new McsDevice.void_func(this.populate);
+                this.enable_changed = new void_func(this.populate);
 
                 Model.OnChange += Model_OnChange;
                 Mode.OnChange += Mode_OnChange;
@@ -403,11 +403,11 @@ namespace DALVIREX
         public class mcs_name : mcs_root
         {
             public mcs_name(McsDevice Parent, string Desc, int img_idx, mcsTreeNode NewParent)
-                : base(Parent, (mcs_bit)0, -1, Desc, mcs_root.ChangeOptions.DenyChange, img_idx, img_idx, NewParent, NewParent, mcs_root.NotesOption.NoNotes, true)
+                : base(Parent, (mcs_bit)0, -1, Desc, ChangeOptions.DenyChange, img_idx, img_idx, NewParent, NewParent, NotesOption.NoNotes, true)
             {
-                McsDevice.lst_Clear.Add(new McsDevice.void_func(this.Clear));
-                McsDevice.lst_Inputs.Add(new McsDevice.void_func(this.Add_Inputs));
-                this.enable_changed = new McsDevice.void_func(this.populate);
+                McsDevice.lst_Clear.Add(new void_func(this.Clear));
+                McsDevice.lst_Inputs.Add(new void_func(this.Add_Inputs));
+                this.enable_changed = new void_func(this.populate);
                 inh_disable = true;
                 inh_enable = true;
             }
@@ -489,10 +489,10 @@ namespace DALVIREX
                 Frequency = new UInt16Setting("Tone Frequency", 500, 3000, "", 1500, u16_edit.norm, 2);
                 Repeat = new UInt16Setting("Repeat Count", 1, 2, "", 1, u16_edit.norm, 3);
 
-                McsDevice.lst_Summary.Add(new McsDevice.rtb_func(this.Summary));
-                McsDevice.lst_Clear.Add(new McsDevice.void_func(this.Clear));
-                McsDevice.lst_Inputs.Add(new McsDevice.void_func(this.Add_Inputs));
-                this.enable_changed = new McsDevice.void_func(this.populate);
+                McsDevice.lst_Summary.Add(new rtb_func(this.Summary));
+                McsDevice.lst_Clear.Add(new void_func(this.Clear));
+                McsDevice.lst_Inputs.Add(new void_func(this.Add_Inputs));
+                this.enable_changed = new void_func(this.populate);
             }
             private void Add_Inputs()
             {
@@ -609,10 +609,10 @@ namespace DALVIREX
                     PlayRight = new mcs_boolean("Play on Right Channel", "Enabled", "Disabled", 17, 18, 3, false);
                 }
 
-                McsDevice.lst_Summary.Add(new McsDevice.rtb_func(this.Summary));
-                McsDevice.lst_Clear.Add(new McsDevice.void_func(this.Clear));
-                McsDevice.lst_Inputs.Add(new McsDevice.void_func(this.Add_Inputs));
-                this.enable_changed = new McsDevice.void_func(this.populate);
+                McsDevice.lst_Summary.Add(new rtb_func(this.Summary));
+                McsDevice.lst_Clear.Add(new void_func(this.Clear));
+                McsDevice.lst_Inputs.Add(new void_func(this.Add_Inputs));
+                this.enable_changed = new void_func(this.populate);
                 // The Play context menu entry is added only when review is allowed.
                 if (allow_review)
                 {
@@ -801,10 +801,10 @@ namespace DALVIREX
                 Time = new UInt16Setting("Stop Time", 1, 20, "", 3, u16_edit.norm, 8);
                 flag_base = (mcs_bit)flag_base_pos;
 
-                McsDevice.lst_Summary.Add(new McsDevice.rtb_func(this.Summary));
-                McsDevice.lst_Clear.Add(new McsDevice.void_func(this.Clear));
-                McsDevice.lst_Inputs.Add(new McsDevice.void_func(this.Add_Inputs));
-                this.enable_changed = new McsDevice.void_func(this.populate);
+                McsDevice.lst_Summary.Add(new rtb_func(this.Summary));
+                McsDevice.lst_Clear.Add(new void_func(this.Clear));
+                McsDevice.lst_Inputs.Add(new void_func(this.Add_Inputs));
+                this.enable_changed = new void_func(this.populate);
             }
             private void Add_Inputs()
             {

@@ -462,7 +462,7 @@ namespace DALVIREX
                 // not hold the gate false.
                 enable = false;
                 for (byte i = 0; i < src.Length; i++)
-                    src[i].InputBit = mcs_bit.sys_on;
+                    src[i].InputBit = mcs_bit.SystemOn;
             }
             private void Summary(RichTextBox rtb)
             {

@@ -1,4 +1,5 @@
 using System;
+using OutFuncEd;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -177,6 +178,11 @@ namespace DALVIREX
 
         public const string name_H16 = "MCS-H16";
 
+        /// <summary>
+        /// The controller types, numbered as the slave type records store them.
+        /// </summary>
+        public enum mcs_device { MCS32, MCS16, MCS8, MCSH16, INVALID }
+
         public mcsTreeNode Node;
 
         public string[] btn_names;
@@ -268,6 +274,9 @@ namespace DALVIREX
         public void_func rvn_update;
 
         public mcs_data mcsd;
+        public canlib.can_library canlib;
+        public func_const OutputFuncs;
+        public byte[] rvn_data;
         
         public static List<void_func> lst_Refresh;
 

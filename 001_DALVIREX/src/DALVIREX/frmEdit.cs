@@ -139,7 +139,7 @@ namespace DALVIREX
 	/// </summary>
 	public bool ok_pressed;
 	public byte edt_type;
-	public McsDevice.int_func combo1_changed = null;
+	public int_func combo1_changed = null;
 
 		public MaskedTextBox maskedTextBox1;
 		public Button btnCancel;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace OutputControl
+namespace DALVIREX
 {
     /// <summary>
     /// Sequential layout keeps the four floats in declared order when the struct is marshalled.

@@ -1,8 +1,7 @@
-using Humanizer;
 using System;
 using System.Windows.Forms;
 
-namespace OutputControl
+namespace DALVIREX
 {
     partial class McsDevice
     {

@@ -1,4 +1,3 @@
-using Humanizer;
 using NAudio.Wave;
 using System;
 using System.Collections.Generic;
@@ -6,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 
-namespace OutputControl
+namespace DALVIREX
 {
     partial class McsDevice
     {
@@ -122,7 +121,7 @@ namespace OutputControl
             /// <param name="PosIndex">This gets fed in to a node selector, that governs the
             /// sorting of where they get put in the treeview (so VIPs and config parameters can be
             /// "sorted up" to the top</param>
-            public mcs_list_select(string Description, List<selectItems> SelectionItems, int img_index, int PosIndex)
+            public mcs_list_select(string Description, List<selectItems> SelectionItems, int img_index, int PosIndex = 0)
             {
                 Desc = Description;
                 // The list is copied, so later changes to the caller's list do not show in this

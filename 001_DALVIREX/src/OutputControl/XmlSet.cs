@@ -2,9 +2,9 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Windows;
+using System.Windows.Forms;
 
-namespace OutputControl
+namespace DALVIREX
 {
     /// <summary>
     /// Keeps named settings as text rows in one SETTINGS table and writes the whole file back after

@@ -1,10 +1,9 @@
-using Humanizer;
 using System;
 using System.IO;
 using System.Media;
 using System.Windows.Forms;
 
-namespace OutputControl
+namespace DALVIREX
 {
     partial class McsDevice
     {

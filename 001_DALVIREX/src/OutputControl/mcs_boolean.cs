@@ -1,9 +1,8 @@
-using Humanizer;
 using System;
 using System.Media;
 using System.Windows.Forms;
 
-namespace OutputControl
+namespace DALVIREX
 {
     partial class McsDevice
     {
@@ -49,7 +48,7 @@ namespace OutputControl
             }
 
 
-            public mcs_boolean(string Description, string desc_true, string desc_false, byte img_true, byte img_false, int PosIndex, bool DefaultState)
+            public mcs_boolean(string Description, string desc_true, string desc_false, byte img_true, byte img_false, int PosIndex, bool DefaultState = false)
             {
                 _default = DefaultState; true_desc = desc_true;
                 false_desc = desc_false; true_img = img_true;

@@ -1,10 +1,9 @@
-using Humanizer;
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 
-namespace OutputControl
+namespace DALVIREX
 {
     partial class McsDevice
     {

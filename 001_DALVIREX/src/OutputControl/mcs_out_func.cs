@@ -1,16 +1,15 @@
-using Humanizer;
 using OutFuncEd;
 using System;
 using System.Linq;
 using System.Windows.Forms;
 
-namespace OutputControl
+namespace DALVIREX
 {
     partial class McsDevice
     {
         public partial class mcs_out_func
         {
-            private OutFuncEd.func_const _funcList;
+            private func_const _funcList;
 
             // The text description of this node, shown by upd_desc().
             private string desc;

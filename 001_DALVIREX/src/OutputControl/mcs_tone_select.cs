@@ -1,8 +1,7 @@
-using Humanizer;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-namespace OutputControl
+namespace DALVIREX
 {
     partial class McsDevice
     {

@@ -557,19 +557,19 @@ namespace canlib
                 doc.AddCreationDate();
                 doc.AddTitle("MCS CANLib Update");
 
-                iTextSharp.text.Font fo16 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 16, iTextSharp.text.Font.BOLD);
-                iTextSharp.text.Font fo14 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 14, iTextSharp.text.Font.BOLD);
+                iTextSharp.text.Font fo16 = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 16, iTextSharp.text.Font.BOLD);
+                iTextSharp.text.Font fo14 = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 14, iTextSharp.text.Font.BOLD);
 
-                iTextSharp.text.Font fo9 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9, iTextSharp.text.Font.BOLD);
-                iTextSharp.text.Font fo9n = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9);
+                iTextSharp.text.Font fo9 = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9, iTextSharp.text.Font.BOLD);
+                iTextSharp.text.Font fo9n = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9);
 
-                iTextSharp.text.Font fo6 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 6, iTextSharp.text.Font.ITALIC);
-                iTextSharp.text.Font fo9b = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9, iTextSharp.text.Font.UNDERLINE, iTextSharp.text.BaseColor.BLUE);
+                iTextSharp.text.Font fo6 = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 6, iTextSharp.text.Font.ITALIC);
+                iTextSharp.text.Font fo9b = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9, iTextSharp.text.Font.UNDERLINE, iTextSharp.text.BaseColor.Blue);
 
-                iTextSharp.text.Font foWarn = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.RED);
-                iTextSharp.text.Font foChange = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, iTextSharp.text.Font.NORMAL, new iTextSharp.text.BaseColor(System.Drawing.Color.DarkGreen));
-                iTextSharp.text.Font foAlt = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, iTextSharp.text.Font.NORMAL, new iTextSharp.text.BaseColor(System.Drawing.Color.DarkOrange));
-                iTextSharp.text.Font foNext = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, iTextSharp.text.Font.ITALIC);
+                iTextSharp.text.Font foWarn = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Red);
+                iTextSharp.text.Font foChange = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, iTextSharp.text.Font.NORMAL, new iTextSharp.text.BaseColor(System.Drawing.Color.DarkGreen));
+                iTextSharp.text.Font foAlt = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, iTextSharp.text.Font.NORMAL, new iTextSharp.text.BaseColor(System.Drawing.Color.DarkOrange));
+                iTextSharp.text.Font foNext = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, iTextSharp.text.Font.ITALIC);
 
                 txt = new Paragraph("Northwind Controls", fo16);
                 // Alignment 1 is centred in iTextSharp.

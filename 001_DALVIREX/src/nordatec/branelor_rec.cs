@@ -1,6 +1,4 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace nordatec
 {
@@ -8,7 +6,7 @@ namespace nordatec
     /// Each value is a record number kept in flash memory, stored as UInt16. Renumbering an
     /// existing member changes which record a stored entry reads as, so new types go at the end.
     /// </summary>
-    public enum branelor_rec : UInt16
+    public enum mcs_rec : UInt16
     {
         /// <summary>
         /// start and end are pinned to 0 and 1. Record types begin at 2.

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using OutFuncEd;
+using RichTextBoxLinks;
+
+namespace DALVIREX
+{
+    /// <summary>
+    /// The main window: the settings tree, the summary, and the references and errors of the
+    /// selected item, whose links select the item they name.
+    /// </summary>
+    public class MainForm : Form
+    {
+        public readonly TreeViewFast Tree = new TreeViewFast { Dock = DockStyle.Fill, ImageList = new ImageList(), HideSelection = false };
+        public readonly RichTextBox SummaryBox = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
+        public readonly RichTextBoxEx WarnBox = new RichTextBoxEx { Dock = DockStyle.Fill, ReadOnly = true };
+        public readonly McsDevice Mcs;
+        private readonly edit_warn warnings;
+        public static string FilesPath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Files");
+
+        public MainForm()
+        {
+            Text = "DALVIREX";
+            Size = new Size(1000, 700);
+            for (int i = 0; i < 64; i++)
+                Tree.ImageList.Images.Add(new Bitmap(16, 16));
+
+            SplitContainer main = new SplitContainer { Dock = DockStyle.Fill };
+            SplitContainer right = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+            main.Panel1.Controls.Add(Tree);
+            main.Panel2.Controls.Add(right);
+            right.Panel1.Controls.Add(SummaryBox);
+            right.Panel2.Controls.Add(WarnBox);
+            MenuStrip menu = new MenuStrip();
+            menu.Items.Add(new ToolStripMenuItem("File", null,
+                new ToolStripMenuItem("New", null, (s, e) => NewFile()),
+                new ToolStripMenuItem("Open...", null, (s, e) => Ask(new OpenFileDialog(), OpenFile)),
+                new ToolStripMenuItem("Save", null, (s, e) => { if (Mcs.OpenedFileName == null) Ask(new SaveFileDialog(), SaveFile); else SaveFile(Mcs.OpenedFileName); }),
+                new ToolStripMenuItem("Save As...", null, (s, e) => Ask(new SaveFileDialog(), SaveFile)),
+                new ToolStripMenuItem("Exit", null, (s, e) => Close())));
+            menu.Items.Add(new ToolStripMenuItem("Summary", null, (s, e) => ShowSummary()));
+            menu.Items.Add(new ToolStripMenuItem("Help", null,
+                new ToolStripMenuItem("About", null, (s, e) => { using (AboutBox about = new AboutBox(AboutBox.AssemblyProduct + " " + AboutBox.AssemblyVersion)) about.ShowDialog(this); })));
+            Controls.Add(main);
+            Controls.Add(menu);
+            MainMenuStrip = menu;
+            Load += (s, e) => { main.SplitterDistance = 450; right.SplitterDistance = 400; };
+
+            Mcs = new McsDevice(Tree, new canlib.can_library(), ReadTones(), new func_const());
+            warnings = new edit_warn(WarnBox);
+            Tree.AfterSelect += (s, e) => ShowWarnings(e.Node);
+            WarnBox.LinkClicked += (s, e) => SelectLink(e.LinkText);
+        }
+
+        /// <summary>
+        /// The siren tones are the files Files/Tones/TONE###_name: the number is the tone's index.
+        /// </summary>
+        public static List<McsDevice.selectItems> ReadTones()
+        {
+            return Directory.GetFiles(Path.Combine(FilesPath, "Tones"), "TONE*")
+                .Select(f => Path.GetFileNameWithoutExtension(f))
+                .Select(n => new McsDevice.selectItems(int.Parse(n.Substring(4, 3)), n.Substring(8)))
+                .OrderBy(t => t.index).ToList();
+        }
+
+        private void Ask(FileDialog dialog, Action<string> then)
+        {
+            dialog.Filter = "Configuration files (*.mcs)|*.mcs|All files (*.*)|*.*";
+            if (dialog.ShowDialog(this) == DialogResult.OK)
+                then(dialog.FileName);
+            dialog.Dispose();
+        }
+
+        public void NewFile()
+        {
+            Mcs.clear_all();
+            Mcs.populateTree();
+            Mcs.OpenedFileName = null;
+            Text = "DALVIREX";
+        }
+
+        public void OpenFile(string path)
+        {
+            Mcs.OpenFile(path);
+            Text = "DALVIREX - " + Path.GetFileName(path);
+        }
+
+        public void SaveFile(string path)
+        {
+            Mcs.Save(path);
+            Text = "DALVIREX - " + Path.GetFileName(path);
+        }
+
+        public void ShowSummary()
+        {
+            SummaryBox.Clear();
+            foreach (rtb_func summary in McsDevice.lst_Summary)
+                summary(SummaryBox);
+        }
+
+        /// <summary>
+        /// Lists where the selected item is used, and flags an item that is used but disabled or
+        /// enabled but used nowhere, and gate inputs that pin the gate's output.
+        /// </summary>
+        public void ShowWarnings(TreeNode node)
+        {
+            node_info info = Mcs.mcsd.node_inf.Find(i => i.Node == node);
+            if (info == null)
+                return;
+            warnings.startNew(info.fullName);
+            bool enabled = info.Node.Enabled != null && info.Node.Enabled();
+            if (info.flag != mcs_bit.sys)
+            {
+                bool used = warnings.isFlagUsed(info.flag, Mcs.mcsd.inp_selects);
+                warnings.show_refs(info.flag, Mcs.mcsd.inp_selects);
+                if (used && !enabled)
+                    warnings.add_code_ref(edit_warn.err_id.isRefNeedsEnable, info);
+                if (!used && enabled)
+                    warnings.add_code_ref(edit_warn.err_id.notRefNeedsDisable, info);
+            }
+            if (enabled && Mcs.AndLogic.Any(g => g.info == info && g.src.Any(i => i.InputBit == mcs_bit.sys_off)))
+                warnings.add_code_ref(edit_warn.err_id.andGateAlwaysOff, info);
+            if (enabled && Mcs.OrLogic.Any(g => g.info == info && g.src.Any(i => i.InputBit == mcs_bit.SystemOn)))
+                warnings.add_code_ref(edit_warn.err_id.orGateAlwaysOn, info);
+            warnings.addErrorList();
+        }
+
+        /// <summary>
+        /// Link data is "ND" and a node's link reference, or "IS" and an input selector's.
+        /// </summary>
+        public void SelectLink(string link)
+        {
+            uint linkref = uint.Parse(link.Substring(2));
+            if (link.StartsWith("ND"))
+                Tree.SelectedNode = Mcs.mcsd.node_inf.Find(i => i.LinkRef == linkref)?.Node;
+            else if (link.StartsWith("IS"))
+                Tree.SelectedNode = Mcs.mcsd.inp_selects.Find(i => i.linkref == linkref)?.Node;
+        }
+    }
+}
