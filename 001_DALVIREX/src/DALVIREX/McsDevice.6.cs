@@ -482,11 +482,11 @@ namespace DALVIREX
                     Rectangle rect = new Rectangle();
                     rect = this.NotesNode.Bounds;
                     // Puts the notes editor 10 pixels to the right of the notes node. Node bounds
-                    // are relative to the tree, so the active form's position is added; this needs
-                    // a form to be active.
+                    // are relative to the tree, so the active form's position is added, if a form
+                    // is active.
                     rect.X += rect.Width + 10;
-                    fm.Left = rect.X + Form.ActiveForm.Left;
-                    fm.Top = rect.Y + Form.ActiveForm.Top;
+                    fm.Left = rect.X + (Form.ActiveForm?.Left ?? 0);
+                    fm.Top = rect.Y + (Form.ActiveForm?.Top ?? 0);
 
                     fm.richTextBox1.Text = this.info.Notes;
                     fm.ShowDialog();

@@ -154,9 +154,9 @@ namespace DALVIREX
                     System.Drawing.Rectangle bounds = Node.Bounds;
                     bounds.X += bounds.Width + 10;
                     // The dialog opens 10 px to the right of the node, offset by the active form's
-                    // position. This needs an active form at the time of the click.
-                    edt.Left = bounds.X + Form.ActiveForm.Left;
-                    edt.Top = bounds.Y + Form.ActiveForm.Top;
+                    // position when a form is active.
+                    edt.Left = bounds.X + (Form.ActiveForm?.Left ?? 0);
+                    edt.Top = bounds.Y + (Form.ActiveForm?.Top ?? 0);
 
                     edt.ShowDialog();
                     if (edt.ok_pressed)
@@ -201,8 +201,8 @@ namespace DALVIREX
                     edt.edt_type = 0;
                     System.Drawing.Rectangle bounds = Node.Bounds;
                     bounds.X += bounds.Width + 10;
-                    edt.Left = bounds.X + Form.ActiveForm.Left;
-                    edt.Top = bounds.Y + Form.ActiveForm.Top;
+                    edt.Left = bounds.X + (Form.ActiveForm?.Left ?? 0);
+                    edt.Top = bounds.Y + (Form.ActiveForm?.Top ?? 0);
 
 
                     edt.ShowDialog();
@@ -250,8 +250,8 @@ namespace DALVIREX
                     edt.edt_type = 0;
                     System.Drawing.Rectangle bounds = Node.Bounds;
                     bounds.X += bounds.Width + 10;
-                    edt.Left = bounds.X + Form.ActiveForm.Left;
-                    edt.Top = bounds.Y + Form.ActiveForm.Top;
+                    edt.Left = bounds.X + (Form.ActiveForm?.Left ?? 0);
+                    edt.Top = bounds.Y + (Form.ActiveForm?.Top ?? 0);
 
                     edt.ShowDialog();
                     if (edt.ok_pressed)

@@ -1,0 +1,94 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+/// <summary>
+/// Plays the user at the tree: a click on a node goes through the tree's own dispatch, and
+/// Choose picks an entry of the popup menu that the click opens ("Parent/Child" for a submenu).
+/// Mono's menu loop runs no timers, so a watcher thread finds the open menu and hands the
+/// choice to it through BeginInvoke.
+/// </summary>
+public static class Tree
+{
+    private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+    /// <summary>Clicks the node as TreeViewFast hands a mouse click on.</summary>
+    public static void Click(TreeNode node, MouseButtons button = MouseButtons.Right)
+    {
+        typeof(TreeView).GetMethod("OnNodeMouseClick", Any).Invoke(node.TreeView, new object[] { new TreeNodeMouseClickEventArgs(node, button, 1, 0, 0) });
+    }
+
+    /// <summary>Right-clicks the node and chooses the menu entry; false if no menu offered it.</summary>
+    public static bool Choose(TreeNode node, string entry)
+    {
+        if (node.TreeView == null) return false;
+        bool chosen = false, finished = false;
+        Thread watcher = new Thread(() =>
+        {
+            for (int tries = 0; tries < 300 && !finished; tries++)
+            {
+                Thread.Sleep(50);
+                Control popup = OpenPopup();
+                if (popup == null) continue;
+                popup.BeginInvoke((Action)(() => chosen = Pick(popup, entry.Split('/'), node.TreeView, () => finished = true)));
+                return;
+            }
+            finished = true;
+        }) { IsBackground = true };
+        watcher.Start();
+        Click(node);
+        Dialogs.Pump(() => finished, 20000);
+        finished = true;
+        return chosen;
+    }
+
+    private static Control OpenPopup()
+    {
+        Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
+        Hashtable windows = (Hashtable)hwnd.GetField("windows", Any).GetValue(null);
+        lock (windows)
+        {
+            return windows.Values.Cast<object>()
+                .Select(w => Control.FromHandle((IntPtr)hwnd.GetField("handle", Any).GetValue(w)))
+                .FirstOrDefault(c => c != null && c.Visible && (c is ToolStripDropDown || c.GetType().Name == "PopUpWindow"));
+        }
+    }
+
+    /// <summary>Closes the menu and, when it holds the entry, clicks it; then calls finished.</summary>
+    private static bool Pick(Control popup, string[] path, Control owner, Action finished)
+    {
+        if (popup is ToolStripDropDown strip)
+        {
+            ToolStripItem item = null;
+            ToolStripItemCollection items = strip.Items;
+            foreach (string name in path)
+            {
+                item = items?.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == name);
+                items = (item as ToolStripMenuItem)?.DropDownItems;
+            }
+            strip.Close();
+            if (item != null)
+            {
+                typeof(ToolStripItem).GetMethod("OnMouseDown", Any).Invoke(item, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+                item.PerformClick();
+            }
+            finished();
+            return item != null;
+        }
+        Menu menu = (Menu)popup.GetType().GetField("menu", Any).GetValue(popup);
+        MenuItem entry = null;
+        Menu.MenuItemCollection entries = menu.MenuItems;
+        foreach (string name in path)
+        {
+            entry = entries?.Cast<MenuItem>().FirstOrDefault(i => i.Text == name);
+            entries = entry?.MenuItems;
+        }
+        object tracker = typeof(Menu).GetField("tracker", Any).GetValue(menu);
+        tracker.GetType().GetMethod("Deactivate", Any).Invoke(tracker, null);
+        owner.BeginInvoke((Action)(() => { entry?.PerformClick(); finished(); }));
+        return entry != null;
+    }
+}
