@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using DALVIREX;
 using Xunit;
 
@@ -21,28 +22,84 @@ public class ConfigurationFileTests : IClassFixture<Window>, IDisposable
         File.Delete(path);
     }
 
+    private static string Dump(System.Windows.Forms.TreeNodeCollection nodes, string indent = "")
+    {
+        return string.Concat(nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => indent + n.Text + "\n" + Dump(n.Nodes, indent + " ")));
+    }
+
     [Fact]
-    public void A_saved_configuration_is_read_back_record_by_record()
+    public void A_saved_configuration_opens_again_with_the_same_tree()
     {
         McsDevice mcs = window.Mcs;
-        mcs.DigitalIo.highpow[0].enable = true;
-        mcs.DigitalIo.highpow[0].info.userName = "Beacons";
-        mcs.DigitalIo.highpow[0].info.Notes = "Front grille";
-        mcs.OrLogic[9].enable = true;
-        mcs.AndLogic[12].enable = true;
-        mcs.siren.enable = true;
+        McsDevice.mcs_out output = mcs.DigitalIo.highpow[0];
+        dialogs.Answer = Tree.Type("Beacons");
+        Tree.Choose(output.TitleNode, "Enable");
+        dialogs.Answer = Tree.Type("Front grille");
+        Tree.Click(output.NotesNode);
+        dialogs.Answer = form => false;
+        Tree.Choose(mcs.OrLogic[9].TitleNode, "Enable");
+        Tree.Choose(mcs.AndLogic[12].TitleNode, "Enable");
+        Tree.Choose(mcs.sfuncs[3].TitleNode, "Enable");
         window.Form.SaveFile(path);
+        string saved = Dump(window.Form.Tree.Nodes);
         window.Form.NewFile();
-        Assert.False(mcs.DigitalIo.highpow[0].enable);
+        Assert.NotEqual(saved, Dump(window.Form.Tree.Nodes));
 
         window.Form.OpenFile(path);
 
-        Assert.True(mcs.DigitalIo.highpow[0].enable);
-        Assert.Equal("Beacons", mcs.DigitalIo.highpow[0].info.userName.TrimEnd());
-        Assert.Equal("Front grille", mcs.DigitalIo.highpow[0].info.Notes);
-        Assert.True(mcs.OrLogic[9].enable && mcs.AndLogic[12].enable && mcs.siren.enable);
-        Assert.Equal(Path.GetFileNameWithoutExtension(path), mcs.progname.info.userName.TrimEnd());
+        Assert.Equal(saved, Dump(window.Form.Tree.Nodes));
+        Assert.Equal("Front grille", output.info.Notes);
+        Assert.Equal("Ambulance 7", mcs.progname.info.userName.TrimEnd());
+    }
+
+    [Fact]
+    public void A_negative_input_keeps_its_own_pull_up()
+    {
+        McsDevice mcs = window.Mcs;
+        mcs.DigitalIo.inp_neg[0].enable = true;
+        mcs.DigitalIo.inp_neg[0].enPullup = true;
+        window.Form.SaveFile(path);
+        window.Form.NewFile();
+
+        window.Form.OpenFile(path);
+
+        Assert.True(mcs.DigitalIo.inp_neg[0].enPullup);
+    }
+
+    [Fact]
+    public void Records_for_an_s_function_or_a_combination_state_the_device_lacks_are_skipped()
+    {
+        nordatec.mcs_flash image = new nordatec.mcs_flash();
+        image.new_mem();
+        byte[] delay = new byte[42], state = new byte[48], output = new byte[138];
+        delay[0] = (byte)nordatec.mcs_rec.sfunc_v2;
+        delay[2] = 8;
+        state[0] = (byte)nordatec.mcs_rec.grp_state_v1;
+        state[2] = 0x04;
+        output[0] = (byte)nordatec.mcs_rec.dio_out_pri_v2;
+        output[35] = 0x01;
+        image.add_to_flash(delay);
+        image.add_to_flash(state);
+        image.add_to_flash(output);
+        image.flash[0] = (byte)image.Used;
+
+        window.Mcs.read_mem_buff(image.flash);
+
+        Assert.True(window.Mcs.DigitalIo.highpow[0].enable);
         Assert.Empty(dialogs.Seen);
+    }
+
+    [Fact]
+    public void The_download_image_ends_its_layout_chunk_with_a_crc_and_points_past_it()
+    {
+        byte[] image = window.Mcs.get_download_data(false, false, false, false, false);
+        uint start = window.Mcs.get_download_zones(false).Single(z => z.Ident == "MDT").Addr;
+        ushort crc = 0;
+        for (uint i = start; i < start + 3; i++)
+            crc = nordatec.mcs_flash.crc_ccitt_update(crc, 0xFF);
+
+        Assert.Equal(start + 5, (uint)(image[start] | image[start + 1] << 8 | image[start + 2] << 16));
+        Assert.Equal(crc, image[start + 3] | image[start + 4] << 8);
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using DALVIREX;
 
 /// <summary>
 /// Plays the user at the tree: a click on a node goes through the tree's own dispatch, and
@@ -14,6 +15,32 @@ using System.Windows.Forms;
 public static class Tree
 {
     private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+    /// <summary>Types the text into the edit dialog and presses OK; other dialogs close.</summary>
+    public static Func<Form, bool> Type(string text)
+    {
+        return form =>
+        {
+            frm_edit edit = form as frm_edit;
+            if (edit == null) return false;
+            if (edit.edt_type == 1) edit.richTextBox1.Text = text;
+            else if (edit.edt_type == 2) edit.ChoiceBox.Text = text;
+            else edit.maskedTextBox1.Text = text;
+            edit.btnOK.PerformClick();
+            return true;
+        };
+    }
+
+    /// <summary>Presses the dialog's button of that text; other dialogs close.</summary>
+    public static Func<Form, bool> Press(string button)
+    {
+        return form =>
+        {
+            Button found = Dialogs.All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == button);
+            found?.PerformClick();
+            return found != null;
+        };
+    }
 
     /// <summary>Clicks the node as TreeViewFast hands a mouse click on.</summary>
     public static void Click(TreeNode node, MouseButtons button = MouseButtons.Right)

@@ -26,31 +26,6 @@ public class TreeJobTests : IClassFixture<Window>, IDisposable
         dialogs.Dispose();
     }
 
-    /// <summary>Types the text into the edit dialog and presses OK; other dialogs close.</summary>
-    private static Func<Form, bool> Type(string text)
-    {
-        return form =>
-        {
-            frm_edit edit = form as frm_edit;
-            if (edit == null) return false;
-            if (edit.edt_type == 1) edit.richTextBox1.Text = text;
-            else if (edit.edt_type == 2) edit.ChoiceBox.Text = text;
-            else edit.maskedTextBox1.Text = text;
-            edit.btnOK.PerformClick();
-            return true;
-        };
-    }
-
-    private static Func<Form, bool> Press(string button)
-    {
-        return form =>
-        {
-            Button found = Dialogs.All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == button);
-            found?.PerformClick();
-            return found != null;
-        };
-    }
-
     [Fact]
     public void An_item_is_enabled_and_disabled_from_its_menu()
     {
@@ -69,12 +44,12 @@ public class TreeJobTests : IClassFixture<Window>, IDisposable
     public void Enabling_an_item_asks_its_name_and_rename_changes_it()
     {
         McsDevice.mcs_out output = Mcs.DigitalIo.highpow[3];
-        dialogs.Answer = Type("Beacons");
+        dialogs.Answer = Tree.Type("Beacons");
 
         Tree.Choose(output.TitleNode, "Enable");
         Assert.Equal("Beacons", output.info.userName.TrimEnd());
 
-        dialogs.Answer = Type("Rear Reds");
+        dialogs.Answer = Tree.Type("Rear Reds");
         Assert.True(Tree.Choose(output.TitleNode, "Rename..."));
         Assert.Equal("Rear Reds", output.info.userName.TrimEnd());
         Assert.Contains("Rear Reds", output.TitleNode.Text);
@@ -85,7 +60,7 @@ public class TreeJobTests : IClassFixture<Window>, IDisposable
     {
         McsDevice.InputChannel input = Mcs.DigitalIo.inp_pos[1];
         Tree.Choose(input.TitleNode, "Enable");
-        dialogs.Answer = Type("Door switch");
+        dialogs.Answer = Tree.Type("Door switch");
 
         Tree.Click(input.NotesNode);
         Dialogs.Pump(() => input.info.Notes != "", 3000);
@@ -97,7 +72,7 @@ public class TreeJobTests : IClassFixture<Window>, IDisposable
     public void An_input_is_chosen_from_the_menu_and_inverted()
     {
         McsDevice.InputChannel input = Mcs.DigitalIo.inp_pos[0];
-        dialogs.Answer = Type("Ignition");
+        dialogs.Answer = Tree.Type("Ignition");
         Tree.Choose(input.TitleNode, "Enable");
         McsDevice.mcs_out output = Mcs.DigitalIo.highpow[0];
         Tree.Choose(output.TitleNode, "Enable");
@@ -149,12 +124,12 @@ public class TreeJobTests : IClassFixture<Window>, IDisposable
     {
         McsDevice.mcs_sfunc delay = Mcs.sfuncs[2];
         Tree.Choose(delay.TitleNode, "Enable");
-        dialogs.Answer = Type("00800");
+        dialogs.Answer = Tree.Type("00800");
 
         Tree.Click(delay.OnTime.Node);
         Assert.Equal(800, delay.OnTime.Limit);
 
-        dialogs.Answer = Type("07000");
+        dialogs.Answer = Tree.Type("07000");
         Tree.Click(delay.OnTime.Node);
         Assert.Equal(800, delay.OnTime.Limit);
         Assert.Contains("Invalid Value: Range is 1 to 6000", dialogs.Seen);

@@ -891,8 +891,7 @@ namespace DALVIREX
                         break;
                     case nordatec.mcs_rec.sfunc_v2:
                         idx = data[2];
-                        // Version 2 allows 16 indices where version 1 allowed 8.
-                        if (idx >= 16)
+                        if (idx >= sfuncs.Length)
                             break;
                         from_std_hdr(ref data, sfuncs[idx]);
                         if ((data[35] & 0x02) == 0)
@@ -914,7 +913,7 @@ namespace DALVIREX
                         break;
                     case nordatec.mcs_rec.sfunc_v3:
                         idx = data[2];
-                        if (idx >= 16)
+                        if (idx >= sfuncs.Length)
                             break;
                         from_std_hdr(ref data, sfuncs[idx]);
                         byte temp = data[35];
@@ -1610,10 +1609,10 @@ namespace DALVIREX
                         break;
                     case nordatec.mcs_rec.grp_state_v1:
                         // The high nibble is the group button (0 to 7) and the low nibble is its
-                        // state (0 to 15).
+                        // state (0 to 3).
                         idx2 = (byte)(data[2] & 0xF);
                         idx = (byte)(data[2] >> 4);
-                        if (idx >= 8 || idx2 >= 16)
+                        if (idx >= 8 || idx2 >= GroupButtons[idx].states.Length)
                             break;
                         from_std_hdr(ref data, GroupButtons[idx].states[idx2]);
                         GroupButtons[idx].states[idx2].Dim = check_bit(data[35], 0x02);
@@ -1636,7 +1635,7 @@ namespace DALVIREX
                     case nordatec.mcs_rec.grp_state_v2:
                         idx2 = (byte)(data[2] & 0xF);
                         idx = (byte)(data[2] >> 4);
-                        if (idx >= 8 || idx2 >= 16)
+                        if (idx >= 8 || idx2 >= GroupButtons[idx].states.Length)
                             break;
                         from_std_hdr(ref data, GroupButtons[idx].states[idx2]);
                         GroupButtons[idx].states[idx2].Dim = check_bit(data[35], 0x02);

@@ -762,8 +762,7 @@ namespace DALVIREX
             uint tmp_mdt_start = FlashMemory.Used;
             FlashMemory.Used += 3;
 
-            // Config bytes are written through tmp_mdt, not through Used. Used is only moved to
-            // tmp_mdt at the end.
+            // Config bytes are written through tmp_mdt; Used moves to its end before the CRC.
             uint tmp_mdt = FlashMemory.Used;
 
             
@@ -787,6 +786,7 @@ namespace DALVIREX
                 }
             }
 
+            FlashMemory.Used = tmp_mdt;
             ushort crc = 0;
             for (uint i = tmp_mdt_start; i < FlashMemory.Used; i++)
             {
@@ -797,13 +797,10 @@ namespace DALVIREX
             FlashMemory.flash[FlashMemory.Used++] = (byte)(crc >> 8);
 
 
-            // This pointer stores tmp_mdt, the end of the copied config, rather than the position
-            // after the CRC.
-            FlashMemory.flash[tmp_mdt_start++] = (byte)tmp_mdt; //Start Address of next chunk
-            FlashMemory.flash[tmp_mdt_start++] = (byte)(tmp_mdt >> 8);
-            FlashMemory.flash[tmp_mdt_start++] = (byte)(tmp_mdt >> 16);
-
-            FlashMemory.Used = tmp_mdt;
+            // Points to the byte right after this chunk's CRC.
+            FlashMemory.flash[tmp_mdt_start++] = (byte)FlashMemory.Used; //Start Address of next chunk
+            FlashMemory.flash[tmp_mdt_start++] = (byte)(FlashMemory.Used >> 8);
+            FlashMemory.flash[tmp_mdt_start++] = (byte)(FlashMemory.Used >> 16);
 
 
 

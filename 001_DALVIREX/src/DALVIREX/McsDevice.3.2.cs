@@ -37,7 +37,7 @@ namespace DALVIREX
                 // The "Unused" nodes are given position 200 so they sort after the real channels.
                 ip_dis = new mcsTreeNode("Unused", 1, 1, 200);
                 op = new mcsTreeNode("Outputs", 2, 2);
-                ip.PosIndex = 2;
+                op.PosIndex = 2;
                 op_dis = new mcsTreeNode("Unused", 2, 2, 200);
                 outs = new mcs_out[10];
                 for (byte i = 0; i < 10; i++)

@@ -135,9 +135,8 @@ namespace DALVIREX
 					FlashMemory.add_to_flash(packet);
 				}
 			}
-			// In this loop the pull-up flag is read from inp_pos[i], not from inp_neg[i]. The
-			// active-low bit is added with +=, which lands on the same bit as |= only while bit
-			// 0x02 of byte 35 is still clear after to_std_hdr.
+			// The active-low bit is added with +=, which lands on the same bit as |= only while
+			// bit 0x02 of byte 35 is still clear after to_std_hdr.
 			for( byte i=0; i<12; ++i )
 			{
 				if( DigitalIo.inp_neg[i].enable || inc )
@@ -147,7 +146,7 @@ namespace DALVIREX
 					if( DigitalIo.inp_neg[i].activeLow ) {
 						packet[35] += 0x02;
 					}
-					if( DigitalIo.inp_pos[i].enPullup ) {
+					if( DigitalIo.inp_neg[i].enPullup ) {
 						packet[35] |= 0x04;
 					}
 					FlashMemory.add_to_flash(packet);
