@@ -48,28 +48,35 @@ public static class Tree
         typeof(TreeView).GetMethod("OnNodeMouseClick", Any).Invoke(node.TreeView, new object[] { new TreeNodeMouseClickEventArgs(node, button, 1, 0, 0) });
     }
 
-    /// <summary>Right-clicks the node and chooses the menu entry; false if no menu offered it.</summary>
-    public static bool Choose(TreeNode node, string entry)
+    /// <summary>
+    /// Right-clicks the node and chooses the menu entry, then an entry of each menu that opens
+    /// after it; false if a menu did not offer its entry.
+    /// </summary>
+    public static bool Choose(TreeNode node, params string[] entries)
     {
         if (node.TreeView == null) return false;
-        bool chosen = false, finished = false;
+        bool chosen = true, gaveUp = false;
+        int handed = 0, done = 0;
         Thread watcher = new Thread(() =>
         {
-            for (int tries = 0; tries < 300 && !finished; tries++)
+            Control last = null;
+            for (int tries = 0; handed < entries.Length; tries++)
             {
+                if (tries == 300) { gaveUp = true; return; }
                 Thread.Sleep(50);
                 Control popup = OpenPopup();
-                if (popup == null) continue;
-                popup.BeginInvoke((Action)(() => chosen = Pick(popup, entry.Split('/'), node.TreeView, () => finished = true)));
-                return;
+                if (popup == null || popup == last) continue;
+                last = popup;
+                string[] path = entries[handed++].Split('/');
+                popup.BeginInvoke((Action)(() => chosen &= Pick(popup, path, node.TreeView, () => done++)));
+                tries = 0;
             }
-            finished = true;
         }) { IsBackground = true };
         watcher.Start();
         Click(node);
-        Dialogs.Pump(() => finished, 20000);
-        finished = true;
-        return chosen;
+        Dialogs.Pump(() => done == entries.Length || gaveUp, 20000);
+        handed = entries.Length;
+        return chosen && !gaveUp;
     }
 
     private static Control OpenPopup()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using OutFuncEd;
 using RichTextBoxLinks;
@@ -19,6 +20,7 @@ namespace DALVIREX
         public readonly RichTextBox SummaryBox = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
         public readonly RichTextBoxEx WarnBox = new RichTextBoxEx { Dock = DockStyle.Fill, ReadOnly = true };
         public readonly McsDevice Mcs;
+        public readonly canlib.can_library CanLib = new canlib.can_library();
         private readonly edit_warn warnings;
         public static string FilesPath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Files");
 
@@ -44,13 +46,17 @@ namespace DALVIREX
                 new ToolStripMenuItem("Exit", null, (s, e) => Close())));
             menu.Items.Add(new ToolStripMenuItem("Summary", null, (s, e) => ShowSummary()));
             menu.Items.Add(new ToolStripMenuItem("Help", null,
+                new ToolStripMenuItem("CAN Library Update", null, (s, e) => UpdateCanLib()),
                 new ToolStripMenuItem("About", null, (s, e) => { using (AboutBox about = new AboutBox(AboutBox.AssemblyProduct + " " + AboutBox.AssemblyVersion)) about.ShowDialog(this); })));
             Controls.Add(main);
             Controls.Add(menu);
             MainMenuStrip = menu;
             Load += (s, e) => { main.SplitterDistance = 450; right.SplitterDistance = 400; };
 
-            Mcs = new McsDevice(Tree, new canlib.can_library(), ReadTones(), new func_const());
+            CanLib.canlib_url = OutputControl.Properties.Settings.Default.CanLibUrl;
+            CanLib.canlib_ts_url = OutputControl.Properties.Settings.Default.CanLibTimestampUrl;
+            CanLib.read_xml();
+            Mcs = new McsDevice(Tree, CanLib, ReadTones(), new func_const());
             warnings = new edit_warn(WarnBox);
             Tree.AfterSelect += (s, e) => ShowWarnings(e.Node);
             WarnBox.LinkClicked += (s, e) => SelectLink(e.LinkText);
@@ -93,6 +99,28 @@ namespace DALVIREX
         {
             Mcs.Save(path);
             Text = "DALVIREX - " + Path.GetFileName(path);
+        }
+
+        /// <summary>
+        /// Downloads a newer CAN library when there is one; it is kept only if its signature holds,
+        /// and loads at the next start. The report lists what changed.
+        /// </summary>
+        public void UpdateCanLib()
+        {
+            string log = Path.Combine(Path.GetTempPath(), "canlib_update.log");
+            string from = CanLib.stamp;
+            // The downloads complete on the thread pool while the library waits for them here.
+            SynchronizationContext ui = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            bool newer = CanLib.isUpdateAvailable(log);
+            bool updated = newer && CanLib.GetUpdate(log, null);
+            SynchronizationContext.SetSynchronizationContext(ui);
+            if (!newer)
+                MessageBox.Show("The CAN library is up to date.", "CAN Library Update");
+            else if (updated)
+                MessageBox.Show("The CAN library was updated and loads at the next start.\n" + CanLib.UpdateReport(Convert.ToInt64(from)), "CAN Library Update");
+            else
+                MessageBox.Show("The CAN library update was refused. See " + log, "CAN Library Update");
         }
 
         public void ShowSummary()

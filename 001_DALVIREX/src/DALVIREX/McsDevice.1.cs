@@ -8,7 +8,8 @@ namespace DALVIREX
         /// <summary>
         /// Builds the whole device model into the tree. The lists, the images and the arrays must
         /// exist before the first item, because every item's constructor registers itself and
-        /// rebuilds the input list. Items whose flag block the device map does not name take
+        /// rebuilds the input list; the soft remote names the handset buttons, so it comes after
+        /// them. Items whose flag block the device map does not name take
         /// their own free blocks: delays from 656, OR gates from 672, AND gates from 688, the
         /// warning at 704, the lightbar controller at 720 and the audio triggers from 736 and 800.
         /// </summary>
@@ -93,7 +94,6 @@ namespace DALVIREX
             saloon = new mcs_saloon(this, img_saloon, img_saloon_dis, modules_node);
             opti = new mcs_opti(this, img_data, img_data_dis, ext_can);
             tx_stream = new mcs_stream(this, "Data Stream", img_data, img_data_dis, modules_node);
-            DataTerminal = new SoftRemoteControl(this, "Soft Remote", img_data, img_data_dis, ext_can);
             car_can = new mcs_car_can(this, "Vehicle CAN", ext_can, canlib);
             modbus = new mcs_modbus(this, ext_can);
             ExtendedLbc = new ElbcChannel(this, 720, "Lightbar Controller", ChangeOptions.AllowChange, img_exp, img_exp_dis, ext_can, exp_node_dis);
@@ -119,6 +119,7 @@ namespace DALVIREX
                 AudioTriggers[i] = new mcs_audio(this, (byte)i, (ushort)(736 + i), "Announcement", ChangeOptions.AllowChange, img_spkr, img_spkr_dis, aud_int_node, aud_int_node_dis, false, mcsaudio.phrase_id.ApplyHandbrake, true);
             for (int i = 0; i < ExternalAudio.Length; i++)
                 ExternalAudio[i] = new mcs_audio(this, (byte)i, (ushort)(800 + i), "External Announcement", ChangeOptions.AllowChange, img_spkr, img_spkr_dis, aud_ext_node, aud_ext_node_dis, true, mcsaudio.phrase_id.ApplyHandbrake, false);
+            DataTerminal = new SoftRemoteControl(this, "Soft Remote", img_data, img_data_dis, ext_can);
 
             setup_tree();
             clear_all();

@@ -630,8 +630,8 @@ namespace DALVIREX
                 if (enable | force)
                 {
                     // para is the entry for the selected vehicle ID; its Bin bytes are copied into
-                    // the block.
-                    var para = canlib.conpoints.Find(a => a.ID == vehicle.Option);
+                    // the block. A vehicle missing from the library is written without them.
+                    var para = canlib.conpoints.Find(a => a.ID == vehicle.Option) ?? new canlib.canlib_conpoint(canlib, 0, vehicle.Option, "", "", new byte[0]);
 
                     // Block length is 7 header bytes plus the vehicle's detail bytes: record,
                     // section and flags take one byte each, and the vehicle ID and detail length

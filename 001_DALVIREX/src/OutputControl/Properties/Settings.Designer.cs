@@ -12,5 +12,21 @@ namespace OutputControl.Properties {
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8086/canlib/canlib_profile_MCS_FDCAN.xml")]
+        public string CanLibUrl {
+            get {
+                return ((string)(this["CanLibUrl"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8086/canlib/timestamp_MCS_FDCAN.xml")]
+        public string CanLibTimestampUrl {
+            get {
+                return ((string)(this["CanLibTimestampUrl"]));
+            }
+        }
     }
 }
