@@ -3,6 +3,21 @@ using DALVIREX;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("ProgramEndsLast", "DALVIREX.Tests")]
+
+/// <summary>
+/// The device link tests run after the others: under Mono the thread-pool thread that shows
+/// the link's edit-lock question keeps the window's synchronization context, and later web
+/// requests then wait on it until they time out. The test whose job ends the program
+/// (Application.Exit) runs last.
+/// </summary>
+public class ProgramEndsLast : ITestCollectionOrderer
+{
+    public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> collections)
+    {
+        return System.Linq.Enumerable.OrderBy(collections, c => c.DisplayName.Contains(nameof(UnknownRecordTests)) ? 2 : c.DisplayName.Contains(nameof(DeviceLinkTests)) ? 1 : 0);
+    }
+}
 
 /// <summary>
 /// The main window as the program opens it, shared by the tests of a class: building the

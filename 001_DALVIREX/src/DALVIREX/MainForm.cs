@@ -21,6 +21,14 @@ namespace DALVIREX
         public readonly RichTextBoxEx WarnBox = new RichTextBoxEx { Dock = DockStyle.Fill, ReadOnly = true };
         public readonly McsDevice Mcs;
         public readonly canlib.can_library CanLib = new canlib.can_library();
+        public readonly mcs_config_comms Comms = new mcs_config_comms();
+        public readonly ListBox Ports = new ListBox { Dock = DockStyle.Left, Width = 120 };
+        public readonly Button PortButton = new Button { Text = "Open", Dock = DockStyle.Top };
+        public readonly Button DownloadButton = new Button { Text = "Download", Dock = DockStyle.Top };
+        public readonly Button UploadButton = new Button { Text = "Upload", Dock = DockStyle.Top };
+        public readonly CheckBox ForceFirmware = new CheckBox { Text = "Force Firmware Update", Dock = DockStyle.Top };
+        public readonly ProgressBar Progress = new ProgressBar { Dock = DockStyle.Bottom };
+        public readonly RichTextBox DeviceNotes = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
         private readonly edit_warn warnings;
         public static string FilesPath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Files");
 
@@ -46,9 +54,15 @@ namespace DALVIREX
                 new ToolStripMenuItem("Exit", null, (s, e) => Close())));
             menu.Items.Add(new ToolStripMenuItem("Summary", null, (s, e) => ShowSummary()));
             menu.Items.Add(new ToolStripMenuItem("Help", null,
+                new ToolStripMenuItem("Firmware Update", null, (s, e) => FirmwareUpdate()),
                 new ToolStripMenuItem("CAN Library Update", null, (s, e) => UpdateCanLib()),
                 new ToolStripMenuItem("About", null, (s, e) => { using (AboutBox about = new AboutBox(AboutBox.AssemblyProduct + " " + AboutBox.AssemblyVersion)) about.ShowDialog(this); })));
+            Panel buttons = new Panel { Dock = DockStyle.Left, Width = 170 };
+            buttons.Controls.AddRange(new Control[] { ForceFirmware, UploadButton, DownloadButton, PortButton });
+            Panel link = new Panel { Dock = DockStyle.Bottom, Height = 150 };
+            link.Controls.AddRange(new Control[] { DeviceNotes, Progress, buttons, Ports });
             Controls.Add(main);
+            Controls.Add(link);
             Controls.Add(menu);
             MainMenuStrip = menu;
             Load += (s, e) => { main.SplitterDistance = 450; right.SplitterDistance = 400; };
@@ -58,8 +72,76 @@ namespace DALVIREX
             CanLib.read_xml();
             Mcs = new McsDevice(Tree, CanLib, ReadTones(), new func_const());
             warnings = new edit_warn(WarnBox);
+            JoinDeviceLink();
             Tree.AfterSelect += (s, e) => ShowWarnings(e.Node);
             WarnBox.LinkClicked += (s, e) => SelectLink(e.LinkText);
+        }
+
+        /// <summary>
+        /// The device link: its callbacks come from the serial and timer threads, so each hands
+        /// on to the window's thread. The firmware of Files/Firmware goes into the download image
+        /// when the device needs it.
+        /// </summary>
+        private void JoinDeviceLink()
+        {
+            Comms.note = (text, colour) => BeginInvoke((Action)(() => { DeviceNotes.SelectionColor = colour; DeviceNotes.AppendText(text + "\n"); }));
+            Comms.upd_progress = (size, position, text, style) => BeginInvoke((Action)(() => { Progress.Maximum = (int)size; Progress.Value = (int)Math.Min(position, size); }));
+            Comms.dl_data_src = Mcs.get_download_data;
+            Comms.dl_zone_src = Mcs.get_download_zones;
+            Comms.ul_completed = () => Invoke((Action)(() => Mcs.read_mem_buff(Comms.ul_flash)));
+            Comms.SaveHist = (serial, when, desc) => Mcs.mcsHist.Add(new mcs32ehex.eHex.firmHistItem { Serial = serial, When = when, Desc = desc });
+            Comms.discon = () => BeginInvoke((Action)(() => { Comms.PacketLink.close_sp1(); PortButton.Text = "Open"; }));
+            Comms.GetForce = () => ForceFirmware.Checked;
+            Mcs.mcsHist = new List<mcs32ehex.eHex.firmHistItem>();
+            foreach (string file in Directory.GetFiles(Path.Combine(FilesPath, "Firmware"), "*.ehex"))
+            {
+                mcs32ehex.eHex firmware = mcs32ehex.eHex.Read(file);
+                switch (firmware.Product)
+                {
+                    case 0x17: Comms.mcs32_eHexFile = file; Comms.mcs32_app_upg_ver = firmware.Version; Mcs.mcs32_update_flash = firmware.Image; break;
+                    case 0x79: Comms.mcs16_eHexFile = file; Comms.mcs16_app_upg_ver = firmware.Version; Mcs.mcs16_update_flash = firmware.Image; break;
+                    case 0xB9: Comms.mcs8_eHexFile = file; Comms.mcs8_app_upg_ver = firmware.Version; Mcs.mcs8_update_flash = firmware.Image; break;
+                    case 0xBB: Comms.mcs32_secboot_upg_ver = Comms.mcs16_secboot_upg_ver = firmware.Version; break;
+                }
+            }
+            Ports.MouseMove += Comms.PacketLink.comm_list_MouseMove;
+            PortButton.Click += (s, e) => OpenPort();
+            DownloadButton.Click += (s, e) => Comms.download_start(Mcs.progname.info.userName.TrimEnd());
+            UploadButton.Click += (s, e) => Comms.upload_start();
+            Load += (s, e) =>
+            {
+                try
+                {
+                    Comms.PacketLink.comm_list(Ports);
+                }
+                catch (Exception ex)
+                {
+                    Comms.note("Serial ports cannot be listed: " + ex.Message, Color.Red);
+                }
+            };
+        }
+
+        public void OpenPort()
+        {
+            if (Comms.PacketLink.sp1_PortOpen)
+                Comms.PacketLink.close_sp1();
+            else if (Ports.SelectedItem != null)
+                Comms.PacketLink.open_sp1(Ports.SelectedItem.ToString());
+            PortButton.Text = Comms.PacketLink.sp1_PortOpen ? "Close" : "Open";
+        }
+
+        /// <summary>
+        /// Hands the device's port to the firmware downloader, started with the eHex file of
+        /// the configured device type, its port number and -A.
+        /// </summary>
+        public void FirmwareUpdate()
+        {
+            string[] files = { Comms.mcs32_eHexFile, Comms.mcs16_eHexFile, Comms.mcs8_eHexFile, Comms.mcsh16_eHexFile };
+            string port = new string(Comms.PacketLink.LastUsedPort.Where(char.IsDigit).ToArray());
+            Comms.PacketLink.close_sp1();
+            PortButton.Text = "Open";
+            string downloader = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), OutputControl.Properties.Settings.Default.Downloader);
+            System.Diagnostics.Process.Start(downloader, "\"" + files[(int)Mcs.DigitalIo.DeviceType] + "\" -P" + port + " -A");
         }
 
         /// <summary>

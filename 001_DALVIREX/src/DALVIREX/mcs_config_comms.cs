@@ -210,7 +210,7 @@ namespace DALVIREX
             to_send[0] = (byte)PacketType.DeviceReset;
 
             PacketLink.SendFrame(to_send);
-            System.Console.WriteLine("Tx: Requesting Device Reset.", Color.Blue);
+            set_note("Tx: Requesting Device Reset.", Color.Blue);
         }
 
         public void send_getmem_req()
@@ -221,7 +221,7 @@ namespace DALVIREX
             to_send[1] = 255;
             to_send[2] = 255;
             PacketLink.SendFrame(to_send);
-            System.Console.WriteLine("Tx: Requesting Configuration Upload.", Color.Blue);
+            set_note("Tx: Requesting Configuration Upload.", Color.Blue);
         }
 
         private bool comm_via_usb = false;

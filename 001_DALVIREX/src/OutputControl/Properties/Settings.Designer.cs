@@ -28,5 +28,13 @@ namespace OutputControl.Properties {
                 return ((string)(this["CanLibTimestampUrl"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("../../../../002_BRIRITOR/bin/Debug/net48/BRIRITOR.exe")]
+        public string Downloader {
+            get {
+                return ((string)(this["Downloader"]));
+            }
+        }
     }
 }
