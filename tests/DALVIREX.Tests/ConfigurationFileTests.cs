@@ -4,21 +4,17 @@ using System.Linq;
 using DALVIREX;
 using Xunit;
 
-public class ConfigurationFileTests : IClassFixture<Window>, IDisposable
+public class ConfigurationFileTests : WindowJobs
 {
-    private readonly Window window;
-    private readonly Dialogs dialogs = new Dialogs();
     private readonly string path = Path.Combine(Path.GetTempPath(), "Ambulance 7.mcs");
 
-    public ConfigurationFileTests(Window window)
+    public ConfigurationFileTests(Window window) : base(window)
     {
-        this.window = window;
-        window.Form.NewFile();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        dialogs.Dispose();
+        base.Dispose();
         File.Delete(path);
     }
 

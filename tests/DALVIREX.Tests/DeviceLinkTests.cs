@@ -48,24 +48,14 @@ public sealed class Device
     }
 }
 
-public class DeviceLinkTests : IClassFixture<Window>, IDisposable
+public class DeviceLinkTests : WindowJobs
 {
-    private readonly Window window;
-    private readonly Dialogs dialogs = new Dialogs();
     private readonly Device device;
-    private MainForm Form => window.Form;
 
-    public DeviceLinkTests(Window window)
+    public DeviceLinkTests(Window window) : base(window)
     {
-        this.window = window;
-        window.Form.NewFile();
         window.Form.DeviceNotes.Clear();
         device = new Device(window.Form.Comms.PacketLink);
-    }
-
-    public void Dispose()
-    {
-        dialogs.Dispose();
     }
 
     private bool Noted(string text, int ms = 6000)

@@ -9,24 +9,15 @@ using Xunit;
 /// <summary>
 /// The jobs of the CAN handsets and the combination buttons.
 /// </summary>
-public class HandsetJobTests : IClassFixture<Window>, IDisposable
+public class HandsetJobTests : WindowJobs
 {
     private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-    private readonly Window window;
-    private readonly Dialogs dialogs = new Dialogs();
     private readonly McsDevice.mcs_can_handset handset;
 
-    public HandsetJobTests(Window window)
+    public HandsetJobTests(Window window) : base(window)
     {
-        this.window = window;
-        window.Form.NewFile();
         handset = window.Mcs.can_hs[0];
         Tree.Choose(handset.TitleNode, "Enable");
-    }
-
-    public void Dispose()
-    {
-        dialogs.Dispose();
     }
 
     private McsDevice.mcs_can_btn EnabledButton(int index)

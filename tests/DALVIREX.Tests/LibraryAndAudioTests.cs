@@ -9,22 +9,17 @@ using Xunit;
 /// <summary>
 /// The CAN vehicle library, the announcements of the download image and the soft remote.
 /// </summary>
-public class LibraryAndAudioTests : IClassFixture<Window>, IDisposable
+public class LibraryAndAudioTests : WindowJobs
 {
-    private readonly Window window;
-    private readonly Dialogs dialogs = new Dialogs();
-    private McsDevice Mcs => window.Mcs;
     private readonly string path = Path.Combine(Path.GetTempPath(), "Vehicle.mcs");
 
-    public LibraryAndAudioTests(Window window)
+    public LibraryAndAudioTests(Window window) : base(window)
     {
-        this.window = window;
-        window.Form.NewFile();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        dialogs.Dispose();
+        base.Dispose();
         File.Delete(path);
     }
 

@@ -9,21 +9,10 @@ using Xunit;
 /// <summary>
 /// The jobs of the main window's menu and panes.
 /// </summary>
-public class MainWindowTests : IClassFixture<Window>, IDisposable
+public class MainWindowTests : WindowJobs
 {
-    private readonly Window window;
-    private readonly Dialogs dialogs = new Dialogs();
-    private McsDevice Mcs => window.Mcs;
-
-    public MainWindowTests(Window window)
+    public MainWindowTests(Window window) : base(window)
     {
-        this.window = window;
-        window.Form.NewFile();
-    }
-
-    public void Dispose()
-    {
-        dialogs.Dispose();
     }
 
     private void Menu(string path)

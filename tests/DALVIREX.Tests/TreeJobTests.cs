@@ -9,21 +9,10 @@ using Xunit;
 /// <summary>
 /// The jobs of the settings tree, each through the node's own menu or dialog.
 /// </summary>
-public class TreeJobTests : IClassFixture<Window>, IDisposable
+public class TreeJobTests : WindowJobs
 {
-    private readonly Window window;
-    private readonly Dialogs dialogs = new Dialogs();
-    private McsDevice Mcs => window.Mcs;
-
-    public TreeJobTests(Window window)
+    public TreeJobTests(Window window) : base(window)
     {
-        this.window = window;
-        window.Form.NewFile();
-    }
-
-    public void Dispose()
-    {
-        dialogs.Dispose();
     }
 
     [Fact]

@@ -39,3 +39,26 @@ public sealed class Window : IDisposable
         Form.Dispose();
     }
 }
+
+/// <summary>
+/// A test class whose jobs start from File → New in its shared window, with the dialogs played.
+/// </summary>
+public abstract class WindowJobs : IClassFixture<Window>, IDisposable
+{
+    protected readonly Window window;
+    protected readonly Dialogs dialogs = new Dialogs();
+    protected McsDevice Mcs => window.Mcs;
+    protected MainForm Form => window.Form;
+
+    protected WindowJobs(Window window)
+    {
+        this.window = window;
+        window.Form.NewFile();
+    }
+
+    public virtual void Dispose()
+    {
+        dialogs.Dispose();
+    }
+}
+
