@@ -38,11 +38,11 @@ public sealed class Device
         bytes.Add((byte)(crc >> 8));
     }
 
-    /// <summary>An MCS-32 with application 3.10, serial 12345 and the given secondary boot.</summary>
-    public static byte[] AppStart(byte secondaryBoot = 5, byte flags = 0x08)
+    /// <summary>An MCS-32 with application 3.10 (or 3.appMinor), serial 12345 and the given secondary boot.</summary>
+    public static byte[] AppStart(byte secondaryBoot = 5, byte flags = 0x08, byte appMinor = 10)
     {
         byte[] start = new byte[54];
-        new byte[] { 0x2B, 3, 10, 0, 0x17, 1, 2, 0, 0, 0x39, 0x30, 0, 0, 1, secondaryBoot, 0, 0xBB, flags, 0, 0x56, 0x34, 0x12 }.CopyTo(start, 0);
+        new byte[] { 0x2B, 3, appMinor, 0, 0x17, 1, 2, 0, 0, 0x39, 0x30, 0, 0, 1, secondaryBoot, 0, 0xBB, flags, 0, 0x56, 0x34, 0x12 }.CopyTo(start, 0);
         System.Text.Encoding.ASCII.GetBytes("TEST CONFIG".PadRight(32)).CopyTo(start, 22);
         return start;
     }
@@ -89,6 +89,27 @@ public class DeviceLinkTests : WindowJobs
         Assert.Equal(12345u, window.Mcs.mcsHist.Last().Serial);
         string history = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "MCS", "MCS History.csv");
         Assert.Contains(File.ReadAllLines(history), line => line.Contains("12345") && line.Contains("MCS32"));
+    }
+
+    [Fact]
+    public void Firmware_joins_the_image_for_an_older_device_or_when_forced()
+    {
+        byte[] firmware = mcs32ehex.eHex.Read(Form.Comms.mcs32_eHexFile).Image;
+        Func<bool> included = () =>
+        {
+            uint zone = Mcs.get_download_zones(false).Single(z => z.Ident == "Firmware").Addr;
+            return Mcs.FlashMemory.flash.Skip((int)zone + 3).Take(firmware.Length).SequenceEqual(firmware);
+        };
+        Form.DownloadButton.PerformClick();
+        Hold(Device.AppStart(appMinor: 12));
+        Assert.False(included());
+
+        Form.ForceFirmware.Checked = true;
+        Form.DeviceNotes.Clear();
+        Form.DownloadButton.PerformClick();
+        Hold(Device.AppStart(appMinor: 12));
+        Form.ForceFirmware.Checked = false;
+        Assert.True(included());
     }
 
     [Fact]
