@@ -175,8 +175,7 @@ public class DeviceLinkTests : WindowJobs
         Form.PortButton.PerformClick();
         Assert.Equal("Close", Form.PortButton.Text);
 
-        Form.MainMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>().Single(i => i.Text == "Help")
-            .DropDownItems.OfType<System.Windows.Forms.ToolStripMenuItem>().Single(i => i.Text == "Firmware Update").PerformClick();
+        Menu("Help/Firmware Update");
 
         Assert.True(Dialogs.Pump(() => File.Exists(args) && File.ReadAllText(args).Length > 0, 5000));
         Assert.Equal(Path.Combine(MainForm.FilesPath, "Firmware", "MCS32.ehex") + " -P0 -A", File.ReadAllText(args).Trim());

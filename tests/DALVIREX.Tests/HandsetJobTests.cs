@@ -90,7 +90,7 @@ public class HandsetJobTests : WindowJobs
             Rectangle swatch = colours.bright[5].rect;
             Point at = new Point((swatch.X + swatch.Width / 2) * panel.Width / panel.BackgroundImage.Width,
                                  (swatch.Y + swatch.Height / 2) * panel.Height / panel.BackgroundImage.Height);
-            typeof(Control).GetMethod("OnMouseClick", Any).Invoke(panel, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0) });
+            Tree.MouseClick(panel, at.X, at.Y);
             return true;
         };
 
@@ -120,7 +120,7 @@ public class HandsetJobTests : WindowJobs
         dialogs.Answer = form =>
         {
             if (!(form is frm_group_edit edit)) return false;
-            typeof(Control).GetMethod("OnMouseClick", Any).Invoke(edit.btnCol[0, 0], new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
+            Tree.MouseClick(edit.btnCol[0, 0], 1, 1);
             edit.Close();
             return true;
         };

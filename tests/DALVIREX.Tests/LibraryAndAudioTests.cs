@@ -64,8 +64,7 @@ public class LibraryAndAudioTests : WindowJobs
             string before = File.ReadAllText(profile);
             try
             {
-                window.Form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Help")
-                    .DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "CAN Library Update").PerformClick();
+                Menu("Help/CAN Library Update");
             }
             finally
             {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DALVIREX;
 using Xunit;
@@ -13,18 +12,6 @@ public class MainWindowTests : WindowJobs
 {
     public MainWindowTests(Window window) : base(window)
     {
-    }
-
-    private void Menu(string path)
-    {
-        ToolStripItemCollection items = window.Form.MainMenuStrip.Items;
-        ToolStripMenuItem item = null;
-        foreach (string name in path.Split('/'))
-        {
-            item = items.OfType<ToolStripMenuItem>().Single(i => i.Text == name);
-            items = item.DropDownItems;
-        }
-        item.PerformClick();
     }
 
     [Fact]
@@ -79,8 +66,7 @@ public class MainWindowTests : WindowJobs
 
         int at = window.Form.WarnBox.Text.IndexOf(activation.Node.Parent.Text, StringComparison.Ordinal);
         System.Drawing.Point point = window.Form.WarnBox.GetPositionFromCharIndex(at + 1);
-        typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(window.Form.WarnBox, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X + 1, point.Y + 2, 0) });
+        Tree.MouseClick(window.Form.WarnBox, point.X + 1, point.Y + 2);
 
         Assert.Same(activation.Node, window.Form.Tree.SelectedNode);
     }

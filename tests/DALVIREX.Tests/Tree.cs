@@ -42,6 +42,12 @@ public static class Tree
         };
     }
 
+    /// <summary>Clicks the control at the point with the left button, as the mouse would.</summary>
+    public static void MouseClick(Control control, int x, int y)
+    {
+        typeof(Control).GetMethod("OnMouseClick", Any).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+    }
+
     /// <summary>Clicks the node as TreeViewFast hands a mouse click on.</summary>
     public static void Click(TreeNode node, MouseButtons button = MouseButtons.Right)
     {

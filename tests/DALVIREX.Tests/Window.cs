@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using DALVIREX;
 using Xunit;
 
@@ -6,16 +8,16 @@ using Xunit;
 [assembly: TestCollectionOrderer("ProgramEndsLast", "DALVIREX.Tests")]
 
 /// <summary>
-/// The device link tests run after the others: under Mono the thread-pool thread that shows
-/// the link's edit-lock question keeps the window's synchronization context, and later web
-/// requests then wait on it until they time out. The test whose job ends the program
+/// The device link tests run after the others: under Mono, once the link has shown its
+/// edit-lock question from its timer thread, later web requests in the process wait until they
+/// time out. The test whose job ends the program
 /// (Application.Exit) runs last.
 /// </summary>
 public class ProgramEndsLast : ITestCollectionOrderer
 {
     public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> collections)
     {
-        return System.Linq.Enumerable.OrderBy(collections, c => c.DisplayName.Contains(nameof(UnknownRecordTests)) ? 2 : c.DisplayName.Contains(nameof(DeviceLinkTests)) ? 1 : 0);
+        return collections.OrderBy(c => c.DisplayName.Contains(nameof(UnknownRecordTests)) ? 2 : c.DisplayName.Contains(nameof(DeviceLinkTests)) ? 1 : 0);
     }
 }
 
@@ -54,6 +56,19 @@ public abstract class WindowJobs : IClassFixture<Window>, IDisposable
     {
         this.window = window;
         window.Form.NewFile();
+    }
+
+    /// <summary>Clicks the main menu entry ("Help/About" for a submenu).</summary>
+    protected void Menu(string path)
+    {
+        ToolStripItemCollection items = window.Form.MainMenuStrip.Items;
+        ToolStripMenuItem item = null;
+        foreach (string name in path.Split('/'))
+        {
+            item = items.OfType<ToolStripMenuItem>().Single(i => i.Text == name);
+            items = item.DropDownItems;
+        }
+        item.PerformClick();
     }
 
     public virtual void Dispose()
