@@ -90,7 +90,7 @@ namespace DALVIREX
             Comms.dl_zone_src = Mcs.get_download_zones;
             Comms.ul_completed = () => Invoke((Action)(() => Mcs.read_mem_buff(Comms.ul_flash)));
             Comms.SaveHist = (serial, when, desc) => Mcs.mcsHist.Add(new mcs32ehex.eHex.firmHistItem { Serial = serial, When = when, Desc = desc });
-            Comms.discon = () => BeginInvoke((Action)(() => { Comms.PacketLink.close_sp1(); PortButton.Text = "Open"; }));
+            Comms.discon = () => BeginInvoke((Action)ClosePort);
             Comms.GetForce = () => ForceFirmware.Checked;
             Mcs.mcsHist = new List<mcs32ehex.eHex.firmHistItem>();
             foreach (string file in Directory.GetFiles(Path.Combine(FilesPath, "Firmware"), "*.ehex"))
@@ -130,6 +130,12 @@ namespace DALVIREX
             PortButton.Text = Comms.PacketLink.sp1_PortOpen ? "Close" : "Open";
         }
 
+        private void ClosePort()
+        {
+            Comms.PacketLink.close_sp1();
+            PortButton.Text = "Open";
+        }
+
         /// <summary>
         /// Hands the device's port to the firmware downloader, started with the eHex file of
         /// the configured device type, its port number and -A.
@@ -138,8 +144,7 @@ namespace DALVIREX
         {
             string[] files = { Comms.mcs32_eHexFile, Comms.mcs16_eHexFile, Comms.mcs8_eHexFile, Comms.mcsh16_eHexFile };
             string port = new string(Comms.PacketLink.LastUsedPort.Where(char.IsDigit).ToArray());
-            Comms.PacketLink.close_sp1();
-            PortButton.Text = "Open";
+            ClosePort();
             string downloader = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), OutputControl.Properties.Settings.Default.Downloader);
             System.Diagnostics.Process.Start(downloader, "\"" + files[(int)Mcs.DigitalIo.DeviceType] + "\" -P" + port + " -A");
         }

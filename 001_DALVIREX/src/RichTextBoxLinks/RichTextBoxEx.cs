@@ -13,7 +13,7 @@ namespace RichTextBoxLinks
         private class link
         {
             public int Start;
-            public int Length;
+            public string Text;
             public string Data;
         }
 
@@ -29,21 +29,23 @@ namespace RichTextBoxLinks
             Select(start, TextLength - start);
             SelectionColor = Color.Blue;
             SelectionFont = new Font(SelectionFont ?? Font, FontStyle.Underline);
-            links.Add(new link { Start = start, Length = TextLength - start, Data = linkData });
+            links.Add(new link { Start = start, Text = Text.Substring(start), Data = linkData });
             Select(TextLength, 0);
         }
 
         protected override void OnTextChanged(System.EventArgs e)
         {
             base.OnTextChanged(e);
-            links.RemoveAll(l => l.Start + l.Length > TextLength);
+            // Text replaced under a link (a new list) drops it.
+            string text = Text;
+            links.RemoveAll(l => l.Start + l.Text.Length > text.Length || string.CompareOrdinal(text, l.Start, l.Text, 0, l.Text.Length) != 0);
         }
 
         protected override void OnMouseClick(MouseEventArgs e)
         {
             base.OnMouseClick(e);
             int index = GetCharIndexFromPosition(e.Location);
-            link hit = links.Find(l => index >= l.Start && index < l.Start + l.Length);
+            link hit = links.Find(l => index >= l.Start && index < l.Start + l.Text.Length);
             if (hit != null)
                 OnLinkClicked(new LinkClickedEventArgs(hit.Data));
         }
