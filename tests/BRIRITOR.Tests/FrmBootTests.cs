@@ -29,6 +29,7 @@ public class FrmBootTests
     public void Start_refuses_what_the_command_line_does_not_allow()
     {
         string wrongCust = Bootloader.Image(cust: 1), wrongProd = Bootloader.Image(prod: 0x55), good = Bootloader.Image();
+        string bootImage = Bootloader.Image(prod: 0x78);   // the MCS-16 boot: a product with no host
         File.Copy(good, good + " copy", true);
         var cases = new[]
         {
@@ -36,6 +37,7 @@ public class FrmBootTests
             new { args = new[] { "/no/such.ehex", "-P0" }, said = "Invalid Source File, Cannot Find: /no/such.ehex" },
             new { args = new[] { wrongCust, "-P0" }, said = "Invalid Source, did not identify as GALLATRO Device: " + wrongCust },
             new { args = new[] { wrongProd, "-P0" }, said = "Invalid Source, did not identify as MCS-8/16/32 Device: " + wrongProd },
+            new { args = new[] { bootImage, "-P0" }, said = "Invalid Source, did not identify as MCS-8/16/32 Device: " + bootImage },
             new { args = new[] { good }, said = "Arguments Missing. Specify File, Port" },
             new { args = new[] { good, "copy" }, said = "Arguments Missing. Specify File, Port" },
         };
@@ -74,9 +76,15 @@ public class FrmBootTests
             Assert.Equal("MCS-8  (3V4)\tMar 14 2026  09:30:00", description.Text);
             Assert.True(upload.Enabled);
 
-            load(Bootloader.Image(extra: "[X] 00004000 : 00\n"));
-            Assert.EndsWith("Load Error\n", Bootloader.Log(boot));
-            Assert.False(upload.Enabled);
+            // An unknown tag, an option byte that is no hex, and a line past the image all end the load.
+            foreach (string extra in new[] { "[X] 00004000 : 00\n", "[O] 00000004 : 0Z\n", "[L] 00080000 : 00\n" })
+            {
+                load(Bootloader.Image());
+                Assert.True(upload.Enabled);
+                load(Bootloader.Image(extra: extra));
+                Assert.EndsWith("Load Error\n", Bootloader.Log(boot));
+                Assert.False(upload.Enabled);
+            }
         }
     }
 

@@ -24,6 +24,8 @@ public class LoginTests
             Assert.False(Dialogs.Find<ComboBox>(login, "cbUsers").Enabled);
             Assert.False(Dialogs.Find<TextBox>(login, "tbPwd").Enabled);
             Assert.False(Dialogs.Find<Button>(login, "btnLogin").Enabled);
+            // The title carries the date of this build, read from the executable's header.
+            Assert.Contains("( " + File.GetLastWriteTime(typeof(WelmeNex.frm_login).Assembly.Location).ToShortDateString() + " ", login.Text);
             Release(login);
         }
     }

@@ -149,12 +149,13 @@ namespace BRIRITOR
             /// (neither host id is 0xFF), it becomes the secondary boot and its host becomes the
             /// primary boot. A non-null secboot_pi moves the erase and program start to the
             /// secondary boot's Start.
+            /// A boot image names no host, so it has neither.
             /// </summary>
             public void UpdateBootPi(sysinfo si)
             {
                 secboot_pi = null;
                 priboot_pi = si.get_prod(app_pi.HostCust, app_pi.HostProd);
-                if((priboot_pi.HostCust != 0xFF) && (priboot_pi.HostProd != 0xFF))
+                if((priboot_pi != null) && (priboot_pi.HostCust != 0xFF) && (priboot_pi.HostProd != 0xFF))
                 {
                     secboot_pi = priboot_pi;
                     priboot_pi = si.get_prod(secboot_pi.HostCust, secboot_pi.HostProd);
@@ -1162,143 +1163,148 @@ namespace BRIRITOR
             StreamReader sr = File.OpenText(filename);
             String input;
 
-            while (((input = sr.ReadLine()) != null) && (file_err == false))
+            // A line that cannot be parsed, or that lies outside the image, is a file error too.
+            try
             {
-                line_states curr_line_state = line_states.unloaded;
-
-                // Empty lines and lines starting with ';' are skipped. Other lines begin with a
-                // three-character tag: [O] option, [E] encrypted data, [L] plain data.
-                if ((input.Length > 0) && (input[0] != ';'))
+                while (((input = sr.ReadLine()) != null) && (file_err == false))
                 {
-                    // options gets us a little more information, however as long as the rest of the lines are formatted correctly
-                    // we will get the content we need, it's just that this adds a level of validity
+                    line_states curr_line_state = line_states.unloaded;
 
-                    if (input.Substring(0, 3) == "[O]")
+                    // Empty lines and lines starting with ';' are skipped. Other lines begin with a
+                    // three-character tag: [O] option, [E] encrypted data, [L] plain data.
+                    if ((input.Length > 0) && (input[0] != ';'))
                     {
-                        curr_line_state = line_states.unloaded;
-                        // Option lines hold a hex address in characters 4 to 11 and one hex byte
-                        // in 15 and 16. The address selects a field, not a flash location.
-                        address = Convert.ToUInt32(input.Substring(4, 8), 16);
+                        // options gets us a little more information, however as long as the rest of the lines are formatted correctly
+                        // we will get the content we need, it's just that this adds a level of validity
 
-                        byte LogicInMate = Convert.ToByte(input.Substring(15, 2), 16);
-
-                        switch(address)
+                        if (input.Substring(0, 3) == "[O]")
                         {
-                            case 0x00000004:    // SysVer - sysinfo.host_sysver;
-                                appFlash.SysVer = LogicInMate;
-                                rtbv("Option Read - SysVer:" + appFlash.SysVer.ToString(), Color.Black);
-                                break;
-                            case 0x00000009:    // cust
-                                appFlash.AppCust = LogicInMate;
-                                rtbv("Option Read - AppCust:" + LogicInMate.ToString("X2"), Color.Black);
-                                break;
-                            case 0x0000000A:    // prod
-                                appFlash.AppProd = LogicInMate;
-                                rtbv("Option Read - AppProd:" + LogicInMate.ToString("X2"), Color.Black);
-                                break;
-                            case 0x0000000B:    // boot cust
-                                appFlash.BootCust = LogicInMate;
-                                rtbv("Option Read - BootCust:" + LogicInMate.ToString("X2"), Color.Black);
-                                break;
-                            case 0x0000000C:    // boot prod
-                                appFlash.BootProd = LogicInMate;
-                                rtbv("Option Read - BootProd:" + LogicInMate.ToString("X2"), Color.Black);
-                                break;
-                            case 0x0000000D:    // app major
-                                appFlash.AppMajor = LogicInMate;
-                                rtbv("Option Read - AppMajor:" + LogicInMate.ToString("X2"), Color.Black);
-                                break;
-                            case 0x0000000E:    // app minor
-                                appFlash.AppMinor = LogicInMate;
-                                rtbv("Option Read - AppMinor:" + LogicInMate.ToString("X2"), Color.Black);
-                                break;
-                            case 0x0000000F:    // app time 1st char
-                                // A first-character option restarts the string, so time and date
-                                // come out whole only if their characters arrive in address order.
-                                appFlash.Time = "";
-                                appFlash.Time += (char)LogicInMate;
-                                break;
-
-                            case 0x00000010:
-                            case 0x00000011:
-                            case 0x00000012:
-                            case 0x00000013:
-                            case 0x00000014:
-                            case 0x00000015:
-                            case 0x00000016:    // app time 8th char
-                                appFlash.Time += (char)LogicInMate;
-                                rtbv("Options Read - Time:" + appFlash.Time,Color.Black);
-                                break;
-                            case 0x00000017:    // app date 1st char
-                                appFlash.Date = "";
-                                appFlash.Date += (char)LogicInMate;
-                                rtbv("Options Read - Date:" + appFlash.Date,Color.Black);
-                                break;
-
-                            case 0x00000018:
-                            case 0x00000019:
-                            case 0x0000001A:
-                            case 0x0000001B:
-                            case 0x0000001C:
-                            case 0x0000001D:
-                            case 0x0000001E:
-                            case 0x0000001F:
-                            case 0x00000020:
-                            case 0x00000021:    // app date 11th char
-                                appFlash.Date += (char)LogicInMate;
-                                break;
-                            default:
-                                break;
-                        }
-                    }
-                    else if (input.Substring(0, 3) == "[E]") 
-                    {
-                        curr_line_state = line_states.encrypted;
-                    }
-                    else if (input.Substring(0, 3) == "[L]")
-                    {
-                        curr_line_state = line_states.loaded;
-                    }
-                    else
-                    {
-                        // Any other tag stops parsing, and the whole image is then wiped so no
-                        // partial load remains.
-                        file_err = true;
-                    }
-                    if ((curr_line_state > line_states.unloaded) && (!file_err))
-                    {
-                        try
-                        {
+                            curr_line_state = line_states.unloaded;
+                            // Option lines hold a hex address in characters 4 to 11 and one hex byte
+                            // in 15 and 16. The address selects a field, not a flash location.
                             address = Convert.ToUInt32(input.Substring(4, 8), 16);
+
+                            byte LogicInMate = Convert.ToByte(input.Substring(15, 2), 16);
+
+                            switch(address)
+                            {
+                                case 0x00000004:    // SysVer - sysinfo.host_sysver;
+                                    appFlash.SysVer = LogicInMate;
+                                    rtbv("Option Read - SysVer:" + appFlash.SysVer.ToString(), Color.Black);
+                                    break;
+                                case 0x00000009:    // cust
+                                    appFlash.AppCust = LogicInMate;
+                                    rtbv("Option Read - AppCust:" + LogicInMate.ToString("X2"), Color.Black);
+                                    break;
+                                case 0x0000000A:    // prod
+                                    appFlash.AppProd = LogicInMate;
+                                    rtbv("Option Read - AppProd:" + LogicInMate.ToString("X2"), Color.Black);
+                                    break;
+                                case 0x0000000B:    // boot cust
+                                    appFlash.BootCust = LogicInMate;
+                                    rtbv("Option Read - BootCust:" + LogicInMate.ToString("X2"), Color.Black);
+                                    break;
+                                case 0x0000000C:    // boot prod
+                                    appFlash.BootProd = LogicInMate;
+                                    rtbv("Option Read - BootProd:" + LogicInMate.ToString("X2"), Color.Black);
+                                    break;
+                                case 0x0000000D:    // app major
+                                    appFlash.AppMajor = LogicInMate;
+                                    rtbv("Option Read - AppMajor:" + LogicInMate.ToString("X2"), Color.Black);
+                                    break;
+                                case 0x0000000E:    // app minor
+                                    appFlash.AppMinor = LogicInMate;
+                                    rtbv("Option Read - AppMinor:" + LogicInMate.ToString("X2"), Color.Black);
+                                    break;
+                                case 0x0000000F:    // app time 1st char
+                                    // A first-character option restarts the string, so time and date
+                                    // come out whole only if their characters arrive in address order.
+                                    appFlash.Time = "";
+                                    appFlash.Time += (char)LogicInMate;
+                                    break;
+
+                                case 0x00000010:
+                                case 0x00000011:
+                                case 0x00000012:
+                                case 0x00000013:
+                                case 0x00000014:
+                                case 0x00000015:
+                                case 0x00000016:    // app time 8th char
+                                    appFlash.Time += (char)LogicInMate;
+                                    rtbv("Options Read - Time:" + appFlash.Time,Color.Black);
+                                    break;
+                                case 0x00000017:    // app date 1st char
+                                    appFlash.Date = "";
+                                    appFlash.Date += (char)LogicInMate;
+                                    rtbv("Options Read - Date:" + appFlash.Date,Color.Black);
+                                    break;
+
+                                case 0x00000018:
+                                case 0x00000019:
+                                case 0x0000001A:
+                                case 0x0000001B:
+                                case 0x0000001C:
+                                case 0x0000001D:
+                                case 0x0000001E:
+                                case 0x0000001F:
+                                case 0x00000020:
+                                case 0x00000021:    // app date 11th char
+                                    appFlash.Date += (char)LogicInMate;
+                                    break;
+                                default:
+                                    break;
+                            }
                         }
-                        catch
+                        else if (input.Substring(0, 3) == "[E]") 
                         {
+                            curr_line_state = line_states.encrypted;
+                        }
+                        else if (input.Substring(0, 3) == "[L]")
+                        {
+                            curr_line_state = line_states.loaded;
+                        }
+                        else
+                        {
+                            // Any other tag stops parsing, and the whole image is then wiped so no
+                            // partial load remains.
                             file_err = true;
                         }
-                    }
-
-                    // store the line state and data at the address of the line
-                    if ((curr_line_state > line_states.unloaded) && (!file_err))
-                    {
-                        // Data lines hold a hex address in characters 4 to 11, then 16 two-digit
-                        // bytes 3 characters apart starting at 15 (the last at 60 and 61). One
-                        // line state covers 16 bytes, so addresses are taken as 16-byte aligned.
-                        appFlash.lines[address / 0x10] = curr_line_state;
-
-                        for (UInt16 i = 0; i < 16; i++)
+                        if ((curr_line_state > line_states.unloaded) && (!file_err))
                         {
                             try
                             {
-                                byte idx = Convert.ToByte(input.Substring(15 + (i * 3), 2), 16);
-                                // A bad byte marks the file as bad, but the remaining bytes are
-                                // still read; the image is wiped afterwards.
-                                appFlash.data[address + i] = idx;
+                                address = Convert.ToUInt32(input.Substring(4, 8), 16);
                             }
-                            catch { file_err = true; }
+                            catch
+                            {
+                                file_err = true;
+                            }
+                        }
+
+                        // store the line state and data at the address of the line
+                        if ((curr_line_state > line_states.unloaded) && (!file_err))
+                        {
+                            // Data lines hold a hex address in characters 4 to 11, then 16 two-digit
+                            // bytes 3 characters apart starting at 15 (the last at 60 and 61). One
+                            // line state covers 16 bytes, so addresses are taken as 16-byte aligned.
+                            appFlash.lines[address / 0x10] = curr_line_state;
+
+                            for (UInt16 i = 0; i < 16; i++)
+                            {
+                                try
+                                {
+                                    byte idx = Convert.ToByte(input.Substring(15 + (i * 3), 2), 16);
+                                    // A bad byte marks the file as bad, but the remaining bytes are
+                                    // still read; the image is wiped afterwards.
+                                    appFlash.data[address + i] = idx;
+                                }
+                                catch { file_err = true; }
+                            }
                         }
                     }
                 }
             }
+            catch { file_err = true; }
 
             if (file_err)
             {
