@@ -32,9 +32,10 @@ public class MainWindowTests : WindowJobs
     {
         string outbox = Path.Combine(Path.GetTempPath(), "DALVIREX-outbox");
         int mailed = Directory.Exists(outbox) ? Directory.GetFiles(outbox).Length : 0;
-        string shown = null;
+        string title = null, shown = null;
         dialogs.Answer = form =>
         {
+            title = form.Text;
             shown = Dialogs.Find<RichTextBox>(form, "richTextBox1").Text;
             Dialogs.Find<Button>(form, "btnMail").PerformClick();
             return true;
@@ -43,6 +44,7 @@ public class MainWindowTests : WindowJobs
         Menu("Help/About");
 
         Assert.Contains("AboutBox", dialogs.Seen);
+        Assert.Equal("About DALVIREX Configuration Editor", title);
         Assert.StartsWith("DALVIREX", shown);
         Assert.Equal(mailed + 1, Directory.GetFiles(outbox).Length);
     }

@@ -466,10 +466,10 @@ namespace DALVIREX
 
                         if (pre_upgrade_req)
                         {
-                            MessageBox.Show("Your device requires an update. Please go the Help menu and select Firmware Update", "Firmware Upgrade Required", MessageBoxButtons.OK);
-                            // Setting Idle here stops wait_for_confighold from starting the
-                            // transfer, even though configheld is already set.
+                            // Setting Idle before the message stops wait_for_confighold from
+                            // starting the transfer while it shows, though configheld is set.
                             stage = com_seq.Idle;
+                            MessageBox.Show("Your device requires an update. Please go the Help menu and select Firmware Update", "Firmware Upgrade Required", MessageBoxButtons.OK);
                         }
                     }
 
