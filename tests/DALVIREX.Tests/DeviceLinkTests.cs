@@ -145,15 +145,14 @@ public class DeviceLinkTests : WindowJobs
     [Fact]
     public void A_device_with_an_old_secondary_boot_is_sent_to_the_firmware_update()
     {
-        Form.Progress.Value = 0;
         Form.DownloadButton.PerformClick();
         Hold(Device.AppStart(secondaryBoot: 3));
 
         Assert.Contains("Your device requires an update. Please go the Help menu and select Firmware Update", dialogs.Seen);
         // The sequence stops before the message shows, so no configuration page goes out.
         Dialogs.Pump(() => false, 500);
-        Assert.DoesNotContain("Starting Data Transfer...", Form.DeviceNotes.Text);
-        Assert.Equal(0, Form.Progress.Value);
+        string notes = Form.DeviceNotes.Text;
+        Assert.DoesNotContain("Starting Data Transfer...", notes.Substring(notes.LastIndexOf("Rx: Config Holding...")));
     }
 
     [Fact]

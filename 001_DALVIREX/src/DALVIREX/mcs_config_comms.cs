@@ -405,7 +405,6 @@ namespace DALVIREX
 
                 case PacketType.ConfigHold:
 
-                    cf.configheld = true;
                     set_note("Rx: Config Holding...", Color.Green);
                     {
                         // Any missing type or secondary-boot info forces the firmware-update
@@ -466,12 +465,13 @@ namespace DALVIREX
 
                         if (pre_upgrade_req)
                         {
-                            // Setting Idle before the message stops wait_for_confighold from
-                            // starting the transfer while it shows, though configheld is set.
+                            // Idle before the message, and configheld only after the checks, so
+                            // the timer's wait_for_confighold never starts the transfer.
                             stage = com_seq.Idle;
                             MessageBox.Show("Your device requires an update. Please go the Help menu and select Firmware Update", "Firmware Upgrade Required", MessageBoxButtons.OK);
                         }
                     }
+                    cf.configheld = true;
 
                     break;
 
