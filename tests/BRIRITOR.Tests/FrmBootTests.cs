@@ -29,7 +29,8 @@ public class FrmBootTests
     public void Start_refuses_what_the_command_line_does_not_allow()
     {
         string wrongCust = Bootloader.Image(cust: 1), wrongProd = Bootloader.Image(prod: 0x55), good = Bootloader.Image();
-        string bootImage = Bootloader.Image(prod: 0x78);   // the MCS-16 boot: a product with no host
+        // The MCS-16 boot, a product with no host, named by its options and by its system-information block.
+        string bootImage = Bootloader.Image(prod: 0x78), bootBlock = Bootloader.Image(sysver: 1, prod: 0x78);
         File.Copy(good, good + " copy", true);
         var cases = new[]
         {
@@ -38,6 +39,7 @@ public class FrmBootTests
             new { args = new[] { wrongCust, "-P0" }, said = "Invalid Source, did not identify as GALLATRO Device: " + wrongCust },
             new { args = new[] { wrongProd, "-P0" }, said = "Invalid Source, did not identify as MCS-8/16/32 Device: " + wrongProd },
             new { args = new[] { bootImage, "-P0" }, said = "Invalid Source, did not identify as MCS-8/16/32 Device: " + bootImage },
+            new { args = new[] { bootBlock, "-P0" }, said = "Invalid Source, did not identify as MCS-8/16/32 Device: " + bootBlock },
             new { args = new[] { good }, said = "Arguments Missing. Specify File, Port" },
             new { args = new[] { good, "copy" }, said = "Arguments Missing. Specify File, Port" },
         };

@@ -149,13 +149,13 @@ namespace BRIRITOR
             /// (neither host id is 0xFF), it becomes the secondary boot and its host becomes the
             /// primary boot. A non-null secboot_pi moves the erase and program start to the
             /// secondary boot's Start.
-            /// A boot image names no host, so it has neither.
+            /// A boot image names no host: it is its own primary boot.
             /// </summary>
             public void UpdateBootPi(sysinfo si)
             {
                 secboot_pi = null;
-                priboot_pi = si.get_prod(app_pi.HostCust, app_pi.HostProd);
-                if((priboot_pi != null) && (priboot_pi.HostCust != 0xFF) && (priboot_pi.HostProd != 0xFF))
+                priboot_pi = si.get_prod(app_pi.HostCust, app_pi.HostProd) ?? app_pi;
+                if((priboot_pi.HostCust != 0xFF) && (priboot_pi.HostProd != 0xFF))
                 {
                     secboot_pi = priboot_pi;
                     priboot_pi = si.get_prod(secboot_pi.HostCust, secboot_pi.HostProd);
