@@ -324,7 +324,7 @@ public class SerialPacket {
 
                     case 1:
                         if (rx_data.Count >= rx_length) {
-                            if (rx_length > 0 && rx_data[rx_length - 1] == 0x03) {
+                            if (rx_length >= 9 && rx_data[rx_length - 1] == 0x03) {
                                 //verify full packet check crc
                                 UInt16 crc = 0;
                                 for (UInt16 i = 1; i < (this.rx_length - 1); i++) {

@@ -98,6 +98,11 @@ public class FrmBootTests
         using (Bootloader device = new Bootloader(boot))
         {
             boot.Show();
+            // A header that passes its check but is shorter than any packet is skipped.
+            ushort crc = 0;
+            foreach (byte b in new byte[] { 3, 2, 0 }) crc = boot.pkt.crc_ccitt_update(crc, b);
+            boot.pkt.rx_data.AddRange(new byte[] { 0x02, 3, 2, 0, (byte)crc, (byte)(crc >> 8) });
+            boot.pkt.rx_search();
             Upload(boot, () => Bootloader.Log(boot).Contains("Programming Complete"));
 
             Assert.Equal(new byte[] { 0x27, 0x00, 0x40, 0, 0, 0xFF, 0x7F, 0x07, 0 }, device.Sent(0x27).Single());

@@ -48,6 +48,9 @@ public class LoginTests
             // server cannot be reached and the cached list is used.
             typeof(WelmeNex.frm_login).GetMethod("sync_users", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(login, null);
             Assert.StartsWith("Error connecting to Central User DB: ", d.Seen[2]);
+            // The users database account is read from the program's .config, not built into it.
+            byte[] exe = File.ReadAllBytes(typeof(WelmeNex.frm_login).Assembly.Location);
+            Assert.DoesNotContain("<db-password>", System.Text.Encoding.Unicode.GetString(exe));
             ComboBox users = Dialogs.Find<ComboBox>(login, "cbUsers");
             Assert.Equal(new[] { "Ann Op", "Cy Op" }, users.Items.Cast<string>());
             Assert.True(users.Enabled);
@@ -65,5 +68,26 @@ public class LoginTests
             Assert.True(login.Visible);
             Release(login);
         }
+    }
+
+    [Fact]
+    public void An_auto_login_setting_that_is_no_number_logs_no_one_in()
+    {
+        string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GALLATRO", "AppLoader");
+        ApplicationSettings.AppSettings settings = new ApplicationSettings.AppSettings(dir, "Settings.xml");
+        settings.Set("AutoLoginPerm", "abc");
+        try
+        {
+            using (Dialogs d = new Dialogs())
+            using (Form login = BRIRITOR.Program.CreateLogin(new[] { "/no/app.ehex", "-P0" }))
+            {
+                login.Show();
+                Assert.True(Dialogs.Pump(() => login.IsDisposed));
+                Assert.StartsWith("Value: abc\n", d.Seen[0]);
+                Assert.DoesNotContain("Invalid Source File, Cannot Find: /no/app.ehex", d.Seen);
+                Release(login);
+            }
+        }
+        finally { settings.Set("AutoLoginPerm", ""); }
     }
 }

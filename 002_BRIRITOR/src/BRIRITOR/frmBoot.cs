@@ -1305,6 +1305,7 @@ namespace BRIRITOR
                 }
             }
             catch { file_err = true; }
+            finally { sr.Close(); }
 
             if (file_err)
             {

@@ -36,6 +36,7 @@ namespace PostEnc
                 RSACryptoServiceProvider pubRSA = new RSACryptoServiceProvider();
                 pubRSA.FromXmlString(publicKey);
                 packet.EncryptedKey = Convert.ToBase64String(pubRSA.Encrypt(tdes_packet, false));
+                pubRSA.Dispose();
 
                 packet.EncryptedData = Convert.ToBase64String(Transform(ObjectToByteArray(obj), tdes.CreateEncryptor()));
             }
@@ -54,6 +55,7 @@ namespace PostEnc
             RSACryptoServiceProvider privRSA = new RSACryptoServiceProvider();
             privRSA.FromXmlString(PrivateKey);
             byte[] clear_packet = privRSA.Decrypt(encrypted_packet, false);
+            privRSA.Dispose();
 
             byte[] key = new byte[clear_packet[0]];
             byte[] vi = new byte[clear_packet.Length - clear_packet[0] - 1];
@@ -66,9 +68,8 @@ namespace PostEnc
                 vi[j] = clear_packet[i++];
 
 
-            TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
-
-            return(ByteArrayToObject<T>(Transform(encrypted_data, tdes.CreateDecryptor(key, vi))));
+            using (TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider())
+                return(ByteArrayToObject<T>(Transform(encrypted_data, tdes.CreateDecryptor(key, vi))));
         }
 
         private static byte[] Transform(byte[] input, ICryptoTransform CryptoTransform)
@@ -95,19 +96,12 @@ namespace PostEnc
             if (obj == null)
                 return null;
             JavaScriptSerializer oSerializer = new JavaScriptSerializer();
-            char[] json = oSerializer.Serialize(obj).ToCharArray();
-            byte[] ret = new byte[json.Length];
-            for (int i = 0; i < json.Length; i++)
-                ret[i] = (byte)json[i];
-            return ret;
+            return System.Text.Encoding.UTF8.GetBytes(oSerializer.Serialize(obj));
         }
 
         private static T ByteArrayToObject<T>(byte[] arrBytes)
         {
-            char[] json = new char[arrBytes.Length];
-            for (int i = 0; i < json.Length; i++)
-                json[i] = (char) arrBytes[i];
-            string json1 = new string(json);
+            string json1 = System.Text.Encoding.UTF8.GetString(arrBytes);
             JavaScriptSerializer js = new JavaScriptSerializer();
 
             return (js.Deserialize<T>(json1));

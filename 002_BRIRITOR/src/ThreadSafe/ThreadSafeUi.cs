@@ -204,14 +204,14 @@ namespace ThreadSafe
                 });
                 tb.Invoke((MethodInvoker)delegate
                 {
-                    tb.ForeColor = SetCol(NewForeCol);
+                    tb.ForeColor = NewForeCol;
                 });
 
             }
             else
             {
                 tb.BackColor = NewBackCol;
-                tb.ForeColor = SetCol(NewForeCol);
+                tb.ForeColor = NewForeCol;
                 tb.Invalidate();
             }
         }

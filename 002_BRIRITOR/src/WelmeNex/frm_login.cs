@@ -126,7 +126,7 @@ namespace WelmeNex
             int secondsSince1970 = BitConverter.ToInt32(b, i + c_LinkerTimestampOffset);
             DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
             dt = dt.AddSeconds(secondsSince1970);
-            dt = dt.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(dt).Hours);
+            dt = dt.Add(TimeZone.CurrentTimeZone.GetUtcOffset(dt));
             return dt;
         }
 
@@ -303,8 +303,8 @@ namespace WelmeNex
                 ceBuilder.InitialCatalog = "mheproduction";
                 ceBuilder.Encrypt = true;
                 ceBuilder.TrustServerCertificate = false;
-                ceBuilder.UserID = "<db-user>";
-                ceBuilder.Password = "<db-password>";
+                ceBuilder.UserID = BRIRITOR.Properties.Settings.Default.DbUser;
+                ceBuilder.Password = BRIRITOR.Properties.Settings.Default.DbPassword;
                 ceBuilder.ConnectTimeout = 10;
                 SQLConn = new SqlConnection(ceBuilder.ToString());
                 SQLConn.Open();
@@ -362,6 +362,7 @@ namespace WelmeNex
                 {
                     MessageBox.Show("Value: " + sautologin + "\n" + x.Message, "Load Error 2", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Close();
+                    return;
                 }
                 if (coded_autologin > 0)
                 {
@@ -415,6 +416,7 @@ namespace WelmeNex
                 {
                     MessageBox.Show(x.Message, System.Windows.Forms.Application.ProductName + "[2A]", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+                SQLConn.Close();
             }
 
             if (!System.IO.File.Exists(userFilePath))

@@ -58,5 +58,22 @@ namespace BRIRITOR.Properties {
                 return ((string)(this["ValidPermissions"]));
             }
         }
+
+        // The users database account is read from the program's .config only, not built in.
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string DbUser {
+            get {
+                return ((string)(this["DbUser"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string DbPassword {
+            get {
+                return ((string)(this["DbPassword"]));
+            }
+        }
     }
 }
