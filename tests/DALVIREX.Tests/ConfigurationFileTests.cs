@@ -86,6 +86,64 @@ public class ConfigurationFileTests : WindowJobs
     }
 
     [Fact]
+    public void Output_records_keep_their_telemetry_flags_and_function()
+    {
+        nordatec.mcs_flash image = new nordatec.mcs_flash();
+        image.new_mem();
+        byte[] older = new byte[136], first = new byte[138], second = new byte[138];
+        older[0] = (byte)nordatec.mcs_rec.dio_out_pri_v1;
+        older[2] = 1;
+        older[35] = 0xC1;
+        first[0] = second[0] = (byte)nordatec.mcs_rec.dio_out_pri_v2;
+        first[35] = second[35] = 0x01;
+        // The first mode's function: Double Flash with its fourth option, then Alternating.
+        first[66] = 8;
+        first[68] = 3;
+        second[66] = 2;
+        foreach (byte[] record in new[] { older, first, second })
+            image.add_to_flash(record);
+        image.flash[0] = (byte)image.Used;
+
+        window.Mcs.read_mem_buff(image.flash);
+
+        Assert.True(window.Mcs.DigitalIo.highpow[1].tele_name.Option);
+        Assert.True(window.Mcs.DigitalIo.highpow[1].tele_datax.Option);
+        Assert.Equal("Alternating - 60 BPM - A", window.Mcs.DigitalIo.highpow[0].mode[0].func.setting_text);
+        Assert.Empty(dialogs.Seen);
+    }
+
+    [Fact]
+    public void New_puts_back_the_defaults()
+    {
+        window.Mcs.split.enable = true;
+        window.Mcs.siren.hrt_scrollonly.Option = true;
+
+        window.Form.NewFile();
+
+        Assert.False(window.Mcs.split.enable);
+        Assert.False(window.Mcs.siren.hrt_scrollonly.Option);
+    }
+
+    [Fact]
+    public void A_preferences_file_named_without_a_folder_keeps_a_switch()
+    {
+        string saved = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Path.GetTempPath();
+        try
+        {
+            xmlset prefs = new xmlset("DALVIREX prefs.xml");
+            prefs.Set("Sound", true);
+
+            Assert.True(new xmlset("DALVIREX prefs.xml").GetBool("Sound"));
+        }
+        finally
+        {
+            File.Delete("DALVIREX prefs.xml");
+            Environment.CurrentDirectory = saved;
+        }
+    }
+
+    [Fact]
     public void The_download_image_ends_its_layout_chunk_with_a_crc_and_points_past_it()
     {
         byte[] image = window.Mcs.get_download_data(false, false, false, false, false);

@@ -128,5 +128,9 @@ public class HandsetJobTests : WindowJobs
         Assert.True(Tree.Choose(group.states[1].TitleNode, "Edit Grouped Buttons..."));
 
         Assert.Equal(1, group.states[1].hs_group[0] & 1);
+
+        // The setup screen has no group to describe under the pointer.
+        using (frm_group_edit setup = new frm_group_edit(window.Mcs))
+            typeof(Control).GetMethod("OnMouseHover", Any).Invoke(setup.btnCol[0, 0], new object[] { EventArgs.Empty });
     }
 }

@@ -40,6 +40,17 @@ public class LibraryAndAudioTests : WindowJobs
 
         Assert.True(car.enable);
         Assert.Equal(202, car.vehicle.Option);
+
+        // A function with an empty note is offered as an input like the others.
+        canlib.canlib_conpoint sprinter = Mcs.canlib.conpoints.Single(c => c.ID == 202);
+        sprinter.Functions[0].Notes = "";
+        McsDevice.mcs_out output = Mcs.DigitalIo.highpow[0];
+        Tree.Choose(output.TitleNode, "Enable");
+        Assert.True(Tree.Choose(output.mode[0].enables[0].Node, "Vehicle CAN/CAN: Ignition"));
+        Assert.Equal((mcs_bit)(1232 + 1), output.mode[0].enables[0].InputBit);
+
+        Assert.True(Tree.Choose(car.TitleNode, "Disable"));
+        Assert.Null(car.vehicle.Node.TreeView);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -82,6 +83,17 @@ public class TreeJobTests : WindowJobs
         Assert.Equal(McsDevice.mcs_device.MCS16, Mcs.DigitalIo.DeviceType);
         Assert.False(Mcs.DigitalIo.highpow[8].enable);
         Tree.Choose(Mcs.DigitalIo.typeList.Node, McsDevice.name_32);
+
+        // An expansion module shows its seventh input only as an MCS-5E.
+        McsDevice.mcs_lbc module = Mcs.LbcModules[0];
+        Tree.Choose(module.TitleNode, "Enable");
+        foreach (string type in new[] { "MCS-LBC", "MCS-6E" })
+        {
+            Tree.Choose(module.deviceType.Node, "MCS-5E");
+            Assert.NotNull(module.ins[6].TitleNode.TreeView);
+            Assert.True(Tree.Choose(module.deviceType.Node, type));
+            Assert.Null(module.ins[6].TitleNode.TreeView);
+        }
     }
 
     [Fact]
@@ -122,6 +134,30 @@ public class TreeJobTests : WindowJobs
         Tree.Click(delay.OnTime.Node);
         Assert.Equal(800, delay.OnTime.Limit);
         Assert.Contains("Invalid Value: Range is 1 to 6000", dialogs.Seen);
+
+        // Volts past what a 16-bit millivolt value holds are refused too.
+        Tree.Choose(Mcs.split.TitleNode, "Enable");
+        dialogs.Answer = Tree.Type("95.0");
+        Tree.Click(Mcs.split.SecondaryLowVoltage.Node);
+        Assert.Equal(13200, Mcs.split.SecondaryLowVoltage.Limit);
+        Assert.Equal("Invalid Range", dialogs.Seen.Last());
+    }
+
+    [Fact]
+    public void A_tone_preview_without_its_folder_plays_nothing()
+    {
+        string tones = Path.Combine(MainForm.FilesPath, "Tones");
+        McsDevice.mcs_list_select tone = Mcs.siren.tones[0].tone;
+        Directory.Move(tones, tones + " away");
+        try
+        {
+            typeof(McsDevice.mcs_list_select).GetMethod("Mi_MouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tone, new object[] { new ToolStripMenuItem { Tag = tone.items[0] }, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0) });
+        }
+        finally
+        {
+            Directory.Move(tones + " away", tones);
+        }
     }
 
     [Fact]

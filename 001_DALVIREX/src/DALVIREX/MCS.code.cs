@@ -74,8 +74,6 @@ namespace DALVIREX
                         // Version 1 records have no debounce field, so a fixed value is set
                         // instead of leaving whatever the previous load left.
                         DigitalIo.highpow[idx].VDeb.Limit = 9;
-                        DigitalIo.highpow[idx].tele_name.Option = false;
-                        DigitalIo.highpow[idx].tele_datax.Option = false;
                         break;
                     case nordatec.mcs_rec.dio_out_pri_v2:
                         idx = data[2];

@@ -222,6 +222,9 @@ namespace DALVIREX
                     }
                     else //Power1 and Power2 bits are zero therefore options are hidden
                     {
+                        Inhibit1.Node.Remove();
+                        Inhibit2.Node.Remove();
+                        Ignition.Node.Remove();
                         HornRingTransfer.Node.Remove();
                         hrt_doubletaps.Node.Remove();
                         hrt_dtap_time.Node.Remove();
@@ -617,6 +620,11 @@ namespace DALVIREX
                     {
                         SpeedPulse.Node.Remove();
                     }
+                }
+                else
+                {
+                    // A disabled section shows only its title.
+                    TitleNode.Nodes.Clear();
                 }
             }
 

@@ -557,6 +557,7 @@ namespace DALVIREX
             ///Executed after reading the configuration
             private void Clear()
             {
+                enable = false;
                 Force2.InputBit = mcs_bit.sys;
                 Force3.InputBit = mcs_bit.sys;
                 SecondaryChargedVoltage.Limit = 13800;

@@ -132,8 +132,7 @@ namespace DALVIREX
                         {
                             ins[i].populate();
                         }
-                        // Input 6 is not removed here; its node is left wherever it already was.
-                        for (int i = 4; i < 6; i++)
+                        for (int i = 4; i < 7; i++)
                         {
                             ins[i].TitleNode.Remove();
                         }
@@ -148,6 +147,7 @@ namespace DALVIREX
                         {
                             ins[i].populate();
                         }
+                        ins[6].TitleNode.Remove();
                         for (int i = 0; i < 6; i++)
                         {
                             outs[i].populate();

@@ -442,12 +442,12 @@ namespace DALVIREX
                 }
             }
             /// <summary>
-            /// This assumes the tree is a TreeViewFast. Begin and End at nesting level 1 must stay
-            /// paired, or updates on the tree stay suspended.
+            /// Uses the device's tree, which is there before this node is. Begin and End at nesting
+            /// level 1 must stay paired, or updates on the tree stay suspended.
             /// </summary>
             public void thread_pop()
             {
-                TreeViewFast TV = (TreeViewFast)TitleNode.TreeView;
+                TreeViewFast TV = parent.externalTree;
                 TV.BeginNestedUpdate(1);
                 // Before the item is attached to a parent node, only the update bracket runs and
                 // nothing moves.

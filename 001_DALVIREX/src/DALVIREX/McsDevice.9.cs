@@ -707,6 +707,7 @@ namespace DALVIREX
 
                 HornRingTransfer.InputBit = mcs_bit.sys;
                 hrt_doubletaps.Option = false;
+                hrt_scrollonly.Option = false;
                 x_scroll_to_off.Option = false;
                 PttEnable.InputBit = mcs_bit.sys;
                 radio.InputBit = mcs_bit.sys;

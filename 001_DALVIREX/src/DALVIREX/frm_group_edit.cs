@@ -158,6 +158,9 @@ namespace DALVIREX
 		/// </summary>
 		private void grpbtn_MouseHover(object sender, EventArgs e)
 		{
+			// Setup mode has no groups to describe.
+			if (Edit != edit_mode.groups)
+				return;
 			Button btn = (Button)sender;
 			String sBtnName = btn.Name;
 

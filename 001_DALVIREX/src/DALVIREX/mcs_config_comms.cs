@@ -654,11 +654,11 @@ namespace DALVIREX
             uint i = 0;
             if (resend)
             {
-                // Steps back one page so the last page is sent again. If dl_ptr was a partial last
-                // page (not a multiple of 256), the step lands mid-page.
+                // Steps back to the start of the last page sent, a partial last page included, so
+                // it is sent again.
                 if (dl_ptr > 255)
                 {
-                    dl_ptr -= 256;
+                    dl_ptr = (dl_ptr - 1) & 0xFFFFFF00;
                 }
             }
 

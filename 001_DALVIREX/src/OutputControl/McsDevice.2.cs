@@ -267,11 +267,10 @@ namespace DALVIREX
                             return;
                         }
                         // The entry is scaled by 1000 and truncated, e.g. 12.5 becomes 12500.
-                        // Entries above 65.535 wrap in the ushort cast.
-                        ushort newVal = (ushort)Math.Abs(fval * 1000);
+                        uint newVal = (uint)Math.Abs(fval * 1000);
                         if ((newVal >= min_range) && (newVal <= max_range))
                         {
-                            Limit = newVal;
+                            Limit = (ushort)newVal;
                         }
                         else
                         {

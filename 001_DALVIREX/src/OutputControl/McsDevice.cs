@@ -230,9 +230,8 @@ namespace DALVIREX
                     string path = Path.Combine(base_path, "Tones");
                     string fn = "TONE" + ((ushort)ki.index).ToString("000");
 
-                    // Directory.GetFiles throws if the Tones folder is missing; nothing in this
-                    // handler catches that.
-                    string resultFile = Directory.GetFiles(path, fn + "*.*", SearchOption.TopDirectoryOnly).FirstOrDefault();
+                    // Without a Tones folder there is nothing to play.
+                    string resultFile = Directory.Exists(path) ? Directory.GetFiles(path, fn + "*.*", SearchOption.TopDirectoryOnly).FirstOrDefault() : null;
                     if (resultFile != null)
                         PlaySound(resultFile);
 

@@ -348,9 +348,9 @@ namespace DALVIREX
             save_xml();
         }
 
-        public Int16 GetBool(string Name)
+        public bool GetBool(string Name)
         {
-            return Convert.ToInt16(dt.Select("SETTING= '" + EscapeFilter(Name) + "'").First()[colValue].ToString());
+            return Convert.ToBoolean(dt.Select("SETTING= '" + EscapeFilter(Name) + "'").First()[colValue].ToString());
         }
 
         public bool GetBool(string Name, bool Default)
@@ -390,9 +390,9 @@ namespace DALVIREX
         {
             // The directory is created on demand, so a path under a folder that does not exist yet
             // still saves.
-            if (!Directory.Exists(Path.GetDirectoryName(filePath)))
+            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(filePath))))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
             }
 
             ds.WriteXml(filePath);

@@ -122,10 +122,8 @@ namespace DALVIREX
                                     // with '*' marks it orange-red; any other note keeps the
                                     // item's own colour. The marker is stripped from the tooltip
                                     // text.
-                                    if (ii.note != null)
+                                    if (!string.IsNullOrEmpty(ii.note))
                                     {
-                                        // This reads note[0], so a note that is an empty string
-                                        // would throw here; only null is guarded.
                                         if (ii.note[0] == '!')
                                         {
                                             child.ForeColor = System.Drawing.Color.Red;

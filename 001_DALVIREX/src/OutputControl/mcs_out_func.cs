@@ -174,13 +174,13 @@ namespace DALVIREX
             /// <param name="index">Starting index of the array </param>
             public void from_array_v1(byte[] from_data, int index)
             {
-                // This mirrors to_array_v1. Each property setter redraws the text, so an
-                // intermediate pair of Function and the old FuncParam can briefly fail the lookup
-                // and show an error.
-                this.Function = (ushort)(from_data[index] + (from_data[index + 1] << 8));
-                this.FuncParam = (ushort)(from_data[index + 2] + (from_data[index + 3] << 8));
+                // This mirrors to_array_v1. The fields are set together and the text redrawn
+                // once, so a new Function is never looked up with the old FuncParam.
+                this._function = (ushort)(from_data[index] + (from_data[index + 1] << 8));
+                this._func_param = (ushort)(from_data[index + 2] + (from_data[index + 3] << 8));
                 ushort temp = (ushort)(from_data[index + 4] + (from_data[index + 5] << 8));
-                Channel = temp;
+                _channel = temp;
+                this.upd_desc();
 
             }
 
