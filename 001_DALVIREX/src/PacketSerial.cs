@@ -11,7 +11,7 @@ public class PacketSerial
   byte tx_frame;
   ushort rx_stage;
   ushort rx_length;
-  int last_index;
+  int last_index = -1;
 
   public delegate void rx_handler(byte[] pkt);
 

@@ -296,6 +296,7 @@ namespace DALVIREX
 				colourForm.ShowDialog();
 				Colour = colourForm.result_idx;
 				Dim = colourForm.result_dim;
+				colourForm.Dispose();
 			}
 
 			public void click_handler(object sender, TreeNodeMouseClickEventArgs e)
@@ -449,6 +450,7 @@ namespace DALVIREX
 					info.userName = renForm.ChoiceBox.Text;
 					update_node();
 				}
+				renForm.Dispose();
 			}
 
 			void can_btn_modified()

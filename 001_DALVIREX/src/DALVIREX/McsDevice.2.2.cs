@@ -244,10 +244,11 @@ namespace DALVIREX
                 // Once the data is parsed, the image is built again without a new RVN and copied
                 // as the last flash state, so the file just loaded counts as the current state.
                 var file_flash = this.ReadFully(this.mcs_file);
+                // Closed before parsing, so a file that fails to parse is not left locked.
+                this.mcs_file.Close();
 
                 this.read_mem_buff(file_flash);
 
-                this.mcs_file.Close();
 
                 this.build_mem(false, false, false, false, false);
                 this.FlashMemory.copy_last_flash();

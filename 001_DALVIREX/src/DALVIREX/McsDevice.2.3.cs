@@ -133,6 +133,7 @@ namespace DALVIREX
                 if (state_idx == 0 || (state_idx == 1 && !lcl_mcs.GroupButtons[grp_idx].group_type.Option))
                 {
                     info.resetNameToDefault();
+                    TitleNode.Text = info.fullName;
                 }
 
 

@@ -113,7 +113,7 @@ namespace DALVIREX
                     this.parent.build_input_list();
                     foreach (mcs_input_select lp in this.parent.mcsd.inp_selects)
                     {
-                        if (lp.InputBit != 0 && lp.InputBit == this.info.flag)
+                        if (lp.InputBit != 0 && ((ushort)lp.InputBit & 0x7FFF) == (ushort)this.info.flag)
                         {
                             lp.Refresh();
                         }
@@ -494,6 +494,7 @@ namespace DALVIREX
                     {
                         this.info.Notes = fm.richTextBox1.Text;
                     }
+                    fm.Dispose();
                 }
             }
         }

@@ -167,7 +167,7 @@ namespace DALVIREX
                 // Model and Mode take tree positions 0 and 1. Input slots use i + 2 so they always
                 // sort after them.
                 Model.Node.PosIndex = 0;
-                Mode.Node.PosIndex = 0;
+                Mode.Node.PosIndex = 1;
             }
             /// <summary>
             /// Changing the mode can change the input names, so the tree is rebuilt.
@@ -380,6 +380,11 @@ namespace DALVIREX
                     {
                         TitleNode.setAsParent(FlashOrder.Node);
                         TitleNode.setAsParent(DirectorOrder.Node);
+                    }
+                    else
+                    {
+                        FlashOrder.Node.Remove();
+                        DirectorOrder.Node.Remove();
                     }
                 }
                 else

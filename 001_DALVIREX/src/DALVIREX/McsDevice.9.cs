@@ -223,17 +223,15 @@ namespace DALVIREX
             private void Sr_xml_AnalogDescriptionRead(object sender, AnalogDescriptionEventArgs e)
             {
                 AnalogSummary.Add(e.Description + " (" + e.Units + ")");
-                // The shift is done in int before the cast to ulong, so only IDs below 32 land on
-                // the intended bit; the 64-bit mask holds bits set from that 32-bit result.
-                ulong bit = (ulong)(1 << (byte)e.ID);
+                // The shift is done in 64 bits, so IDs 0 to 63 each land on their own bit.
+                ulong bit = 1UL << (byte)e.ID;
                 AnalogMask |= bit;
             }
             private void Sr_xml_CANBitDescriptionRead(object sender, CANBitDescriptionEventArgs e)
             {
                 CANSummary.Add(e.Description);
-                // Same as the analog mask: the shift runs in 32-bit int before widening, so IDs of
-                // 32 or more do not map to bits 32 to 63.
-                ulong bit = (ulong)(1 << (byte)e.ID);
+                // Same as the analog mask.
+                ulong bit = 1UL << (byte)e.ID;
                 CANMask |= bit;
             }
             private void Sr_xml_ButtonRead(object sender, SoftRemoteButtonEventArgs e)

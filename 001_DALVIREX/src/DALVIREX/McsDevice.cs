@@ -529,7 +529,8 @@ namespace DALVIREX
                 {
                     // tmpSameSnd returns null for a missing file, and WaveFileReader is then given
                     // a null path.
-                    using (var wr = new WaveFileReader(tmpSameSnd(filename)))
+                    string converted = tmpSameSnd(filename);
+                    using (var wr = new WaveFileReader(converted))
                     {
                         if (waveFileWriter == null)
                             waveFileWriter = new WaveFileWriter(outputFile, wr.WaveFormat);
@@ -543,6 +544,7 @@ namespace DALVIREX
                             ((Stream) waveFileWriter).Write(buffer, 0, read);
                         }
                     }
+                    File.Delete(converted);
                 }
             }
             finally
@@ -795,9 +797,11 @@ namespace DALVIREX
             if (frm_edit.ok_pressed)
             {
                 nodeInfo.userName = frm_edit.maskedTextBox1.Text;
+                frm_edit.Dispose();
                 return true;
             }
 
+            frm_edit.Dispose();
             return false;
         }
 
@@ -824,7 +828,7 @@ namespace DALVIREX
                     Path.GetDirectoryName(Application.ExecutablePath), "Files", "etc", "typical_btns.json");
                 if (File.Exists(text))
                 {
-                    string value = new StreamReader(text).ReadToEnd();
+                    string value = File.ReadAllText(text);
                     // Parsing the whole text as JSON first means malformed files throw here and
                     // end in the catch block, which returns null.
                     JsonConvert.DeserializeObject(value);

@@ -684,12 +684,12 @@ namespace DALVIREX
 		{
 			// Update handset per resize
 			// -------------------------------------------------------------
-			HandsetGroups[h].Left = (int)(System.Convert.ToInt16(Width * grp_pos[h].Left));
-			// Handset boxes scale with the form's outer Width and Height.
-			HandsetGroups[h].Width = (int)(System.Convert.ToInt16(Width * grp_pos[h].Width));
+			HandsetGroups[h].Left = (int)(System.Convert.ToInt16(ClientSize.Width * grp_pos[h].Left));
+			// Handset boxes scale with the client area, as the ratios were taken from it.
+			HandsetGroups[h].Width = (int)(System.Convert.ToInt16(ClientSize.Width * grp_pos[h].Width));
 
-			HandsetGroups[h].Top = (int)(System.Convert.ToInt16(Height * grp_pos[h].Top));
-			HandsetGroups[h].Height = (int)(System.Convert.ToInt16(Height * grp_pos[h].Height));
+			HandsetGroups[h].Top = (int)(System.Convert.ToInt16(ClientSize.Height * grp_pos[h].Top));
+			HandsetGroups[h].Height = (int)(System.Convert.ToInt16(ClientSize.Height * grp_pos[h].Height));
 			// -------------------------------------------------------------
 		}
 

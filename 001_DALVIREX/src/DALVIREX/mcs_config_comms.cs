@@ -922,8 +922,9 @@ namespace DALVIREX
                 // Once dl_ptr reaches the end of the data, the next ack finishes the download.
                 if (dl_ptr < dl_data.Length)
                 {
-                    send_next_page(false);
+                    // Cleared before the send, so an ack that comes back at once is kept.
                     cf.conack = false;
+                    send_next_page(false);
                     reset_wdog();
                 }
                 else
@@ -960,8 +961,8 @@ namespace DALVIREX
             if (Watchdog() > 333)
             {
                 //Timeout
-                send_next_page(true);
                 cf.conack = false;
+                send_next_page(true);
                 reset_wdog();                
             }
         }

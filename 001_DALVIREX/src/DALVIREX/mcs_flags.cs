@@ -66,10 +66,8 @@ namespace DALVIREX
         {
             if (Alloc)
             {
-                // The exception is created but not thrown, so a second Allocate only returns and
-                // leaves the first allocation unchanged.
-                new System.Exception("Error: Resource Already Allocated: " + Text);
-                return;
+                // A second Allocate leaves the first allocation unchanged and tells the caller.
+                throw new System.Exception("Error: Resource Already Allocated: " + Text);
             }
             Alloc = true;
             Text = NewDescription;

@@ -153,6 +153,11 @@ namespace DALVIREX
                         TitleNode.setAsParent(tele_name.Node);
                         TitleNode.setAsParent(tele_datax.Node);
                     }
+                    else
+                    {
+                        tele_name.Node.Remove();
+                        tele_datax.Node.Remove();
+                    }
                     // Each level builds its own children before it is placed under TitleNode.
                     mode[2].populate();
                     mode[1].populate();
@@ -178,10 +183,10 @@ namespace DALVIREX
                     }
                     else
                         ILim.Node.Remove();
-                    // There is no else branch here, so an allow-sleep node that was already shown
-                    // stays when use_allowSleep is false.
                     if (use_allowSleep == true)
                         TitleNode.setAsParent(allow_sleep.Node);
+                    else
+                        allow_sleep.Node.Remove();
                     TitleNode.setAsParent(NotesNode);
                 }
                 else

@@ -162,7 +162,7 @@ namespace DALVIREX
                         rtb_add(rtb, "\n\t" + OnTime.Limit.ToString(), System.Drawing.Color.DarkBlue, "Tahoma", System.Drawing.FontStyle.Regular, 8);
                         rtb_add(rtb, " " + Units.OptionStr(), System.Drawing.Color.DarkBlue, "Tahoma", System.Drawing.FontStyle.Regular, 8);
                     }
-                    else
+                    else if (Type.Option != 4)
                     {
                         double t;
                         t = OnTime.Limit;
@@ -218,8 +218,6 @@ namespace DALVIREX
                         else
                             resetTriggers[i].Node.Remove();
                     }
-                    // For types other than 4, Toggle nodes are not removed here, so nodes added
-                    // while the type was 4 stay in the tree.
                     if (Type.Option == 4)
                     {
                         for (int i = 0; i < Toggle.Length; i++)
@@ -246,6 +244,7 @@ namespace DALVIREX
                         {
                             setTriggers[i].Node.Remove();
                             resetTriggers[i].Node.Remove();
+                            Toggle[i].Node.Remove();
                         }
                     }
                     else

@@ -146,9 +146,12 @@ namespace DALVIREX
                 // never overlap.
                 if ((waveOut != null) && (waveOut.PlaybackState == PlaybackState.Playing))
                     waveOut.Stop();
+                // The earlier player and streams are released before new ones replace them.
+                waveOut?.Dispose();
+                baStream?.Dispose();
+                audioFile?.Dispose();
                 // Any failure to open or decode the file is swallowed, so a bad tone file simply
-                // plays nothing. The earlier streams and player are replaced without being
-                // disposed.
+                // plays nothing.
                 try
                 {
                     audioFile = File.OpenRead(name);
