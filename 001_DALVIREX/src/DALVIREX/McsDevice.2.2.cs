@@ -193,10 +193,9 @@ namespace DALVIREX
 
             var used_size = this.build_mem(NewRVN, getMCS32Firmware, getMCS16Firmware, getMCS8Firmware, getMCSH16Firmware);
 
-            // Sectors are counted as used_size / 256. The next line adds one whenever that
-            // quotient is not zero.
+            // Sectors are counted as used_size / 256, plus one for a partly used sector.
             var used_sectors = used_size / 256;
-            if ((used_size / 256) != 0)
+            if ((used_size % 256) != 0)
                 used_sectors++;
 
             rtn_val = new byte[(used_sectors + 1) * 256];

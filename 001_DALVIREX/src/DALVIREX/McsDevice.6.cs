@@ -406,6 +406,7 @@ namespace DALVIREX
                 dlg.ShowDialog();
                 this.Colour = dlg.result_idx;
                 this.Dim = dlg.result_dim;
+                dlg.Dispose();
             }
 
             /// <summary>

@@ -513,7 +513,7 @@ namespace DALVIREX
                 Trigger.InputBit = mcs_bit.sys;
                 Interval.Limit = 5;
                 Frequency.Limit = 1500;
-                Repeat.Limit = 2;
+                Repeat.Limit = 1;
             }
             /// <summary>
             /// This writes nothing while disabled. Values are printed raw, with no units.

@@ -48,10 +48,10 @@ namespace DALVIREX
                     if (xml_files != null)
                       for (int i = 0; i < xml_files.Length; i++)
                       {
-                         string t = xml_files[i];
-                         // The display name is the text after the first underscore in the full
-                         // path, without the extension. If the path has no underscore, IndexOf
-                         // returns -1 and the whole path is kept.
+                         string t = Path.GetFileName(xml_files[i]);
+                         // The display name is the text after the first underscore in the file
+                         // name, without the extension. If the name has no underscore, IndexOf
+                         // returns -1 and the whole name is kept.
                          t = t.Substring(1 + t.IndexOf('_'));
                          things.Add(new selectItems(i, Path.GetFileNameWithoutExtension(t)));
                       }

@@ -624,6 +624,7 @@ namespace DALVIREX
 
 			UnSelectBmp.Dispose();
 			img.Dispose();
+			SelectBmp.Dispose();
 		}
 		// *****************************************************************
 		//  update_btn_lay()

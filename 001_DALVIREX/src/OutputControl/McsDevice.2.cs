@@ -171,6 +171,7 @@ namespace DALVIREX
                         catch (Exception)
                         {
                             MessageBox.Show("Input data is not a sequence of digits, or range invalid (0-65535)");
+                            edt.Dispose();
                             return;
                         }
                         if ((val >= min_range) && (val <= max_range))
@@ -182,6 +183,7 @@ namespace DALVIREX
                             MessageBox.Show("Invalid Value: Range is " + min_range.ToString() + " to " + max_range.ToString());
                         }
                     }
+                    edt.Dispose();
                 }
             }
 
@@ -216,6 +218,7 @@ namespace DALVIREX
                         catch (FormatException)
                         {
                             MessageBox.Show("Input data is not a sequence of digits.");
+                            edt.Dispose();
                             return;
                         }
                         // The entry is scaled by 10 and truncated, e.g. 12.5 becomes 125. Values
@@ -230,6 +233,7 @@ namespace DALVIREX
                             MessageBox.Show("Invalid Range");
                         }
                     }
+                    edt.Dispose();
                 }
             }
 
@@ -264,6 +268,7 @@ namespace DALVIREX
                         catch (FormatException)
                         {
                             MessageBox.Show("Input data is not a sequence of digits.");
+                            edt.Dispose();
                             return;
                         }
                         // The entry is scaled by 1000 and truncated, e.g. 12.5 becomes 12500.
@@ -277,6 +282,7 @@ namespace DALVIREX
                             MessageBox.Show("Invalid Range");
                         }
                     }
+                    edt.Dispose();
                 }
             }
             #endregion
