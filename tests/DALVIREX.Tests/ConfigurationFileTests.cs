@@ -18,6 +18,17 @@ public class ConfigurationFileTests : WindowJobs
         File.Delete(path);
     }
 
+    /// <summary>A configuration image holding the records, as a file or the device carries it.</summary>
+    internal static byte[] Image(params byte[][] records)
+    {
+        nordatec.mcs_flash image = new nordatec.mcs_flash();
+        image.new_mem();
+        foreach (byte[] record in records)
+            image.add_to_flash(record);
+        image.flash[0] = (byte)image.Used;
+        return image.flash;
+    }
+
     private static string Dump(System.Windows.Forms.TreeNodeCollection nodes, string indent = "")
     {
         return string.Concat(nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => indent + n.Text + "\n" + Dump(n.Nodes, indent + " ")));
@@ -65,8 +76,6 @@ public class ConfigurationFileTests : WindowJobs
     [Fact]
     public void Records_for_an_s_function_or_a_combination_state_the_device_lacks_are_skipped()
     {
-        nordatec.mcs_flash image = new nordatec.mcs_flash();
-        image.new_mem();
         byte[] delay = new byte[42], state = new byte[48], output = new byte[138];
         delay[0] = (byte)nordatec.mcs_rec.sfunc_v2;
         delay[2] = 8;
@@ -74,12 +83,8 @@ public class ConfigurationFileTests : WindowJobs
         state[2] = 0x04;
         output[0] = (byte)nordatec.mcs_rec.dio_out_pri_v2;
         output[35] = 0x01;
-        image.add_to_flash(delay);
-        image.add_to_flash(state);
-        image.add_to_flash(output);
-        image.flash[0] = (byte)image.Used;
 
-        window.Mcs.read_mem_buff(image.flash);
+        window.Mcs.read_mem_buff(Image(delay, state, output));
 
         Assert.True(window.Mcs.DigitalIo.highpow[0].enable);
         Assert.Empty(dialogs.Seen);
@@ -88,8 +93,6 @@ public class ConfigurationFileTests : WindowJobs
     [Fact]
     public void Output_records_keep_their_telemetry_flags_and_function()
     {
-        nordatec.mcs_flash image = new nordatec.mcs_flash();
-        image.new_mem();
         byte[] older = new byte[136], first = new byte[138], second = new byte[138];
         older[0] = (byte)nordatec.mcs_rec.dio_out_pri_v1;
         older[2] = 1;
@@ -100,11 +103,8 @@ public class ConfigurationFileTests : WindowJobs
         first[66] = 8;
         first[68] = 3;
         second[66] = 2;
-        foreach (byte[] record in new[] { older, first, second })
-            image.add_to_flash(record);
-        image.flash[0] = (byte)image.Used;
 
-        window.Mcs.read_mem_buff(image.flash);
+        window.Mcs.read_mem_buff(Image(older, first, second));
 
         Assert.True(window.Mcs.DigitalIo.highpow[1].tele_name.Option);
         Assert.True(window.Mcs.DigitalIo.highpow[1].tele_datax.Option);
@@ -184,12 +184,9 @@ public class UnknownRecordTests
         using (Dialogs dialogs = new Dialogs())
         using (Window window = new Window())
         {
-            nordatec.mcs_flash image = new nordatec.mcs_flash();
-            image.new_mem();
-            image.add_to_flash(new byte[] { 0xFE, 0x00, 0x00 });
-            image.flash[0] = (byte)image.Used;
+            byte[] image = ConfigurationFileTests.Image(new byte[] { 0xFE, 0x00, 0x00 });
 
-            Record.Exception(() => window.Mcs.read_mem_buff(image.flash));
+            Record.Exception(() => window.Mcs.read_mem_buff(image));
 
             Assert.Contains(dialogs.Seen, text => text.Contains("newer version of this software"));
             Assert.True(window.Form.IsDisposed);

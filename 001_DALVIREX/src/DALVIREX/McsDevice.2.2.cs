@@ -248,7 +248,6 @@ namespace DALVIREX
 
                 this.read_mem_buff(file_flash);
 
-
                 this.build_mem(false, false, false, false, false);
                 this.FlashMemory.copy_last_flash();
             }
