@@ -2,7 +2,7 @@ using System;
 using RTF;
 using System.Drawing;
 
-namespace CurrentPatient
+namespace RTF
 {
     public interface IRtfProcessor
     {
