@@ -107,7 +107,7 @@ public class ConfigurationFileTests : WindowJobs
         window.Mcs.read_mem_buff(Image(older, first, second));
 
         Assert.True(window.Mcs.DigitalIo.highpow[1].tele_name.Option);
-        Assert.True(window.Mcs.DigitalIo.highpow[1].tele_datax.Option);
+        Assert.True(window.Mcs.DigitalIo.highpow[1].tele_data.Option);
         Assert.Equal("Alternating - 60 BPM - A", window.Mcs.DigitalIo.highpow[0].mode[0].func.setting_text);
         Assert.Empty(dialogs.Seen);
     }

@@ -69,7 +69,7 @@ namespace DALVIREX
 					if( DigitalIo.highpow[i].tele_name.Option ) {
 						packet[35] |= 0x40;
 					}
-					if( DigitalIo.highpow[i].tele_datax.Option ) {
+					if( DigitalIo.highpow[i].tele_data.Option ) {
 						packet[35] |= 0x80;
 					}
 					// Each Limit is cast to UInt16 before it is split. A value above 65535 would
@@ -100,7 +100,7 @@ namespace DALVIREX
 					if( DigitalIo.lowpow[i].tele_name.Option ) {
 						packet[35] |= 0x40;
 					}
-					if( DigitalIo.lowpow[i].tele_datax.Option ) {
+					if( DigitalIo.lowpow[i].tele_data.Option ) {
 						packet[35] |= 0x80;
 					}
 					packet[36] = byte0( (UInt16) DigitalIo.lowpow[i].VDrop.Limit );
@@ -178,7 +178,7 @@ namespace DALVIREX
 						if( SerialIo[j].highpow[i].tele_name.Option ) {
 							packet[35] |= 0x40;
 						}
-						if( SerialIo[j].highpow[i].tele_datax.Option ) {
+						if( SerialIo[j].highpow[i].tele_data.Option ) {
 							packet[35] |= 0x80;
 						}
 						packet[36] = byte0( (UInt16) SerialIo[j].highpow[i].VDrop.Limit );
@@ -204,7 +204,7 @@ namespace DALVIREX
 						if( SerialIo[j].lowpow[i].tele_name.Option ) {
 							packet[35] |= 0x40;
 						}
-						if( SerialIo[j].lowpow[i].tele_datax.Option ) {
+						if( SerialIo[j].lowpow[i].tele_data.Option ) {
 							packet[35] |= 0x80;
 						}
 						packet[36] = byte0( (UInt16) SerialIo[j].lowpow[i].VDrop.Limit );
@@ -295,7 +295,7 @@ namespace DALVIREX
 				if( siren.autoscroll_airhorn.Option ) {
 					packet[2] |= 0x08;
 				}
-				if( siren.benchx.Option ) {
+				if( siren.bench.Option ) {
 					packet[2] |= 0x10;
 				}
 				if( siren.autostart.Option ) {
@@ -307,8 +307,8 @@ namespace DALVIREX
 				if( siren.hrt_scrollonly.Option ) {
 					packet[2] |= 0x80;
 				}
-				packet[3] = byte0( (UInt16) siren.VLimx.Limit );
-				packet[4] = byte1( (UInt16) siren.VLimx.Limit );
+				packet[3] = byte0( (UInt16) siren.VLim.Limit );
+				packet[4] = byte1( (UInt16) siren.VLim.Limit );
 				packet[5] = 0;	// master volume - legacy
 				packet[6] = 0;	// master volume - legacy
 				packet[7] = (byte) siren.Power1.InputBit;
@@ -350,13 +350,13 @@ namespace DALVIREX
 				packet[43] = (byte) ((UInt16) siren.Ignition.InputBit>>8);
 				packet[44] = byte0( (UInt16) siren.test_vol.Limit );
 				packet[45] = byte1( (UInt16) siren.test_vol.Limit );
-				packet[46] = (byte) siren.double_timex.InputBit;
-				packet[47] = (byte) ((UInt16) siren.double_timex.InputBit>>8);
+				packet[46] = (byte) siren.double_time.InputBit;
+				packet[47] = (byte) ((UInt16) siren.double_time.InputBit>>8);
 				packet[48] = (byte) siren.airhornTone1.tone.Option;
 				packet[49] = (byte) siren.intercom_en.InputBit;
 				packet[50] = (byte) ((UInt16) siren.intercom_en.InputBit>>8);
 				packet[51] = 0;
-				if( siren.x_scroll_to_off.Option ) {
+				if( siren.scroll_to_off.Option ) {
 					packet[51] |= 0x01;
 				}
 				packet[52] = byte0( (UInt16) siren.hrt_dtap_time.Limit );
@@ -547,8 +547,8 @@ namespace DALVIREX
 				packet[10] = byte1( (UInt16) battmon.sec_nom.Limit );
 				packet[11] = byte0( (UInt16) battmon.sec_warn.Limit );
 				packet[12] = byte1( (UInt16) battmon.sec_warn.Limit );
-				packet[13] = byte0( (UInt16) battmon.sec_faultx.Limit );
-				packet[14] = byte1( (UInt16) battmon.sec_faultx.Limit );
+				packet[13] = byte0( (UInt16) battmon.sec_fault.Limit );
+				packet[14] = byte1( (UInt16) battmon.sec_fault.Limit );
 				packet[15] = byte0( (UInt16) battmon.EnableAnnouncements.InputBit );
 				packet[16] = byte1( (UInt16) battmon.EnableAnnouncements.InputBit );
 				packet[17] = byte0( (UInt16) battmon.DebounceTime.Limit );
@@ -569,8 +569,8 @@ namespace DALVIREX
 				if( saloon.FullOnDim.Option ) {
 					packet[2] |= 0x02;
 				}
-				packet[3] = byte0( (UInt16) saloon.Masterx.InputBit );
-				packet[4] = byte1( (UInt16) saloon.Masterx.InputBit );
+				packet[3] = byte0( (UInt16) saloon.Master.InputBit );
+				packet[4] = byte1( (UInt16) saloon.Master.InputBit );
 				packet[5] = byte0( (UInt16) saloon.Saloon1.InputBit );
 				packet[6] = byte1( (UInt16) saloon.Saloon1.InputBit );
 				packet[7] = byte0( (UInt16) saloon.Saloon2.InputBit );
@@ -777,8 +777,8 @@ namespace DALVIREX
 				packet[offset++] = byte1( (UInt16) DataTerminal.NavPrev.InputBit );
 				for( int i=0; i<8; i++ )
 				{
-					packet[offset++] = byte0( (UInt16) DataTerminal.NavPageSelx[i].InputBit );
-					packet[offset++] = byte1( (UInt16) DataTerminal.NavPageSelx[i].InputBit );
+					packet[offset++] = byte0( (UInt16) DataTerminal.NavPageSel[i].InputBit );
+					packet[offset++] = byte1( (UInt16) DataTerminal.NavPageSel[i].InputBit );
 					packet[offset++] = byte0( (UInt16) DataTerminal.NavPageNum[i].Limit );
 				}
 				for( int i=0; i<8; i++ )		// AuxButtons
@@ -974,8 +974,8 @@ namespace DALVIREX
 					packet[45] = (byte) ((UInt16) can_hs[i].Inhibit.InputBit>>8);
 					packet[46] = (byte) can_hs[i].ClearAll.InputBit;
 					packet[47] = (byte) ((UInt16) can_hs[i].ClearAll.InputBit>>8);
-					packet[48] = byte0( (UInt16) can_hs[i].Idlex.Limit );
-					packet[49] = byte1( (UInt16) can_hs[i].Idlex.Limit );
+					packet[48] = byte0( (UInt16) can_hs[i].Idle.Limit );
+					packet[49] = byte1( (UInt16) can_hs[i].Idle.Limit );
 					packet[50] = (byte) can_hs[i].Idle_Inhibit.InputBit;
 					packet[51] = (byte) ((UInt16) can_hs[i].Idle_Inhibit.InputBit>>8);
 					packet[52] = (byte) can_hs[i].IllumInh.InputBit;
@@ -1131,8 +1131,8 @@ namespace DALVIREX
 							packet[47] = (byte) (GroupButtons[j].states[i].hs_group[3]>>8);
 							packet[48] = (byte) GroupButtons[j].states[i].Set.InputBit;
 							packet[49] = (byte) ((UInt16) GroupButtons[j].states[i].Set.InputBit>>8);
-							packet[50] = (byte) GroupButtons[j].states[i].Triggerx.InputBit;
-							packet[51] = (byte) ((UInt16) GroupButtons[j].states[i].Triggerx.InputBit>>8);
+							packet[50] = (byte) GroupButtons[j].states[i].Trigger.InputBit;
+							packet[51] = (byte) ((UInt16) GroupButtons[j].states[i].Trigger.InputBit>>8);
 							FlashMemory.add_to_flash(packet);
 						}
 					}
@@ -1334,7 +1334,7 @@ namespace DALVIREX
 						if( LbcModules[i].outs[j].tele_name.Option ) {
 							packet[35] |= 0x40;
 						}
-						if( LbcModules[i].outs[j].tele_datax.Option ) {
+						if( LbcModules[i].outs[j].tele_data.Option ) {
 							packet[35] |= 0x80;
 						}
 						packet[36] = 0;

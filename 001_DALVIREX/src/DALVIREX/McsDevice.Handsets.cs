@@ -760,7 +760,7 @@ namespace DALVIREX
 			public mcs_input_select IllumInh;
 			public mcs_input_select Inhibit;
 			public mcs_input_select ClearAll;
-			public UInt16Setting Idlex;
+			public UInt16Setting Idle;
 			public mcs_input_select Idle_Inhibit;
 			public mcs_list_select Style;
 			public UInt16Setting WalkInterval;
@@ -782,7 +782,7 @@ namespace DALVIREX
 			public UInt16Setting tscDim;
 			public mcs_boolean tscVib;
 
-			mcsTreeNode OptNodex;
+			mcsTreeNode OptNode;
 			mcsTreeNode tscNode;
 			int handset_addr;
 
@@ -834,7 +834,7 @@ namespace DALVIREX
 				Inhibit = new mcs_input_select(parent, "Inhibit", btn_x, isEnabled, 6);
 
 
-				Idlex = new UInt16Setting("Idle Timer", 0, 65000, "Seconds", 0, u16_edit.norm, 7);
+				Idle = new UInt16Setting("Idle Timer", 0, 65000, "Seconds", 0, u16_edit.norm, 7);
 				Idle_Inhibit = new mcs_input_select(parent, "Idle Inhibit", btn_x, isEnabled, 8);
 
 				tscNode = new mcsTreeNode("Touch Screen Options", btn_x, btn_x, 9);
@@ -877,18 +877,18 @@ namespace DALVIREX
 				enable_changed = hs_pop;
 				Style.OnChange += Style_OnChange;
 
-				OptNodex = new mcsTreeNode("Options", btn_x, btn_x, 20);
-				OptNodex.setAsParent(ClearBtns.Node);
-				OptNodex.setAsParent(ClearAll.Node);
-				OptNodex.setAsParent(WalkStart.Node);
-				OptNodex.setAsParent(WalkInterval.Node);
-				OptNodex.setAsParent(Illum.Node);
-				OptNodex.setAsParent(IllumInh.Node);
-				OptNodex.setAsParent(Inhibit.Node);
+				OptNode = new mcsTreeNode("Options", btn_x, btn_x, 20);
+				OptNode.setAsParent(ClearBtns.Node);
+				OptNode.setAsParent(ClearAll.Node);
+				OptNode.setAsParent(WalkStart.Node);
+				OptNode.setAsParent(WalkInterval.Node);
+				OptNode.setAsParent(Illum.Node);
+				OptNode.setAsParent(IllumInh.Node);
+				OptNode.setAsParent(Inhibit.Node);
 
-				OptNodex.setAsParent(Idlex.Node);
-				OptNodex.setAsParent(Idle_Inhibit.Node);
-				OptNodex.setAsParent(tscNode);
+				OptNode.setAsParent(Idle.Node);
+				OptNode.setAsParent(Idle_Inhibit.Node);
+				OptNode.setAsParent(tscNode);
 			}
 
 

@@ -213,7 +213,7 @@ namespace DALVIREX
 			public mcs_input_select
 				DoorSwitch1, DoorSwitch2,
 				DoorButton1, DoorButton2,
-				Dimmed, Masterx,
+				Dimmed, Master,
 				Saloon1, Saloon2, Trauma, Inhibit;
 
 			public UInt16Setting DoorTime;
@@ -225,7 +225,7 @@ namespace DALVIREX
 				// adding or moving an item shifts every index after it.
 				ushort i = 0;
 
-				Masterx = new mcs_input_select(parent, "Master Button", 0x08, isEnabled, (byte)i++);
+				Master = new mcs_input_select(parent, "Master Button", 0x08, isEnabled, (byte)i++);
 				Saloon1 = new mcs_input_select(parent, "Saloon 1 Button", 0x08, isEnabled, (byte)i++);
 				Saloon2 = new mcs_input_select(parent, "Saloon 2 Button", 0x08, isEnabled, (byte)i++);
 				Trauma = new mcs_input_select(parent, "Trauma Button", 0x08, isEnabled, (byte)i++);
@@ -256,7 +256,7 @@ namespace DALVIREX
 				DoorButton1.InputBit = mcs_bit.sys;
 				DoorButton2.InputBit = mcs_bit.sys;
 				Dimmed.InputBit = mcs_bit.sys;
-				Masterx.InputBit = mcs_bit.sys;
+				Master.InputBit = mcs_bit.sys;
 				Inhibit.InputBit = mcs_bit.sys;
 				Saloon1.InputBit = mcs_bit.sys;
 				Saloon2.InputBit = mcs_bit.sys;
@@ -278,7 +278,7 @@ namespace DALVIREX
 					if(DoorButton1.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + DoorButton1.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
 					if(DoorButton2.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + DoorButton2.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
 					if(Dimmed.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + Dimmed.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
-					if(Masterx.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + Masterx.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
+					if(Master.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + Master.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
 					if(Saloon1.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + Saloon1.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
 					if(Saloon2.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + Saloon2.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
 					if(Trauma.InputBit != mcs_bit.sys) rtb_add(rtb, "\n\t" + Trauma.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
@@ -323,7 +323,7 @@ namespace DALVIREX
 				{
 
 
-					TitleNode.setAsParent(Masterx.Node);
+					TitleNode.setAsParent(Master.Node);
 					TitleNode.setAsParent(Saloon1.Node);
 					TitleNode.setAsParent(Saloon2.Node);
 					TitleNode.setAsParent(Trauma.Node);
@@ -343,7 +343,7 @@ namespace DALVIREX
 					DoorButton1.Node.Remove();
 					DoorButton2.Node.Remove();
 					Dimmed.Node.Remove();
-					Masterx.Node.Remove();
+					Master.Node.Remove();
 					Saloon1.Node.Remove();
 					Saloon2.Node.Remove();
 					Trauma.Node.Remove();

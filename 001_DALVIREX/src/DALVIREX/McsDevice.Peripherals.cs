@@ -656,7 +656,7 @@ namespace DALVIREX
             public UInt16Setting pri_fault;
             public UInt16Setting sec_nom;
             public UInt16Setting sec_warn;
-            public UInt16Setting sec_faultx;
+            public UInt16Setting sec_fault;
             public UInt16Setting DebounceTime;
             public mcs_input_select EnableAnnouncements;
             public mcs_announce ann_pri_warn;
@@ -678,7 +678,7 @@ namespace DALVIREX
                 sec_nom = new UInt16Setting("Secondary Battery Nominal Voltage", 7000, 31000, "Volts", 13500, u16_edit.millix, 3);
                 sec_warn = new UInt16Setting("Secondary Battery Warning Voltage", 7000, 31000, "Volts", 12500, u16_edit.millix, 4);
                 ann_sec_warn = new mcs_announce("Announce Secondary Battery Warning",2);
-                sec_faultx = new UInt16Setting("Secondary Battery Fault Voltage", 7000, 31000, "Volts", 10000, u16_edit.millix, 5);
+                sec_fault = new UInt16Setting("Secondary Battery Fault Voltage", 7000, 31000, "Volts", 10000, u16_edit.millix, 5);
                 ann_sec_fault = new mcs_announce("Announce Secondary Battery Fault",3);
                 // The debounce time ranges over 0..60 s with a default of 1. Clear sets it to 0.
                 DebounceTime = new UInt16Setting("Debounce Time", 0, 60, "Seconds", 1, u16_edit.norm, 6);
@@ -712,7 +712,7 @@ namespace DALVIREX
                 sec_nom.Limit = 13500;
                 sec_warn.Limit = 12500;
                 ann_sec_warn.Option = false;
-                sec_faultx.Limit = 10000;
+                sec_fault.Limit = 10000;
                 DebounceTime.Limit = 0;
                 ann_sec_fault.Option = false;
                 // Announcements default to the sys_on input rather than sys like the other inputs.
@@ -745,7 +745,7 @@ namespace DALVIREX
                     {
                         rtb_add(rtb, "\n\t" + ann_sec_warn.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     }
-                    rtb_add(rtb, "\n\t" + sec_faultx.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
+                    rtb_add(rtb, "\n\t" + sec_fault.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     if (hide_audio == false)
                     {
                         rtb_add(rtb, "\n\t" + ann_sec_fault.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
@@ -787,7 +787,7 @@ namespace DALVIREX
                     TitleNode.setAsParent(pri_fault.Node);
                     TitleNode.setAsParent(sec_nom.Node);
                     TitleNode.setAsParent(sec_warn.Node);
-                    TitleNode.setAsParent(sec_faultx.Node);
+                    TitleNode.setAsParent(sec_fault.Node);
                     TitleNode.setAsParent(DebounceTime.Node);
                     // Announcements are nested under EnableAnnouncements, so removing that one
                     // node hides all four.
@@ -808,7 +808,7 @@ namespace DALVIREX
                     pri_fault.Node.Remove();
                     sec_nom.Node.Remove();
                     sec_warn.Node.Remove();
-                    sec_faultx.Node.Remove();
+                    sec_fault.Node.Remove();
                     DebounceTime.Node.Remove();
                     EnableAnnouncements.Node.Remove();
                 }

@@ -61,7 +61,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, DigitalIo.highpow[idx]);
                         DigitalIo.highpow[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         DigitalIo.highpow[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        DigitalIo.highpow[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        DigitalIo.highpow[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         // Each 16-bit field is low byte plus high byte shifted by 8. For example,
                         // 0x10 then 0x27 gives 10000.
                         DigitalIo.highpow[idx].VDrop.Limit = (ushort)(data[36] + (data[37] << 8));
@@ -82,7 +82,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, DigitalIo.highpow[idx]);
                         DigitalIo.highpow[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         DigitalIo.highpow[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        DigitalIo.highpow[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        DigitalIo.highpow[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         DigitalIo.highpow[idx].VDrop.Limit = (ushort)(data[36] + (data[37] << 8));
                         DigitalIo.highpow[idx].ILim.Limit = (ushort)(data[38] + (data[39] << 8));
                         DigitalIo.highpow[idx].mode[0].from_array_v1(ref data, 40);
@@ -99,7 +99,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, DigitalIo.lowpow[idx]);
                         DigitalIo.lowpow[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         DigitalIo.lowpow[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        DigitalIo.lowpow[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        DigitalIo.lowpow[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         DigitalIo.lowpow[idx].VDrop.Limit = (ushort)(data[36] + (data[37] << 8));
                         DigitalIo.lowpow[idx].mode[0].from_array_v1(ref data, 40);
                         DigitalIo.lowpow[idx].mode[1].from_array_v1(ref data, 72);
@@ -113,7 +113,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, DigitalIo.lowpow[idx]);
                         DigitalIo.lowpow[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         DigitalIo.lowpow[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        DigitalIo.lowpow[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        DigitalIo.lowpow[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         DigitalIo.lowpow[idx].VDrop.Limit = (ushort)(data[36] + (data[37] << 8));
                         DigitalIo.lowpow[idx].mode[0].from_array_v1(ref data, 40);
                         DigitalIo.lowpow[idx].mode[1].from_array_v1(ref data, 72);
@@ -149,7 +149,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, SerialIo[idx2].highpow[idx]);
                         SerialIo[idx2].highpow[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         SerialIo[idx2].highpow[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        SerialIo[idx2].highpow[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        SerialIo[idx2].highpow[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         SerialIo[idx2].highpow[idx].VDrop.Limit = (ushort)(data[36] + (data[37] << 8));
                         SerialIo[idx2].highpow[idx].ILim.Limit = (ushort)(data[38] + (data[39] << 8));
                         SerialIo[idx2].highpow[idx].mode[0].from_array_v1(ref data, 40);
@@ -165,7 +165,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, SerialIo[idx2].lowpow[idx]);
                         SerialIo[idx2].lowpow[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         SerialIo[idx2].lowpow[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        SerialIo[idx2].lowpow[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        SerialIo[idx2].lowpow[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         SerialIo[idx2].lowpow[idx].VDrop.Limit = (ushort)(data[36] + (data[37] << 8));
                         SerialIo[idx2].lowpow[idx].mode[0].from_array_v1(ref data, 40);
                         SerialIo[idx2].lowpow[idx].mode[1].from_array_v1(ref data, 72);
@@ -210,7 +210,7 @@ namespace DALVIREX
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
                         // The option bits in data[2] come first, then the 16-bit limit at 3 and 4.
                         // The inputs are 2-byte entries from byte 7.
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -226,7 +226,7 @@ namespace DALVIREX
                         // over.
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -238,8 +238,8 @@ namespace DALVIREX
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
                         // Bit 16 first appears in version 2. Each later version adds one bit and
                         // appends fields at the end, keeping the earlier offsets.
-                        siren.benchx.Option = check_bit(data[2], 16);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.bench.Option = check_bit(data[2], 16);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -258,7 +258,7 @@ namespace DALVIREX
                             siren.city.InputBit = mcs_bit.sys;
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -268,9 +268,9 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -285,7 +285,7 @@ namespace DALVIREX
                         siren.airhorn_en.InputBit = mcs_bit_from_array(ref data, 26);
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -295,9 +295,9 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -315,7 +315,7 @@ namespace DALVIREX
                         siren.Inhibit2.InputBit = mcs_bit_from_array(ref data, 32);
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -325,9 +325,9 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -350,7 +350,7 @@ namespace DALVIREX
                         siren.tones[3].activate.InputBit = mcs_bit_from_array(ref data, 40);
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -360,9 +360,9 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -385,7 +385,7 @@ namespace DALVIREX
                         siren.Ignition.InputBit = mcs_bit_from_array(ref data, 42);
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -395,9 +395,9 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -421,7 +421,7 @@ namespace DALVIREX
                         siren.test_vol.Limit = u16_from_array(ref data, 44);
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -431,10 +431,10 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
                         siren.ext_sync.Option = check_bit(data[2], 64);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -456,11 +456,11 @@ namespace DALVIREX
                         siren.tones[3].activate.InputBit = mcs_bit_from_array(ref data, 40);
                         siren.Ignition.InputBit = mcs_bit_from_array(ref data, 42);
                         siren.test_vol.Limit = u16_from_array(ref data, 44);
-                        siren.double_timex.InputBit = mcs_bit_from_array(ref data, 46);
+                        siren.double_time.InputBit = mcs_bit_from_array(ref data, 46);
                         siren.intercom_en.InputBit = mcs_bit.sys;
                         siren.airhornTone1.tone.Option = 50;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -470,10 +470,10 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
                         siren.ext_sync.Option = check_bit(data[2], 64);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -495,13 +495,13 @@ namespace DALVIREX
                         siren.tones[3].activate.InputBit = mcs_bit_from_array(ref data, 40);
                         siren.Ignition.InputBit = mcs_bit_from_array(ref data, 42);
                         siren.test_vol.Limit = u16_from_array(ref data, 44);
-                        siren.double_timex.InputBit = mcs_bit_from_array(ref data, 46);
+                        siren.double_time.InputBit = mcs_bit_from_array(ref data, 46);
                         // From version 9 the first airhorn tone is read from byte 48 instead of
                         // being fixed.
                         siren.airhornTone1.tone.Option = data[48];
                         siren.intercom_en.InputBit = mcs_bit.sys;
                         siren.hrt_scrollonly.Option = false;
-                        siren.x_scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
+                        siren.scroll_to_off.Option = false;//version 10 has inverted scroll process, so disable inversion
                         siren.hrt_dtap_time.Limit = 600;
                         siren.airhorn2.InputBit = mcs_bit.sys;
                         siren.airhornTone2.tone.Option = 50;
@@ -511,13 +511,13 @@ namespace DALVIREX
                         siren.hrt_doubletaps.Option = check_bit(data[2], 2);
                         siren.autoscroll.Option = check_bit(data[2], 4);
                         siren.autoscroll_airhorn.Option = check_bit(data[2], 8);
-                        siren.benchx.Option = check_bit(data[2], 16);
+                        siren.bench.Option = check_bit(data[2], 16);
                         siren.autostart.Option = check_bit(data[2], 32);
                         siren.ext_sync.Option = check_bit(data[2], 64);
                         // Only version 10 stores this flag, in the top bit (128) of the option
                         // byte.
                         siren.hrt_scrollonly.Option = check_bit(data[2], 128);
-                        siren.VLimx.Limit = u16_from_array(ref data, 3);
+                        siren.VLim.Limit = u16_from_array(ref data, 3);
                         siren.Power1.InputBit = mcs_bit_from_array(ref data, 7);
                         siren.HornRingTransfer.InputBit = mcs_bit_from_array(ref data, 9);
                         siren.PttEnable.InputBit = mcs_bit_from_array(ref data, 11);
@@ -539,19 +539,19 @@ namespace DALVIREX
                         siren.tones[3].activate.InputBit = mcs_bit_from_array(ref data, 40);
                         siren.Ignition.InputBit = mcs_bit_from_array(ref data, 42);
                         siren.test_vol.Limit = u16_from_array(ref data, 44);
-                        siren.double_timex.InputBit = mcs_bit_from_array(ref data, 46);
+                        siren.double_time.InputBit = mcs_bit_from_array(ref data, 46);
                         siren.airhornTone1.tone.Option = data[48];
                         siren.intercom_en.InputBit = mcs_bit_from_array(ref data, 49);
                         // The scroll and double-tap fields are present only in longer version 10
                         // records. Otherwise the same defaults as the older versions apply.
                         if (data.Length > 51)
                         {
-                            siren.x_scroll_to_off.Option = check_bit(data[51], 1);
+                            siren.scroll_to_off.Option = check_bit(data[51], 1);
                             siren.hrt_dtap_time.Limit = u16_from_array(ref data, 52);
                         }
                         else
                         {
-                            siren.x_scroll_to_off.Option = false;
+                            siren.scroll_to_off.Option = false;
                             siren.hrt_dtap_time.Limit = 600;
                         }
                         // The second airhorn input and tone follow at bytes 54 to 56 when present.
@@ -736,7 +736,7 @@ namespace DALVIREX
                         battmon.pri_fault.Limit = u16_from_array(ref data, 7);
                         battmon.sec_nom.Limit = u16_from_array(ref data, 9);
                         battmon.sec_warn.Limit = u16_from_array(ref data, 11);
-                        battmon.sec_faultx.Limit = u16_from_array(ref data, 13);
+                        battmon.sec_fault.Limit = u16_from_array(ref data, 13);
                         break;
                     case nordatec.mcs_rec.battmon_v2:
                         battmon.enable = check_bit(data[2], 1);
@@ -749,7 +749,7 @@ namespace DALVIREX
                         battmon.pri_fault.Limit = u16_from_array(ref data, 7);
                         battmon.sec_nom.Limit = u16_from_array(ref data, 9);
                         battmon.sec_warn.Limit = u16_from_array(ref data, 11);
-                        battmon.sec_faultx.Limit = u16_from_array(ref data, 13);
+                        battmon.sec_fault.Limit = u16_from_array(ref data, 13);
                         // Version 2 appends the announcement input at 15. Version 3 adds the
                         // debounce time at 17.
                         battmon.EnableAnnouncements.InputBit = mcs_bit_from_array(ref data, 15);
@@ -765,14 +765,14 @@ namespace DALVIREX
                         battmon.pri_fault.Limit = u16_from_array(ref data, 7);
                         battmon.sec_nom.Limit = u16_from_array(ref data, 9);
                         battmon.sec_warn.Limit = u16_from_array(ref data, 11);
-                        battmon.sec_faultx.Limit = u16_from_array(ref data, 13);
+                        battmon.sec_fault.Limit = u16_from_array(ref data, 13);
                         battmon.EnableAnnouncements.InputBit = mcs_bit_from_array(ref data, 15);
                         battmon.DebounceTime.Limit = u16_from_array(ref data, 17);
                         break;
                     case nordatec.mcs_rec.saloon_v1:
                         saloon.enable = check_bit(data[2], 1);
                         saloon.FullOnDim.Option = check_bit(data[2], 2);
-                        saloon.Masterx.InputBit = mcs_bit_from_array(ref data, 3);
+                        saloon.Master.InputBit = mcs_bit_from_array(ref data, 3);
                         saloon.Saloon1.InputBit = mcs_bit_from_array(ref data, 5);
                         saloon.Saloon2.InputBit = mcs_bit_from_array(ref data, 7);
                         saloon.Dimmed.InputBit = mcs_bit_from_array(ref data, 9);
@@ -788,7 +788,7 @@ namespace DALVIREX
                     case nordatec.mcs_rec.saloon_v2:
                         saloon.enable = check_bit(data[2], 1);
                         saloon.FullOnDim.Option = check_bit(data[2], 2);
-                        saloon.Masterx.InputBit = mcs_bit_from_array(ref data, 3);
+                        saloon.Master.InputBit = mcs_bit_from_array(ref data, 3);
                         saloon.Saloon1.InputBit = mcs_bit_from_array(ref data, 5);
                         saloon.Saloon2.InputBit = mcs_bit_from_array(ref data, 7);
                         saloon.Dimmed.InputBit = mcs_bit_from_array(ref data, 9);
@@ -1156,7 +1156,7 @@ namespace DALVIREX
                         temp_idx = 17;
                         for (byte i = 0; i < 8; i++)
                         {
-                            DataTerminal.NavPageSelx[i].InputBit = mcs_bit_from_array(ref data, temp_idx);
+                            DataTerminal.NavPageSel[i].InputBit = mcs_bit_from_array(ref data, temp_idx);
                             temp_idx += 2;
                             DataTerminal.NavPageNum[i].Limit = data[temp_idx++];
                         }
@@ -1323,7 +1323,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, LbcModules[type_net].outs[idx]);
                         LbcModules[type_net].outs[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         LbcModules[type_net].outs[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        LbcModules[type_net].outs[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        LbcModules[type_net].outs[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         // These records carry no drop or current limit, so both are zeroed.
                         LbcModules[type_net].outs[idx].VDrop.Limit = 0;
                         LbcModules[type_net].outs[idx].ILim.Limit = 0;
@@ -1341,7 +1341,7 @@ namespace DALVIREX
                         from_std_hdr(ref data, LbcModules[type_net].outs[idx]);
                         LbcModules[type_net].outs[idx].allow_sleep.Option = (data[35] & 0x02) > 0;
                         LbcModules[type_net].outs[idx].tele_name.Option = (data[35] & 0x40) > 0;
-                        LbcModules[type_net].outs[idx].tele_datax.Option = (data[35] & 0x80) > 0;
+                        LbcModules[type_net].outs[idx].tele_data.Option = (data[35] & 0x80) > 0;
                         LbcModules[type_net].outs[idx].VDrop.Limit = 0;
                         LbcModules[type_net].outs[idx].ILim.Limit = 0;
                         LbcModules[type_net].outs[idx].mode[0].from_array_v1(ref data, 40);
@@ -1397,7 +1397,7 @@ namespace DALVIREX
                         can_hs[idx].Illum.InputBit = mcs_bit.sys;
                         can_hs[idx].Inhibit.InputBit = mcs_bit.sys;
                         can_hs[idx].ClearAll.InputBit = mcs_bit.sys;
-                        can_hs[idx].Idlex.Limit = 0;
+                        can_hs[idx].Idle.Limit = 0;
                         can_hs[idx].Idle_Inhibit.InputBit = mcs_bit.sys;
                         can_hs[idx].IllumInh.InputBit = mcs_bit.sys;
                         can_hs[idx].WalkInterval.Limit = 1500;
@@ -1413,7 +1413,7 @@ namespace DALVIREX
                         can_hs[idx].Illum.InputBit = mcs_bit.sys;
                         can_hs[idx].Inhibit.InputBit = mcs_bit.sys;
                         can_hs[idx].ClearAll.InputBit = mcs_bit.sys;
-                        can_hs[idx].Idlex.Limit = 0;
+                        can_hs[idx].Idle.Limit = 0;
                         can_hs[idx].Idle_Inhibit.InputBit = mcs_bit.sys;
                         can_hs[idx].IllumInh.InputBit = mcs_bit.sys;
                         can_hs[idx].WalkInterval.Limit = 1500;
@@ -1431,7 +1431,7 @@ namespace DALVIREX
                         can_hs[idx].ClearAll.InputBit = mcs_bit_from_array(ref data, 46);
                         // Version 3 adds illumination, inhibit, clear-all and idle time at bytes
                         // 42 to 49.
-                        can_hs[idx].Idlex.Limit = u16_from_array(ref data, 48);
+                        can_hs[idx].Idle.Limit = u16_from_array(ref data, 48);
                         can_hs[idx].Idle_Inhibit.InputBit = mcs_bit.sys;
                         can_hs[idx].IllumInh.InputBit = mcs_bit.sys;
                         can_hs[idx].WalkInterval.Limit = 1500;
@@ -1447,7 +1447,7 @@ namespace DALVIREX
                         can_hs[idx].Illum.InputBit = mcs_bit_from_array(ref data, 42);
                         can_hs[idx].Inhibit.InputBit = mcs_bit_from_array(ref data, 44);
                         can_hs[idx].ClearAll.InputBit = mcs_bit_from_array(ref data, 46);
-                        can_hs[idx].Idlex.Limit = u16_from_array(ref data, 48);
+                        can_hs[idx].Idle.Limit = u16_from_array(ref data, 48);
                         can_hs[idx].Idle_Inhibit.InputBit = mcs_bit_from_array(ref data, 50);
                         can_hs[idx].IllumInh.InputBit = mcs_bit.sys;
                         can_hs[idx].WalkInterval.Limit = 1500;
@@ -1463,7 +1463,7 @@ namespace DALVIREX
                         can_hs[idx].Illum.InputBit = mcs_bit_from_array(ref data, 42);
                         can_hs[idx].Inhibit.InputBit = mcs_bit_from_array(ref data, 44);
                         can_hs[idx].ClearAll.InputBit = mcs_bit_from_array(ref data, 46);
-                        can_hs[idx].Idlex.Limit = u16_from_array(ref data, 48);
+                        can_hs[idx].Idle.Limit = u16_from_array(ref data, 48);
                         can_hs[idx].Idle_Inhibit.InputBit = mcs_bit_from_array(ref data, 50);
                         can_hs[idx].IllumInh.InputBit = mcs_bit_from_array(ref data, 52);
                         can_hs[idx].WalkInterval.Limit = 1500;
@@ -1479,7 +1479,7 @@ namespace DALVIREX
                         can_hs[idx].Illum.InputBit = mcs_bit_from_array(ref data, 42);
                         can_hs[idx].Inhibit.InputBit = mcs_bit_from_array(ref data, 44);
                         can_hs[idx].ClearAll.InputBit = mcs_bit_from_array(ref data, 46);
-                        can_hs[idx].Idlex.Limit = u16_from_array(ref data, 48);
+                        can_hs[idx].Idle.Limit = u16_from_array(ref data, 48);
                         can_hs[idx].Idle_Inhibit.InputBit = mcs_bit_from_array(ref data, 50);
                         can_hs[idx].IllumInh.InputBit = mcs_bit_from_array(ref data, 52);
                         // Only version 6 stores the walk interval. Earlier versions use a fixed
@@ -1655,9 +1655,9 @@ namespace DALVIREX
                         // The trigger input is present only in longer version 2 records. Otherwise
                         // it is set to mcs_bit.sys.
                         if (data.Length > 50)
-                            GroupButtons[idx].states[idx2].Triggerx.InputBit = mcs_bit_from_array(ref data, 50);
+                            GroupButtons[idx].states[idx2].Trigger.InputBit = mcs_bit_from_array(ref data, 50);
                         else
-                            GroupButtons[idx].states[idx2].Triggerx.InputBit = mcs_bit.sys;
+                            GroupButtons[idx].states[idx2].Trigger.InputBit = mcs_bit.sys;
                         break;
                     // Any id not listed is taken to come from a newer release. Adding a record
                     // type without a case here makes older files that contain it close the

@@ -16,7 +16,7 @@ namespace DALVIREX
         {
             public mcs_list_select type;
             public mcs_input_select Illum, Show, Hide, ShowHide, NavNext, NavPrev;
-            public mcs_input_select[] Aux, NavPageSelx;
+            public mcs_input_select[] Aux, NavPageSel;
             public UInt16Setting[] NavPageNum;
 
             string xml_path;
@@ -24,7 +24,7 @@ namespace DALVIREX
             mdt_page[] pages;
             byte[] btn_links;
 
-            mcsTreeNode CtrlNodex;
+            mcsTreeNode CtrlNode;
             mcsTreeNode NavNode;
             mcsTreeNode PageNode;
             mcsTreeNode AuxNode;
@@ -59,7 +59,7 @@ namespace DALVIREX
 
                 PageNode = new mcsTreeNode("Buttons");
                 NavNode = new mcsTreeNode("Navigation");
-                CtrlNodex = new mcsTreeNode("Control");
+                CtrlNode = new mcsTreeNode("Control");
                 AuxNode = new mcsTreeNode("Auxilliary");
 
                 // Sixteen pages, so page IDs 0 to 15 are valid indexes.
@@ -89,15 +89,15 @@ namespace DALVIREX
                 Aux = new mcs_input_select[8];
                 for (int i = 0; i < Aux.Length; i++)
                     Aux[i] = new mcs_input_select(parent, "Aux " + i.ToString(), btn_x, isEnabled, inp_idx++);
-                NavPageSelx = new mcs_input_select[8];
+                NavPageSel = new mcs_input_select[8];
                 NavPageNum = new UInt16Setting[8];
-                for (int i = 0; i < NavPageSelx.Length; i++)
+                for (int i = 0; i < NavPageSel.Length; i++)
                 {
-                    NavPageSelx[i] = new mcs_input_select(parent, "Goto Page", btn_x, isEnabled, inp_idx++);
+                    NavPageSel[i] = new mcs_input_select(parent, "Goto Page", btn_x, isEnabled, inp_idx++);
                     // Each Goto Page input owns a page number from 1 to 8, shown as a child node
                     // and starting at 1.
                     NavPageNum[i] = new UInt16Setting("Page Number", 1, 8, "", 0, u16_edit.norm, inp_idx++);
-                    NavPageSelx[i].Node.Nodes.Add(NavPageNum[i].Node);
+                    NavPageSel[i].Node.Nodes.Add(NavPageNum[i].Node);
                     NavPageNum[i].Limit = 1;
                 }
                 #endregion
@@ -111,14 +111,14 @@ namespace DALVIREX
                 AnalogSummary = new List<string>();
                 CANSummary = new List<string>();
 
-                CtrlNodex.Nodes.Add(Show.Node);
-                CtrlNodex.Nodes.Add(Hide.Node);
-                CtrlNodex.Nodes.Add(ShowHide.Node);
+                CtrlNode.Nodes.Add(Show.Node);
+                CtrlNode.Nodes.Add(Hide.Node);
+                CtrlNode.Nodes.Add(ShowHide.Node);
 
                 NavNode.Nodes.Add(NavPrev.Node);
                 NavNode.Nodes.Add(NavNext.Node);
-                for (int i = 0; i < NavPageSelx.Length; i++)
-                    NavNode.Nodes.Add(NavPageSelx[i].Node);
+                for (int i = 0; i < NavPageSel.Length; i++)
+                    NavNode.Nodes.Add(NavPageSel[i].Node);
 
                 for (int i = 0; i < Aux.Length; i++)
                     AuxNode.Nodes.Add(Aux[i].Node);
@@ -314,7 +314,7 @@ namespace DALVIREX
                 {
                     TitleNode.setAsParent(type.Node);
                     TitleNode.setAsParent(Illum.Node);
-                    TitleNode.setAsParent(CtrlNodex);
+                    TitleNode.setAsParent(CtrlNode);
                     TitleNode.setAsParent(NavNode);
                     TitleNode.setAsParent(PageNode);
                     TitleNode.setAsParent(AuxNode);
@@ -324,7 +324,7 @@ namespace DALVIREX
                     type.Node.Remove();
                     Illum.Node.Remove();
                     PageNode.Remove();
-                    CtrlNodex.Remove();
+                    CtrlNode.Remove();
                     NavNode.Remove();
                     AuxNode.Remove();
                 }
@@ -587,10 +587,10 @@ namespace DALVIREX
         }
         public partial class mcs_siren : mcs_root
         {
-            public mcs_input_select Power1, Power2, Ignition, Inhibit1, Inhibit2, HornRingTransfer, PttEnable, radio, airhorn1, airhorn2, airhorn_en, test, city, double_timex, intercom_en;
+            public mcs_input_select Power1, Power2, Ignition, Inhibit1, Inhibit2, HornRingTransfer, PttEnable, radio, airhorn1, airhorn2, airhorn_en, test, city, double_time, intercom_en;
             public mcs_tone_select airhornTone1, airhornTone2;
-            public UInt16Setting VLimx, hrt_dtap_time;
-            public mcs_boolean hrt_doubletaps, x_scroll_to_off, autostart, hrt_scrollonly, autoscroll, autoscroll_airhorn, benchx, ext_sync;
+            public UInt16Setting VLim, hrt_dtap_time;
+            public mcs_boolean hrt_doubletaps, scroll_to_off, autostart, hrt_scrollonly, autoscroll, autoscroll_airhorn, bench, ext_sync;
             public mcs_tone_select[] tones;
             public UInt16Setting test_vol;
 
@@ -616,7 +616,7 @@ namespace DALVIREX
                 Ignition.input_changed = populate;
                 // Dropout voltage is stored in millivolts and edited as volts, from 7.000 to
                 // 31.000 V with a default of 8.000 V.
-                VLimx = new UInt16Setting("Dropout Voltage", 7000, 31000, "Volts", 8000, u16_edit.millix, idx++);
+                VLim = new UInt16Setting("Dropout Voltage", 7000, 31000, "Volts", 8000, u16_edit.millix, idx++);
                 // Double-tap window from 100 to 1500 ms, with a default of 600 ms.
                 hrt_dtap_time = new UInt16Setting("Double Tap Time", 100, 1500, "mSecs", 600, u16_edit.norm, idx++);
 
@@ -628,7 +628,7 @@ namespace DALVIREX
                 hrt_scrollonly.bool_changed = populate;
                 hrt_doubletaps = new mcs_boolean("Taps To Start", "Double", "Single", 0x16, 0x16, 1, false);
 
-                x_scroll_to_off = new mcs_boolean("HRT Scroll to Off", "Enabled", "Normal", 0x16, 0x16, 3, false);
+                scroll_to_off = new mcs_boolean("HRT Scroll to Off", "Enabled", "Normal", 0x16, 0x16, 3, false);
 
                 autostart = new mcs_boolean("Auto Start", "Enabled", "Disabled", 0x11, 0x12, idx++, false);
                 autostart.bool_changed = populate;
@@ -651,7 +651,7 @@ namespace DALVIREX
                 airhornTone2.tone.Node.SelectedImageIndex = 21;
                 airhornTone2.tone.Node.ImageIndex = 21;
 
-                double_timex = new mcs_input_select(parent, "Double Time", 0x15, isEnabled, idx++);
+                double_time = new mcs_input_select(parent, "Double Time", 0x15, isEnabled, idx++);
                 PttEnable = new mcs_input_select(parent, "PTT Enable", 0x15, isEnabled, idx++);
                 radio = new mcs_input_select(parent, "Radio Enable", 0x15, isEnabled, idx++);
                 airhorn1 = new mcs_input_select(parent, "Air Horn", 0x15, isEnabled, idx++);
@@ -665,7 +665,7 @@ namespace DALVIREX
                 test = new mcs_input_select(parent, "Test Mode", 0x15, isEnabled, idx++);
 
                 //bits
-                benchx = new mcs_boolean("Bench Mode", "Enabled", "Disabled", 0x16, 0x16, idx++, false);
+                bench = new mcs_boolean("Bench Mode", "Enabled", "Disabled", 0x16, 0x16, idx++, false);
                 ext_sync = new mcs_boolean("External Sync Output", "Enabled", "Disabled", 0x16, 0x16, idx++, false);
                 autoscroll_airhorn = new mcs_boolean("Sound Airhorn On Scroll", "Enabled", "Disabled", 0x11, 0x12, idx++, false);
 
@@ -706,7 +706,7 @@ namespace DALVIREX
                 HornRingTransfer.InputBit = mcs_bit.sys;
                 hrt_doubletaps.Option = false;
                 hrt_scrollonly.Option = false;
-                x_scroll_to_off.Option = false;
+                scroll_to_off.Option = false;
                 PttEnable.InputBit = mcs_bit.sys;
                 radio.InputBit = mcs_bit.sys;
                 airhorn1.InputBit = mcs_bit.sys;
@@ -714,14 +714,14 @@ namespace DALVIREX
                 airhorn_en.InputBit = mcs_bit.sys;
                 test.InputBit = mcs_bit.sys;
                 city.InputBit = mcs_bit.sys;
-                double_timex.InputBit = mcs_bit.sys;
+                double_time.InputBit = mcs_bit.sys;
                 intercom_en.InputBit = mcs_bit.sys;
-                benchx.Option = false;
+                bench.Option = false;
                 ext_sync.Option = false;
                 autoscroll.Option = false;
                 autostart.Option = false;
                 autoscroll_airhorn.Option = false;
-                VLimx.Limit = 8000;
+                VLim.Limit = 8000;
                 hrt_dtap_time.Limit = 600;
                 test_vol.Limit = 14;
             }

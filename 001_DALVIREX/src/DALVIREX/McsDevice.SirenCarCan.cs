@@ -51,15 +51,15 @@ namespace DALVIREX
                     rtb_add(rtb, "\n\t" + airhorn_en.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + test.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + city.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
-                    rtb_add(rtb, "\n\t" + double_timex.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
+                    rtb_add(rtb, "\n\t" + double_time.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + intercom_en.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
-                    rtb_add(rtb, "\n\t" + VLimx.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
+                    rtb_add(rtb, "\n\t" + VLim.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + test_vol.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
 
                     rtb_add(rtb, "\n\t" + hrt_scrollonly.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + hrt_doubletaps.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + hrt_dtap_time.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
-                    rtb_add(rtb, "\n\t" + x_scroll_to_off.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
+                    rtb_add(rtb, "\n\t" + scroll_to_off.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + autostart.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + autoscroll.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     // The autoscroll airhorn line appears only when autoscroll is on, the same
@@ -68,7 +68,7 @@ namespace DALVIREX
                     {
                         rtb_add(rtb, "\n\t" + autoscroll_airhorn.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     }
-                    rtb_add(rtb, "\n\t" + benchx.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
+                    rtb_add(rtb, "\n\t" + bench.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + ext_sync.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + tones[0].tone.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     rtb_add(rtb, "\n\t" + tones[1].tone.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
@@ -128,7 +128,7 @@ namespace DALVIREX
                         TitleNode.setAsParent(Inhibit2.Node);
                         TitleNode.setAsParent(Ignition.Node);
 
-                        TitleNode.setAsParent(VLimx.Node);
+                        TitleNode.setAsParent(VLim.Node);
 
                         TitleNode.setAsParent(HornRingTransfer.Node);
 
@@ -143,20 +143,20 @@ namespace DALVIREX
                             {
                                 HornRingTransfer.Node.setAsParent(hrt_doubletaps.Node);
                                 HornRingTransfer.Node.setAsParent(hrt_dtap_time.Node);
-                                HornRingTransfer.Node.setAsParent(x_scroll_to_off.Node);
+                                HornRingTransfer.Node.setAsParent(scroll_to_off.Node);
                             }
                             else
                             {
                                 hrt_doubletaps.Node.Remove();
                                 hrt_dtap_time.Node.Remove();
-                                x_scroll_to_off.Node.Remove();
+                                scroll_to_off.Node.Remove();
                             }
                         }
                         else
                         {
                             hrt_doubletaps.Node.Remove();
                             hrt_dtap_time.Node.Remove();
-                            x_scroll_to_off.Node.Remove();
+                            scroll_to_off.Node.Remove();
                         }
                   
                         TitleNode.setAsParent(autostart.Node);
@@ -176,7 +176,7 @@ namespace DALVIREX
                         TitleNode.setAsParent(tones[1].tone.Node);
                         TitleNode.setAsParent(tones[2].tone.Node);
                         TitleNode.setAsParent(tones[3].tone.Node);
-                        TitleNode.setAsParent(double_timex.Node);
+                        TitleNode.setAsParent(double_time.Node);
 
                         TitleNode.setAsParent(PttEnable.Node);
                         TitleNode.setAsParent(radio.Node);
@@ -217,7 +217,7 @@ namespace DALVIREX
                         // assigned.
                         test.Node.setAsParent(test_vol.Node);
 
-                        TitleNode.setAsParent(benchx.Node);
+                        TitleNode.setAsParent(bench.Node);
                         TitleNode.setAsParent(ext_sync.Node);
                     }
                     else //Power1 and Power2 bits are zero therefore options are hidden
@@ -228,7 +228,7 @@ namespace DALVIREX
                         HornRingTransfer.Node.Remove();
                         hrt_doubletaps.Node.Remove();
                         hrt_dtap_time.Node.Remove();
-                        x_scroll_to_off.Node.Remove();
+                        scroll_to_off.Node.Remove();
                         hrt_scrollonly.Node.Remove();
                         autostart.Node.Remove();
                         autoscroll.Node.Remove();
@@ -246,14 +246,14 @@ namespace DALVIREX
                         airhorn2.Node.Remove();
                         airhorn_en.Node.Remove();
                         city.Node.Remove();
-                        double_timex.Node.Remove();
+                        double_time.Node.Remove();
                         intercom_en.Node.Remove();
                         test.Node.Remove();
                         test_vol.Node.Remove();
 
-                        benchx.Node.Remove();
+                        bench.Node.Remove();
                         ext_sync.Node.Remove();
-                        VLimx.Node.Remove();
+                        VLim.Node.Remove();
                     }
                 }
                 else
@@ -269,7 +269,7 @@ namespace DALVIREX
                     HornRingTransfer.Node.Remove();
                     hrt_doubletaps.Node.Remove();
                     hrt_dtap_time.Node.Remove();
-                    x_scroll_to_off.Node.Remove();
+                    scroll_to_off.Node.Remove();
                     autostart.Node.Remove();
                     autoscroll.Node.Remove();
                     autoscroll_airhorn.Node.Remove();
@@ -286,14 +286,14 @@ namespace DALVIREX
                     airhorn2.Node.Remove();
                     airhorn_en.Node.Remove();
                     city.Node.Remove();
-                    double_timex.Node.Remove();
+                    double_time.Node.Remove();
                     intercom_en.Node.Remove();
                     test.Node.Remove();
                     test_vol.Node.Remove();
 
-                    benchx.Node.Remove();
+                    bench.Node.Remove();
                     ext_sync.Node.Remove();
-                    VLimx.Node.Remove();
+                    VLim.Node.Remove();
                 }
             }
 

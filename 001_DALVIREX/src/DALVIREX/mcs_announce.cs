@@ -63,7 +63,7 @@ namespace DALVIREX
                     {
                         cm.MenuItems.Add("Disable", ev_disable);
                         cm.MenuItems.Add("Play", ev_play);
-                        cm.MenuItems.Add("Select Audio", ev_sel_sudio);
+                        cm.MenuItems.Add("Select Audio", ev_sel_audio);
                         // The "Select Audio" item that was just added is always greyed out.
                         cm.MenuItems[cm.MenuItems.Count - 1].Enabled = false;
                     }
@@ -99,7 +99,7 @@ namespace DALVIREX
             {
                 Option = false;
             }
-            private void ev_sel_sudio(object sender, EventArgs e)
+            private void ev_sel_audio(object sender, EventArgs e)
             {
                 MessageBox.Show("Bing !");
             }

@@ -44,7 +44,7 @@ namespace DALVIREX
                 IllumInh.InputBit = mcs_bit.sys;
                 Inhibit.InputBit = mcs_bit.sys;
                 ClearAll.InputBit = mcs_bit.sys;
-                Idlex.Limit = 0;
+                Idle.Limit = 0;
                 Idle_Inhibit.InputBit = mcs_bit.sys;
                 Style.Option = 1;
                 WalkInterval.Limit = 1500;
@@ -88,21 +88,21 @@ namespace DALVIREX
                 {
                     Parent_Node.setAsParent(TitleNode);
                     TitleNode.setAsParent(Style.Node);
-                    TitleNode.setAsParent(OptNodex);
-                    OptNodex.setAsParent(ClearBtns.Node);
-                    OptNodex.setAsParent(ClearAll.Node);
-                    OptNodex.setAsParent(WalkStart.Node);
-                    OptNodex.setAsParent(WalkInterval.Node);
-                    OptNodex.setAsParent(Illum.Node);
-                    OptNodex.setAsParent(IllumInh.Node);
-                    OptNodex.setAsParent(Inhibit.Node);
-                    OptNodex.setAsParent(Idlex.Node);
-                    OptNodex.setAsParent(Idle_Inhibit.Node);
+                    TitleNode.setAsParent(OptNode);
+                    OptNode.setAsParent(ClearBtns.Node);
+                    OptNode.setAsParent(ClearAll.Node);
+                    OptNode.setAsParent(WalkStart.Node);
+                    OptNode.setAsParent(WalkInterval.Node);
+                    OptNode.setAsParent(Illum.Node);
+                    OptNode.setAsParent(IllumInh.Node);
+                    OptNode.setAsParent(Inhibit.Node);
+                    OptNode.setAsParent(Idle.Node);
+                    OptNode.setAsParent(Idle_Inhibit.Node);
                     // The touchscreen pages, volume, brightness, dimming and vibration entries
                     // appear only for the handset at address 0.
                     if (handset_addr == 0)
                     {
-                        OptNodex.setAsParent(tscNode);
+                        OptNode.setAsParent(tscNode);
                         tscNode.setAsParent(tscPageSelect1.Node);
                         tscPageSelect1.Node.setAsParent(tscPage1.Node);
                         tscNode.setAsParent(tscPageSelect2.Node);
@@ -121,7 +121,7 @@ namespace DALVIREX
                 else
                 {
                     Style.Node.Remove();
-                    OptNodex.Remove();
+                    OptNode.Remove();
                     // Removed in the disabled branch regardless of address, so no touchscreen node
                     // is left behind from an earlier enabled state.
                     tscNode.Remove();

@@ -18,7 +18,7 @@ namespace DALVIREX
             byte state_idx;
             byte grp_idx;
             public mcs_input_select Set;
-            public mcs_input_select Triggerx;
+            public mcs_input_select Trigger;
             public mcs_boolean TrigCanClear;
             public ushort[] hs_group;
             public mcs_grp_col(McsDevice Parent, byte StateIndex, ushort btn_position, string Description, ChangeOptions allow_desc_change, mcsTreeNode ParentNode, bool DimState, byte GroupIndex, bool allow_grp_edit, McsDevice MCS)
@@ -33,13 +33,13 @@ namespace DALVIREX
                 state_idx = StateIndex;
                 grp_idx = GroupIndex;
                 Set = new mcs_input_select(parent, "Set", 21, new mcs_bool_func(isEnabled), 0);
-                Triggerx = new mcs_input_select(parent, "Trigger (Momentary)", 21, new mcs_bool_func(isEnabled), 1);
+                Trigger = new mcs_input_select(parent, "Trigger (Momentary)", 21, new mcs_bool_func(isEnabled), 1);
                 // The cancel option hangs under the trigger node, so it is shown and hidden
                 // together with the trigger.
                 TrigCanClear = new mcs_boolean("Allow Trigger to Cancel", "Cancel Allowed", "Cancel not allowed", 17, 18, 0, false);
                 TitleNode.Nodes.Add(Set.Node);
-                TitleNode.Nodes.Add(Triggerx.Node);
-                Triggerx.Node.Nodes.Add(TrigCanClear.Node);
+                TitleNode.Nodes.Add(Trigger.Node);
+                Trigger.Node.Nodes.Add(TrigCanClear.Node);
                 // Four slots are fixed here; Clear and the group edit form both assume this
                 // length.
                 hs_group = new ushort[4];

@@ -53,10 +53,10 @@ namespace DALVIREX
             /// Main I/O block: 16 high power and 16 low power outputs and 12 positive and 12
             /// negative inputs, limited later by device type.
             /// </summary>
-            public mcs_io(McsDevice Parent, string Desc, mcs_bit PosFlags, mcs_bit NegFlags, mcsTreeNode NewParentx, int treePos, mcs_device deviceType)
+            public mcs_io(McsDevice Parent, string Desc, mcs_bit PosFlags, mcs_bit NegFlags, mcsTreeNode NewParent, int treePos, mcs_device deviceType)
             {
                 parent = Parent;
-                parentNode = NewParentx;
+                parentNode = NewParent;
                 ioNode = new mcsTreeNode(Desc, 59, 59, treePos);
                 List<selectItems> lcl_options = new List<selectItems>();
                 lcl_options.Clear();

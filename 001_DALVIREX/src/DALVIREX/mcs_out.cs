@@ -18,7 +18,7 @@ namespace DALVIREX
             public mcs_submode[] mode;
 
             public mcs_boolean tele_name;
-            public mcs_boolean tele_datax;
+            public mcs_boolean tele_data;
             public mcs_boolean allow_sleep;
 
             public bool use_current;
@@ -72,7 +72,7 @@ namespace DALVIREX
                 use_dropout = UsesDropout;
                 use_allowSleep = UsesAllowSleep;
                 tele_name = new mcs_boolean("Send output name to telematics interface", "Enabled", "Disabled", 17, 18, 0, false);
-                tele_datax = new mcs_boolean("Send output state to telematics interface", "Enabled", "Disabled", 17, 18, 1, false);
+                tele_data = new mcs_boolean("Send output state to telematics interface", "Enabled", "Disabled", 17, 18, 1, false);
 
                 mode = new mcs_submode[3];
                 mode[0] = new mcs_submode(parent, TitleNode, 1, dual_polarity, false, false, isEnabled, 2);
@@ -151,12 +151,12 @@ namespace DALVIREX
                     if (use_tele == true)
                     {
                         TitleNode.setAsParent(tele_name.Node);
-                        TitleNode.setAsParent(tele_datax.Node);
+                        TitleNode.setAsParent(tele_data.Node);
                     }
                     else
                     {
                         tele_name.Node.Remove();
-                        tele_datax.Node.Remove();
+                        tele_data.Node.Remove();
                     }
                     // Each level builds its own children before it is placed under TitleNode.
                     mode[2].populate();
@@ -194,7 +194,7 @@ namespace DALVIREX
                     // When the output is disabled, all child nodes are removed and only the title
                     // is moved under the disabled parent.
                     tele_name.Node.Remove();
-                    tele_datax.Node.Remove();
+                    tele_data.Node.Remove();
                     allow_sleep.Node.Remove();
                     mode[2].Node.Remove();
                     mode[1].Node.Remove();

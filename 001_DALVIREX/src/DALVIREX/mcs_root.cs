@@ -221,7 +221,7 @@ namespace DALVIREX
             /// Shared body of the first three constructors. An index of -1 keeps Desc as it is; any
             /// other index gets a 1-based suffix, so index 0 with "Output" gives "Output 1".
             /// </summary>
-            public void mcs_root_x(McsDevice Parent, mcs_bit flag_loc, int index, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode EnParent, mcsTreeNode DisabledParent, NotesOption HasNotes)
+            public void init_root(McsDevice Parent, mcs_bit flag_loc, int index, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode EnParent, mcsTreeNode DisabledParent, NotesOption HasNotes)
             {
                 this.parent = Parent;
                 if (HasNotes == NotesOption.UsesNotes)
@@ -270,18 +270,18 @@ namespace DALVIREX
 
             public mcs_root(McsDevice Parent, mcs_bit flag_loc, int index, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode EnParent, mcsTreeNode DisabledParent, NotesOption HasNotes, bool hide_default)
             {
-                this.mcs_root_x(Parent, flag_loc, index, Desc, allow_desc_change, enabled_idx, disabled_idx, EnParent, DisabledParent, HasNotes);
+                this.init_root(Parent, flag_loc, index, Desc, allow_desc_change, enabled_idx, disabled_idx, EnParent, DisabledParent, HasNotes);
                 this.info.hide_default = hide_default;
             }
 
             public mcs_root(McsDevice Parent, mcs_bit flag_loc, int index, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode EnParent, mcsTreeNode DisabledParent, NotesOption HasNotes)
             {
-                this.mcs_root_x(Parent, flag_loc, index, Desc, allow_desc_change, enabled_idx, disabled_idx, EnParent, DisabledParent, HasNotes);
+                this.init_root(Parent, flag_loc, index, Desc, allow_desc_change, enabled_idx, disabled_idx, EnParent, DisabledParent, HasNotes);
             }
 
             public mcs_root(McsDevice Parent, mcs_bit flag_loc, int index, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode EnParent, mcsTreeNode DisabledParent, NotesOption HasNotes, string[] CommonNames)
             {
-                this.mcs_root_x(Parent, flag_loc, index, Desc, allow_desc_change, enabled_idx, disabled_idx, EnParent, DisabledParent, HasNotes);
+                this.init_root(Parent, flag_loc, index, Desc, allow_desc_change, enabled_idx, disabled_idx, EnParent, DisabledParent, HasNotes);
                 this.common_names = CommonNames;
             }
 

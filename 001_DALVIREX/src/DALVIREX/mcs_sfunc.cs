@@ -77,10 +77,10 @@ namespace DALVIREX
                 lst_Clear.Add(Clear);
                 lst_Inputs.Add(Add_Inputs);
                 enable_changed = populate;
-                Type.OnChange += Typex_OnChange;
+                Type.OnChange += Type_OnChange;
             }
 
-            private void Typex_OnChange(object sender, EventArgs e)
+            private void Type_OnChange(object sender, EventArgs e)
             {
                 populate();
             }
