@@ -280,12 +280,12 @@ public class PacketSerial
                 // so zero means the header is intact.
                 for (temp = 1; temp < 6; temp++)
                 {
-                  tempb = (byte)rx_data[temp];
-                  crc = (UInt16)crc_ccitt_update(crc, (byte)tempb);
+                  tempb = rx_data[temp];
+                  crc = crc_ccitt_update(crc, tempb);
                 }
                 if (crc == 0)
                 {
-                  rx_frame = (byte)rx_data[1];
+                  rx_frame = rx_data[1];
                   rx_length = (ushort)(rx_data[2] + (rx_data[3] * 256));
 
                   // A length of 9 is the smallest frame, an empty payload. Anything shorter would
@@ -316,7 +316,7 @@ public class PacketSerial
           case 1:
             if (rx_data.Count >= rx_length)
             {
-              if ((byte)rx_data[rx_length - 1] == 0x03)
+              if (rx_data[rx_length - 1] == 0x03)
               {
                 // short frame found so check the crc and call the frame handler function
                 chk1 = 0;
@@ -340,7 +340,7 @@ public class PacketSerial
                   // handlers must marshal before touching controls.
                   if (PacketHandler != null) { PacketHandler.Invoke(array); }
 
-                  rx_data.RemoveRange(0, (int)rx_length);
+                  rx_data.RemoveRange(0, rx_length);
                   rx_stage = 0;
                 }
                 else

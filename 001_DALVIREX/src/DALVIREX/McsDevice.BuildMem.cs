@@ -62,7 +62,7 @@ namespace DALVIREX
 				if( DigitalIo.highpow[i].enable || inc )
 				{
 					packet = new byte[138];
-					to_std_hdr( nordatec.mcs_rec.dio_out_pri_v2, (byte) i, ref packet, DigitalIo.highpow[i] );
+					to_std_hdr( nordatec.mcs_rec.dio_out_pri_v2, i, ref packet, DigitalIo.highpow[i] );
 					if( DigitalIo.highpow[i].allow_sleep.Option ) {
 						packet[35] |= 0x02;
 					}
@@ -74,15 +74,15 @@ namespace DALVIREX
 					}
 					// Each Limit is cast to UInt16 before it is split. A value above 65535 would
 					// keep only its low 16 bits, with no error raised.
-					packet[36] = byte0( (UInt16) DigitalIo.highpow[i].VDrop.Limit );
-					packet[37] = byte1( (UInt16) DigitalIo.highpow[i].VDrop.Limit );
-					packet[38] = byte0( (UInt16) DigitalIo.highpow[i].ILim.Limit );
-					packet[39] = byte1( (UInt16) DigitalIo.highpow[i].ILim.Limit );
+					packet[36] = byte0( DigitalIo.highpow[i].VDrop.Limit );
+					packet[37] = byte1( DigitalIo.highpow[i].VDrop.Limit );
+					packet[38] = byte0( DigitalIo.highpow[i].ILim.Limit );
+					packet[39] = byte1( DigitalIo.highpow[i].ILim.Limit );
 					DigitalIo.highpow[i].mode[0].to_array_v1(packet, 40);
 					DigitalIo.highpow[i].mode[1].to_array_v1(packet, 72);
 					DigitalIo.highpow[i].mode[2].to_array_v1(packet, 104);
-					packet[136] = byte0( (UInt16) DigitalIo.highpow[i].VDeb.Limit );
-					packet[137] = byte1( (UInt16) DigitalIo.highpow[i].VDeb.Limit );
+					packet[136] = byte0( DigitalIo.highpow[i].VDeb.Limit );
+					packet[137] = byte1( DigitalIo.highpow[i].VDeb.Limit );
 					FlashMemory.add_to_flash(packet);
 				}
 			}
@@ -93,7 +93,7 @@ namespace DALVIREX
 				if( DigitalIo.lowpow[i].enable || inc )
 				{
 					packet = new byte[138];
-					to_std_hdr( nordatec.mcs_rec.dio_out_sec_v2, (byte) i, ref packet, DigitalIo.lowpow[i] );
+					to_std_hdr( nordatec.mcs_rec.dio_out_sec_v2, i, ref packet, DigitalIo.lowpow[i] );
 					if( DigitalIo.lowpow[i].allow_sleep.Option ) {
 						packet[35] |= 0x02;
 					}
@@ -103,15 +103,15 @@ namespace DALVIREX
 					if( DigitalIo.lowpow[i].tele_data.Option ) {
 						packet[35] |= 0x80;
 					}
-					packet[36] = byte0( (UInt16) DigitalIo.lowpow[i].VDrop.Limit );
-					packet[37] = byte1( (UInt16) DigitalIo.lowpow[i].VDrop.Limit );
+					packet[36] = byte0( DigitalIo.lowpow[i].VDrop.Limit );
+					packet[37] = byte1( DigitalIo.lowpow[i].VDrop.Limit );
 					packet[38] = 0;
 					packet[39] = 0;
 					DigitalIo.lowpow[i].mode[0].to_array_v1(packet, 40);
 					DigitalIo.lowpow[i].mode[1].to_array_v1(packet, 72);
 					DigitalIo.lowpow[i].mode[2].to_array_v1(packet, 104);
-					packet[136] = byte0( (UInt16) DigitalIo.lowpow[i].VDeb.Limit );
-					packet[137] = byte1( (UInt16) DigitalIo.lowpow[i].VDeb.Limit );
+					packet[136] = byte0( DigitalIo.lowpow[i].VDeb.Limit );
+					packet[137] = byte1( DigitalIo.lowpow[i].VDeb.Limit );
 					FlashMemory.add_to_flash(packet);
 				}
 			}
@@ -125,7 +125,7 @@ namespace DALVIREX
 				if( DigitalIo.inp_pos[i].enable || inc || DigitalIo.inp_pos[i].activeLow )
 				{
 					packet = new byte[36];
-					to_std_hdr( nordatec.mcs_rec.dio_in_pos_v1, (byte) i, ref packet, DigitalIo.inp_pos[i] );
+					to_std_hdr( nordatec.mcs_rec.dio_in_pos_v1, i, ref packet, DigitalIo.inp_pos[i] );
 					if( DigitalIo.inp_pos[i].activeLow ) {
 						packet[35] |= 0x02;
 					}
@@ -142,7 +142,7 @@ namespace DALVIREX
 				if( DigitalIo.inp_neg[i].enable || inc )
 				{
 					packet = new byte[36];
-					to_std_hdr( nordatec.mcs_rec.dio_in_neg_v1, (byte) i, ref packet, DigitalIo.inp_neg[i] );
+					to_std_hdr( nordatec.mcs_rec.dio_in_neg_v1, i, ref packet, DigitalIo.inp_neg[i] );
 					if( DigitalIo.inp_neg[i].activeLow ) {
 						packet[35] += 0x02;
 					}
@@ -181,15 +181,15 @@ namespace DALVIREX
 						if( SerialIo[j].highpow[i].tele_data.Option ) {
 							packet[35] |= 0x80;
 						}
-						packet[36] = byte0( (UInt16) SerialIo[j].highpow[i].VDrop.Limit );
-						packet[37] = byte1( (UInt16) SerialIo[j].highpow[i].VDrop.Limit );
-						packet[38] = byte0( (UInt16) SerialIo[j].highpow[i].ILim.Limit );
-						packet[39] = byte1( (UInt16) SerialIo[j].highpow[i].ILim.Limit );
+						packet[36] = byte0( SerialIo[j].highpow[i].VDrop.Limit );
+						packet[37] = byte1( SerialIo[j].highpow[i].VDrop.Limit );
+						packet[38] = byte0( SerialIo[j].highpow[i].ILim.Limit );
+						packet[39] = byte1( SerialIo[j].highpow[i].ILim.Limit );
 						SerialIo[j].highpow[i].mode[0].to_array_v1(packet, 40);
 						SerialIo[j].highpow[i].mode[1].to_array_v1(packet, 72);
 						SerialIo[j].highpow[i].mode[2].to_array_v1(packet, 104);
-						packet[136] = byte0( (UInt16) SerialIo[j].highpow[i].VDeb.Limit );
-						packet[137] = byte1( (UInt16) SerialIo[j].highpow[i].VDeb.Limit );
+						packet[136] = byte0( SerialIo[j].highpow[i].VDeb.Limit );
+						packet[137] = byte1( SerialIo[j].highpow[i].VDeb.Limit );
 						FlashMemory.add_to_flash(packet);
 					}
 					if( SerialIo[j].lowpow[i].enable || inc )
@@ -207,15 +207,15 @@ namespace DALVIREX
 						if( SerialIo[j].lowpow[i].tele_data.Option ) {
 							packet[35] |= 0x80;
 						}
-						packet[36] = byte0( (UInt16) SerialIo[j].lowpow[i].VDrop.Limit );
-						packet[37] = byte1( (UInt16) SerialIo[j].lowpow[i].VDrop.Limit );
+						packet[36] = byte0( SerialIo[j].lowpow[i].VDrop.Limit );
+						packet[37] = byte1( SerialIo[j].lowpow[i].VDrop.Limit );
 						packet[38] = 0;
 						packet[39] = 0;
 						SerialIo[j].lowpow[i].mode[0].to_array_v1(packet, 40);
 						SerialIo[j].lowpow[i].mode[1].to_array_v1(packet, 72);
 						SerialIo[j].lowpow[i].mode[2].to_array_v1(packet, 104);
-						packet[136] = byte0( (UInt16) SerialIo[j].lowpow[i].VDeb.Limit );
-						packet[137] = byte1( (UInt16) SerialIo[j].lowpow[i].VDeb.Limit );
+						packet[136] = byte0( SerialIo[j].lowpow[i].VDeb.Limit );
+						packet[137] = byte1( SerialIo[j].lowpow[i].VDeb.Limit );
 						FlashMemory.add_to_flash(packet);
 					}
 				}
@@ -255,7 +255,7 @@ namespace DALVIREX
 					packet = new byte[5];
 					packet[0] = 0x85;
 					packet[1] = 0;
-					packet[2] = (byte) j;
+					packet[2] = j;
 					packet[3] = SerialIo[j].getDeviceTypeNum();
 					packet[4] = 0;
 					FlashMemory.add_to_flash(packet);
@@ -268,7 +268,7 @@ namespace DALVIREX
 				if( HandsetButtons[i].enable || inc )
 				{
 					packet = new byte[36];
-					to_std_hdr( nordatec.mcs_rec.in_rs485_v1, (byte) i, ref packet, HandsetButtons[i] );
+					to_std_hdr( nordatec.mcs_rec.in_rs485_v1, i, ref packet, HandsetButtons[i] );
 					FlashMemory.add_to_flash(packet);
 				}
 			}
@@ -307,8 +307,8 @@ namespace DALVIREX
 				if( siren.hrt_scrollonly.Option ) {
 					packet[2] |= 0x80;
 				}
-				packet[3] = byte0( (UInt16) siren.VLim.Limit );
-				packet[4] = byte1( (UInt16) siren.VLim.Limit );
+				packet[3] = byte0( siren.VLim.Limit );
+				packet[4] = byte1( siren.VLim.Limit );
 				packet[5] = 0;	// master volume - legacy
 				packet[6] = 0;	// master volume - legacy
 				packet[7] = (byte) siren.Power1.InputBit;
@@ -348,8 +348,8 @@ namespace DALVIREX
 				packet[41] = (byte) ((UInt16) siren.tones[3].activate.InputBit>>8);
 				packet[42] = (byte) siren.Ignition.InputBit;
 				packet[43] = (byte) ((UInt16) siren.Ignition.InputBit>>8);
-				packet[44] = byte0( (UInt16) siren.test_vol.Limit );
-				packet[45] = byte1( (UInt16) siren.test_vol.Limit );
+				packet[44] = byte0( siren.test_vol.Limit );
+				packet[45] = byte1( siren.test_vol.Limit );
 				packet[46] = (byte) siren.double_time.InputBit;
 				packet[47] = (byte) ((UInt16) siren.double_time.InputBit>>8);
 				packet[48] = (byte) siren.airhornTone1.tone.Option;
@@ -359,8 +359,8 @@ namespace DALVIREX
 				if( siren.scroll_to_off.Option ) {
 					packet[51] |= 0x01;
 				}
-				packet[52] = byte0( (UInt16) siren.hrt_dtap_time.Limit );
-				packet[53] = byte1( (UInt16) siren.hrt_dtap_time.Limit );
+				packet[52] = byte0( siren.hrt_dtap_time.Limit );
+				packet[53] = byte1( siren.hrt_dtap_time.Limit );
 				packet[54] = (byte) siren.airhorn2.InputBit;
 				packet[55] = (byte) ((UInt16) siren.airhorn2.InputBit>>8);
 				packet[56] = (byte) siren.airhornTone2.tone.Option;
@@ -414,14 +414,14 @@ namespace DALVIREX
 				if( ExtendedLbc.enable ) {
 					packet[2] |= 0x01;
 				}
-				packet[3] = byte0( (UInt16) ExtendedLbc.Model.Option );
-				packet[4] = byte1( (UInt16) ExtendedLbc.Model.Option );
-				packet[5] = byte0( (UInt16) ExtendedLbc.Mode.Option );
-				packet[6] = byte1( (UInt16) ExtendedLbc.Mode.Option );
-				packet[7] = byte0( (UInt16) ExtendedLbc.FlashOrder.Limit );
-				packet[8] = byte1( (UInt16) ExtendedLbc.FlashOrder.Limit );
-				packet[9] = byte0( (UInt16) ExtendedLbc.DirectorOrder.Limit );
-				packet[10] = byte1( (UInt16) ExtendedLbc.DirectorOrder.Limit );
+				packet[3] = byte0( ExtendedLbc.Model.Option );
+				packet[4] = byte1( ExtendedLbc.Model.Option );
+				packet[5] = byte0( ExtendedLbc.Mode.Option );
+				packet[6] = byte1( ExtendedLbc.Mode.Option );
+				packet[7] = byte0( ExtendedLbc.FlashOrder.Limit );
+				packet[8] = byte1( ExtendedLbc.FlashOrder.Limit );
+				packet[9] = byte0( ExtendedLbc.DirectorOrder.Limit );
+				packet[10] = byte1( ExtendedLbc.DirectorOrder.Limit );
 				for( int i = 0; i < 40; ++i )
 				{
 					packet[11+(i*2)] = byte0( (UInt16) (UInt32) ExtendedLbc.ctrl[i].InputBit );
@@ -502,16 +502,16 @@ namespace DALVIREX
 				}
 				packet[3] = (byte) split.Force2.InputBit;
 				packet[4] = (byte) ((UInt16) split.Force2.InputBit>>8);
-				packet[5] = byte0( (UInt16) split.SecondaryChargedVoltage.Limit );
-				packet[6] = byte1( (UInt16) split.SecondaryChargedVoltage.Limit );
-				packet[7] = byte0( (UInt16) split.SecondaryLowVoltage.Limit );
-				packet[8] = byte1( (UInt16) split.SecondaryLowVoltage.Limit );
+				packet[5] = byte0( split.SecondaryChargedVoltage.Limit );
+				packet[6] = byte1( split.SecondaryChargedVoltage.Limit );
+				packet[7] = byte0( split.SecondaryLowVoltage.Limit );
+				packet[8] = byte1( split.SecondaryLowVoltage.Limit );
 				packet[9] = (byte) split.Force3.InputBit;
 				packet[10] = (byte) ((UInt16) split.Force3.InputBit>>8);
-				packet[11] = byte0( (UInt16) split.TertiaryChargedVoltage.Limit );
-				packet[12] = byte1( (UInt16) split.TertiaryChargedVoltage.Limit );
-				packet[13] = byte0( (UInt16) split.TertiaryLowVoltage.Limit );
-				packet[14] = byte1( (UInt16) split.TertiaryLowVoltage.Limit );
+				packet[11] = byte0( split.TertiaryChargedVoltage.Limit );
+				packet[12] = byte1( split.TertiaryChargedVoltage.Limit );
+				packet[13] = byte0( split.TertiaryLowVoltage.Limit );
+				packet[14] = byte1( split.TertiaryLowVoltage.Limit );
 				FlashMemory.add_to_flash(packet);
 			}
 
@@ -537,22 +537,22 @@ namespace DALVIREX
 				if( battmon.ann_sec_fault.Option ) {
 					packet[2] |= 0x10;
 				}
-				packet[3] = byte0( (UInt16) battmon.PrimaryNominalVoltage.Limit );
-				packet[4] = byte1( (UInt16) battmon.PrimaryNominalVoltage.Limit );
-				packet[5] = byte0( (UInt16) battmon.pri_warn.Limit );
-				packet[6] = byte1( (UInt16) battmon.pri_warn.Limit );
-				packet[7] = byte0( (UInt16) battmon.pri_fault.Limit );
-				packet[8] = byte1( (UInt16) battmon.pri_fault.Limit );
-				packet[9] = byte0( (UInt16) battmon.sec_nom.Limit );
-				packet[10] = byte1( (UInt16) battmon.sec_nom.Limit );
-				packet[11] = byte0( (UInt16) battmon.sec_warn.Limit );
-				packet[12] = byte1( (UInt16) battmon.sec_warn.Limit );
-				packet[13] = byte0( (UInt16) battmon.sec_fault.Limit );
-				packet[14] = byte1( (UInt16) battmon.sec_fault.Limit );
+				packet[3] = byte0( battmon.PrimaryNominalVoltage.Limit );
+				packet[4] = byte1( battmon.PrimaryNominalVoltage.Limit );
+				packet[5] = byte0( battmon.pri_warn.Limit );
+				packet[6] = byte1( battmon.pri_warn.Limit );
+				packet[7] = byte0( battmon.pri_fault.Limit );
+				packet[8] = byte1( battmon.pri_fault.Limit );
+				packet[9] = byte0( battmon.sec_nom.Limit );
+				packet[10] = byte1( battmon.sec_nom.Limit );
+				packet[11] = byte0( battmon.sec_warn.Limit );
+				packet[12] = byte1( battmon.sec_warn.Limit );
+				packet[13] = byte0( battmon.sec_fault.Limit );
+				packet[14] = byte1( battmon.sec_fault.Limit );
 				packet[15] = byte0( (UInt16) battmon.EnableAnnouncements.InputBit );
 				packet[16] = byte1( (UInt16) battmon.EnableAnnouncements.InputBit );
-				packet[17] = byte0( (UInt16) battmon.DebounceTime.Limit );
-				packet[18] = byte1( (UInt16) battmon.DebounceTime.Limit );
+				packet[17] = byte0( battmon.DebounceTime.Limit );
+				packet[18] = byte1( battmon.DebounceTime.Limit );
 				FlashMemory.add_to_flash(packet);
 			}
 
@@ -587,8 +587,8 @@ namespace DALVIREX
 				packet[18] = byte1( (UInt16) saloon.DoorButton1.InputBit );
 				packet[19] = byte0( (UInt16) saloon.DoorButton2.InputBit );
 				packet[20] = byte1( (UInt16) saloon.DoorButton2.InputBit );
-				packet[21] = byte0( (UInt16) saloon.DoorTime.Limit );
-				packet[22] = byte1( (UInt16) saloon.DoorTime.Limit );
+				packet[21] = byte0( saloon.DoorTime.Limit );
+				packet[22] = byte1( saloon.DoorTime.Limit );
 				packet[23] = byte0( (UInt16) saloon.Inhibit.InputBit );
 				packet[24] = byte1( (UInt16) saloon.Inhibit.InputBit );
 				FlashMemory.add_to_flash(packet);
@@ -615,10 +615,10 @@ namespace DALVIREX
 				}
 				packet[35] = byte0( (UInt16) tamper.ClearAll.InputBit );
 				packet[36] = byte1( (UInt16) tamper.ClearAll.InputBit );
-				packet[37] = byte0( (UInt16) tamper.ClearTime.Limit );
-				packet[38] = byte1( (UInt16) tamper.ClearTime.Limit );
-				packet[39] = byte0( (UInt16) tamper.DebTime.Limit );
-				packet[40] = byte1( (UInt16) tamper.DebTime.Limit );
+				packet[37] = byte0( tamper.ClearTime.Limit );
+				packet[38] = byte1( tamper.ClearTime.Limit );
+				packet[39] = byte0( tamper.DebTime.Limit );
+				packet[40] = byte1( tamper.DebTime.Limit );
 				FlashMemory.add_to_flash(packet);
 			}
 
@@ -690,19 +690,19 @@ namespace DALVIREX
 					packet = new byte[66];
 					to_std_hdr( nordatec.mcs_rec.sfunc_v5, i, ref packet, sfuncs[i] );
 					if( sfuncs[i].Units.Option ) {
-						packet[35] += (byte) 0x04;
+						packet[35] += 0x04;
 					}
 					if( (sfuncs[i].Type.Option&0x01) > 0 ) {
-						packet[35] |= (byte) 0x10;
+						packet[35] |= 0x10;
 					}
 					if( (sfuncs[i].Type.Option&0x02) > 0 ) {
-						packet[35] |= (byte) 0x20;
+						packet[35] |= 0x20;
 					}
 					if( (sfuncs[i].Type.Option&0x04) > 0 ) {
-						packet[35] |= (byte) 0x40;
+						packet[35] |= 0x40;
 					}
 					if( (sfuncs[i].Type.Option&0x08) > 0 ) {
-						packet[35] |= (byte) 0x80;
+						packet[35] |= 0x80;
 					}
 					// The times are scaled by ten in UInt16 arithmetic. A Limit above 6553 wraps;
 					// for example 7000 becomes 70000 - 65536 = 4464.
@@ -761,8 +761,8 @@ namespace DALVIREX
 				if( DataTerminal.enable ) {
 					packet[2] |= 0x01;
 				}
-				packet[offset++] = byte0( (UInt16) DataTerminal.type.Option );
-				packet[offset++] = byte1( (UInt16) DataTerminal.type.Option );
+				packet[offset++] = byte0( DataTerminal.type.Option );
+				packet[offset++] = byte1( DataTerminal.type.Option );
 				packet[offset++] = byte0( (UInt16) DataTerminal.Illum.InputBit );
 				packet[offset++] = byte1( (UInt16) DataTerminal.Illum.InputBit );
 				packet[offset++] = byte0( (UInt16) DataTerminal.Show.InputBit );
@@ -779,7 +779,7 @@ namespace DALVIREX
 				{
 					packet[offset++] = byte0( (UInt16) DataTerminal.NavPageSel[i].InputBit );
 					packet[offset++] = byte1( (UInt16) DataTerminal.NavPageSel[i].InputBit );
-					packet[offset++] = byte0( (UInt16) DataTerminal.NavPageNum[i].Limit );
+					packet[offset++] = byte0( DataTerminal.NavPageNum[i].Limit );
 				}
 				for( int i=0; i<8; i++ )		// AuxButtons
 				{
@@ -811,7 +811,7 @@ namespace DALVIREX
 				if( warn[i].enable || inc )
 				{
 					packet = new byte[44];
-					to_std_hdr( nordatec.mcs_rec.warn_v1, (byte) i, ref packet, warn[i] );
+					to_std_hdr( nordatec.mcs_rec.warn_v1, i, ref packet, warn[i] );
 					// The interval is scaled by ten in UInt16 arithmetic and wraps above 6553, the
 					// same as the s-function times.
 					UInt16 val = warn[i].Interval.Limit;
@@ -834,7 +834,7 @@ namespace DALVIREX
 				if( AudioTriggers[i].enable || inc )
 				{
 					packet = new byte[42];
-					to_std_hdr( nordatec.mcs_rec.audio_v1, (byte) i, ref packet, AudioTriggers[i] );
+					to_std_hdr( nordatec.mcs_rec.audio_v1, i, ref packet, AudioTriggers[i] );
 					UInt16 val = AudioTriggers[i].Interval.Limit;
 					val *= 10;
 					packet[36] = byte0( val );
@@ -851,14 +851,14 @@ namespace DALVIREX
 				if( ExternalAudio[i].enable || inc )
 				{
 					packet = new byte[42];
-					to_std_hdr( nordatec.mcs_rec.aic_fixed_v1, (byte) i, ref packet, ExternalAudio[i] );
+					to_std_hdr( nordatec.mcs_rec.aic_fixed_v1, i, ref packet, ExternalAudio[i] );
 					// These bits are set when playback on a side is turned off, so a clear bit
 					// means that side plays.
 					if( !ExternalAudio[i].PlayLeft.Option ) {
-						packet[35] |= (byte) 0x10;
+						packet[35] |= 0x10;
 					}
 					if( !ExternalAudio[i].PlayRight.Option ) {
-						packet[35] |= (byte) 0x20;
+						packet[35] |= 0x20;
 					}
 					UInt16 val = ExternalAudio[i].Interval.Limit;
 					val *= 10;
@@ -878,7 +878,7 @@ namespace DALVIREX
 				if( Fans[i].enable || inc )
 				{
 					packet = new byte[54];
-					to_std_hdr( nordatec.mcs_rec.fan_v2, (byte) i, ref packet, Fans[i] );
+					to_std_hdr( nordatec.mcs_rec.fan_v2, i, ref packet, Fans[i] );
 					packet[36] = (byte) Fans[i].ForwardInput1.InputBit;
 					packet[37] = (byte) ((UInt16) Fans[i].ForwardInput1.InputBit>>8);
 					packet[38] = (byte) Fans[i].ReverseInput1.InputBit;
@@ -891,10 +891,10 @@ namespace DALVIREX
 					packet[45] = (byte) ((UInt16) Fans[i].ReverseInput2.InputBit>>8);
 					packet[46] = (byte) Fans[i].Stop2.InputBit;
 					packet[47] = (byte) ((UInt16) Fans[i].Stop2.InputBit>>8);
-					packet[48] = byte0( (UInt16) Fans[i].Time.Limit );
+					packet[48] = byte0( Fans[i].Time.Limit );
 					// Only the low byte of Time and of mode is stored. Each takes a single byte in
 					// this record.
-					packet[49] = byte0( (UInt16) Fans[i].mode );
+					packet[49] = byte0( Fans[i].mode );
 					packet[50] = (byte) Fans[i].TapInput1.InputBit;
 					packet[51] = (byte) ((UInt16) Fans[i].TapInput1.InputBit>>8);
 					packet[52] = (byte) Fans[i].TapInput2.InputBit;
@@ -961,7 +961,7 @@ namespace DALVIREX
 				if( can_hs[i].enable || inc )
 				{
 					packet = new byte[56];
-					to_std_hdr( nordatec.mcs_rec.can_handset_v6, (byte)(i), ref packet, can_hs[i] );
+					to_std_hdr( nordatec.mcs_rec.can_handset_v6, i, ref packet, can_hs[i] );
 					packet[36] = (byte) can_hs[i].ClearBtns.InputBit;
 					packet[37] = (byte) ((UInt16) can_hs[i].ClearBtns.InputBit>>8);
 					packet[38] = (byte) can_hs[i].WalkStart.InputBit;
@@ -974,14 +974,14 @@ namespace DALVIREX
 					packet[45] = (byte) ((UInt16) can_hs[i].Inhibit.InputBit>>8);
 					packet[46] = (byte) can_hs[i].ClearAll.InputBit;
 					packet[47] = (byte) ((UInt16) can_hs[i].ClearAll.InputBit>>8);
-					packet[48] = byte0( (UInt16) can_hs[i].Idle.Limit );
-					packet[49] = byte1( (UInt16) can_hs[i].Idle.Limit );
+					packet[48] = byte0( can_hs[i].Idle.Limit );
+					packet[49] = byte1( can_hs[i].Idle.Limit );
 					packet[50] = (byte) can_hs[i].Idle_Inhibit.InputBit;
 					packet[51] = (byte) ((UInt16) can_hs[i].Idle_Inhibit.InputBit>>8);
 					packet[52] = (byte) can_hs[i].IllumInh.InputBit;
 					packet[53] = (byte) ((UInt16) can_hs[i].IllumInh.InputBit>>8);
-					packet[54] = byte0( (UInt16) can_hs[i].WalkInterval.Limit );
-					packet[55] = byte1( (UInt16) can_hs[i].WalkInterval.Limit );
+					packet[54] = byte0( can_hs[i].WalkInterval.Limit );
+					packet[55] = byte1( can_hs[i].WalkInterval.Limit );
 					FlashMemory.add_to_flash(packet);
 					// Button records for handset i follow right after its own record. The instance
 					// byte is the handset index in the high nibble and the button index in the low
@@ -995,10 +995,10 @@ namespace DALVIREX
 							packet = new byte[48];
 							to_std_hdr( nordatec.mcs_rec.can_btn_v4, inst, ref packet, can_hs[i].btns[j] );
 							if( can_hs[i].btns[j].off_state.Dim ) {
-								packet[35] |= (byte) 0x04;
+								packet[35] |= 0x04;
 							}
 							if( can_hs[i].btns[j].on_state.Dim ) {
-								packet[35] |= (byte) 0x08;
+								packet[35] |= 0x08;
 							}
 							packet[36] = (byte) can_hs[i].btns[j].indOn.InputBit;
 							packet[37] = (byte) ((UInt16) can_hs[i].btns[j].indOn.InputBit>>8);
@@ -1095,7 +1095,7 @@ namespace DALVIREX
 					packet = new byte[38];
 					to_std_hdr( nordatec.mcs_rec.grp_btn_v2, j, ref packet, GroupButtons[j] );
 					if( GroupButtons[j].group_type.Option ) {
-						packet[35] |= (byte) 0x02;
+						packet[35] |= 0x02;
 					}
 					packet[36] = (byte) GroupButtons[j].trigger.InputBit;
 					packet[37] = (byte) ((UInt16) GroupButtons[j].trigger.InputBit>>8);
@@ -1107,20 +1107,20 @@ namespace DALVIREX
 							byte inst = (byte)(j<<4);
 							inst += (byte)(i&0xf);
 							packet = new byte[52];
-							to_std_hdr( nordatec.mcs_rec.grp_state_v2, (byte) inst, ref packet, GroupButtons[j].states[i] );
+							to_std_hdr( nordatec.mcs_rec.grp_state_v2, inst, ref packet, GroupButtons[j].states[i] );
 							if( GroupButtons[j].states[i].Dim ) {
-								packet[35] |= (byte) 0x02;
+								packet[35] |= 0x02;
 							}
 							if( GroupButtons[j].states[i].AltDim ) {
-								packet[35] |= (byte) 0x04;
+								packet[35] |= 0x04;
 							}
 							if( GroupButtons[j].states[i].TrigCanClear.Option ) {
-								packet[35] |= (byte) 0x08;
+								packet[35] |= 0x08;
 							}
 							packet[36] = GroupButtons[j].states[i].Colour;
 							packet[37] = GroupButtons[j].states[i].AltColour;
 							packet[38] = (byte) GroupButtons[j].states[i].Effects;
-							packet[39] = (byte) ((UInt16) GroupButtons[j].states[i].Effects>>8 );
+							packet[39] = (byte) (GroupButtons[j].states[i].Effects>>8 );
 							packet[40] = (byte) GroupButtons[j].states[i].hs_group[0];
 							packet[41] = (byte) (GroupButtons[j].states[i].hs_group[0]>>8);
 							packet[42] = (byte) GroupButtons[j].states[i].hs_group[1];
@@ -1245,8 +1245,8 @@ namespace DALVIREX
 					// The user-name record holds the code in bytes 0-1, the slot in byte 2, and 32
 					// bytes of trimmed name from offset 3 (3 + 32 = 35).
 					packet = new byte[35];
-					packet[0] = byte0( (UInt16) 0x87 );
-					packet[1] = byte1( (UInt16) 0x87 );
+					packet[0] = byte0( 0x87 );
+					packet[1] = byte1( 0x87 );
 					packet[2] = i;
 					fixed_copy( system.teleOpts[i].info.userName.TrimStart().TrimEnd(), 32, ref packet, 3 );
 					FlashMemory.add_to_flash(packet);
@@ -1355,7 +1355,7 @@ namespace DALVIREX
 
 			// program name
 			packet = new byte[38];
-			to_std_hdr( nordatec.mcs_rec.name_v1, (byte) 0, ref packet, progname );
+			to_std_hdr( nordatec.mcs_rec.name_v1, 0, ref packet, progname );
 			// The name record holds PktCount + 1, which counts this record too, since it is added
 			// only after PktCount is read. So it must be the last configuration record.
 			packet[36] = (byte) (FlashMemory.PktCount+1);

@@ -410,7 +410,7 @@ namespace DALVIREX
                                 }
                                 for (byte a = 0; a < (15 - mcsaudio.phrases[i].aud.Length); a++)
                                 {
-                                    tmp_table_bytes.Add((byte)(0));
+                                    tmp_table_bytes.Add(0);
                                     tmp_audio_size += 1;
                                 }
 
@@ -419,7 +419,7 @@ namespace DALVIREX
                             {
                                 for (byte a = 0; a < 16; a++)
                                 {
-                                    tmp_table_bytes.Add((byte)(0));
+                                    tmp_table_bytes.Add(0);
                                     tmp_audio_size += 1;
                                 }
                             }
@@ -432,7 +432,7 @@ namespace DALVIREX
              }
 
             // phrase is a byte, so the stored count wraps at 256 values.
-            tmp_table_bytes[0] = (byte)phrase;
+            tmp_table_bytes[0] = phrase;
             tmp_table_bytes[1] = (byte)(phrase >> 8);
 
             // The XOR check byte covers the count and all entries and is appended after them.
@@ -489,7 +489,7 @@ namespace DALVIREX
                         // whose name starts with SND plus the 3-digit clip number, for example
                         // SND007.
                         string wave_folder = System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), "Files"), "Audio");
-                        string wav = "SND" + ((byte)phrase).ToString("000");
+                        string wav = "SND" + phrase.ToString("000");
                         string wav_name = "";
                         var file = System.IO.Directory.GetFiles(wave_folder, wav + "*.*", System.IO.SearchOption.TopDirectoryOnly).FirstOrDefault();
                         if (file != null) {
@@ -504,7 +504,7 @@ namespace DALVIREX
                         ushort audSampleRate = 8000;
 
                         // Any option value other than 1 or 2 falls back to 8000 Hz.
-                        switch ((ushort)system.audOpts.Option)
+                        switch (system.audOpts.Option)
                         {
                             default:
                             case 0:
@@ -598,7 +598,7 @@ namespace DALVIREX
                 }
             }
 
-            tmp_table_bytes2[0] = (byte)phrase;
+            tmp_table_bytes2[0] = phrase;
             tmp_table_bytes2[1] = (byte)(phrase >> 8);
 
             xor = 0;

@@ -207,7 +207,7 @@ namespace DALVIREX
                 // three modes.
                 if (Mode != null)
                 {
-                    if (Mode.Option >= models[(int)Model.Option].Modes.Length)
+                    if (Mode.Option >= models[Model.Option].Modes.Length)
                     {
                         Mode.Option = 0;
                     }
@@ -227,9 +227,9 @@ namespace DALVIREX
                     Model.items = lst;
                 }
                 lst = new List<McsDevice.selectItems>();
-                for (int i = 0; i < models[(int)Model.Option].Modes.Length; i++)
+                for (int i = 0; i < models[Model.Option].Modes.Length; i++)
                 {
-                    lst.Add(new McsDevice.selectItems(i, models[(int)Model.Option].Modes[i].ModeName));
+                    lst.Add(new McsDevice.selectItems(i, models[Model.Option].Modes[i].ModeName));
                 }
                 if (Mode == null)
                 {
@@ -253,11 +253,11 @@ namespace DALVIREX
                     {
                         // Slots beyond the current mode's list are still created with an empty
                         // name, so a later switch to a longer mode can reuse them.
-                        if (models[(int)Model.Option].Modes[(int)Mode.Option].Inputs.Length > i)
+                        if (models[Model.Option].Modes[Mode.Option].Inputs.Length > i)
                         {
-                            if (models[(int)Model.Option].Modes[(int)Mode.Option].Inputs[i] != "")
+                            if (models[Model.Option].Modes[Mode.Option].Inputs[i] != "")
                             {
-                                ctrl[i] = new mcs_input_select(parent, models[(int)Model.Option].Modes[(int)Mode.Option].Inputs[i], 21, isEnabled, i);
+                                ctrl[i] = new mcs_input_select(parent, models[Model.Option].Modes[Mode.Option].Inputs[i], 21, isEnabled, i);
                                 ctrl[i].Node.PosIndex = i+2;
 
                             }
@@ -268,9 +268,9 @@ namespace DALVIREX
                             ctrl[i].Node.PosIndex = i + 2;
                         }
                     }
-                    else if (models[(int)Model.Option].Modes[(int)Mode.Option].Inputs.Length > i)
+                    else if (models[Model.Option].Modes[Mode.Option].Inputs.Length > i)
                     {
-                        ctrl[i].Desc = models[(int)Model.Option].Modes[(int)Mode.Option].Inputs[i].ToString();
+                        ctrl[i].Desc = models[Model.Option].Modes[Mode.Option].Inputs[i].ToString();
 
                     }
                     else
@@ -313,7 +313,7 @@ namespace DALVIREX
                     rtb_add(rtb, "\n\t" + Mode.Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                     for (int i = 0; i < ctrl.Length; i++)
                     {
-                        if ((ushort)ctrl[i].InputBit != 0)
+                        if (ctrl[i].InputBit != 0)
                         {
                             rtb_add(rtb, "\n\t" + ctrl[i].Node.Text, Color.DarkBlue, "Tahoma", FontStyle.Regular, 8);
                         }
@@ -408,7 +408,7 @@ namespace DALVIREX
         public class mcs_name : mcs_root
         {
             public mcs_name(McsDevice Parent, string Desc, int img_idx, mcsTreeNode NewParent)
-                : base(Parent, (mcs_bit)0, -1, Desc, ChangeOptions.DenyChange, img_idx, img_idx, NewParent, NewParent, NotesOption.NoNotes, true)
+                : base(Parent, 0, -1, Desc, ChangeOptions.DenyChange, img_idx, img_idx, NewParent, NewParent, NotesOption.NoNotes, true)
             {
                 McsDevice.lst_Clear.Add(new void_func(this.Clear));
                 McsDevice.lst_Inputs.Add(new void_func(this.Add_Inputs));
@@ -600,7 +600,7 @@ namespace DALVIREX
             public bool allow_review;
 
             public mcs_audio(McsDevice Parent, byte ch_num, ushort flag_position, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent, mcsTreeNode DisParent, bool MultiChannel, mcsaudio.phrase_id Phrase, bool AllowReview)
-                : base(Parent, (mcs_bit)0, -1, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
+                : base(Parent, 0, -1, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
             {
                 allow_review = AllowReview;
                 multi_channel = MultiChannel;
@@ -670,7 +670,6 @@ namespace DALVIREX
                     }
                     string temp_wav = Path.GetTempFileName();
                     Concatenate(temp_wav, files);
-                    NAudio.Wave.WaveFormat w = new NAudio.Wave.WaveFormat(16000, 16, 1);
                     if (File.Exists(temp_wav))
                     {
                         NAudio.Wave.WaveStream pcm = new NAudio.Wave.WaveFileReader(temp_wav);
@@ -788,7 +787,7 @@ namespace DALVIREX
             public mcs_bit flag_base;
             public ushort mode;
             public FanChannel(McsDevice Parent, byte ch_num, ushort flag_base_pos, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent, mcsTreeNode DisParent)
-                : base(Parent, (mcs_bit)0, ch_num, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
+                : base(Parent, 0, ch_num, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
             {
                 ForwardInput1 = new mcs_input_select(parent, "Forward (1)", 21, isEnabled, 0);
                 ReverseInput1 = new mcs_input_select(parent, "Reverse (1)", 21, isEnabled, 1);

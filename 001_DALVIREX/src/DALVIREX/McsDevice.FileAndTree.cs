@@ -75,7 +75,6 @@ namespace DALVIREX
             btnBasic.BackColor = Color.LightGray;
             btnBasic.Size = new Size(32, 32);
             btnBasic.DrawToBitmap(map, new Rectangle(0, 0, btnBasic.Width, btnBasic.Height));
-            Graphics gf = Graphics.FromImage(map);
             img_lst.Images.Add(map);
 
             btn_mode = img_lst.Images.Count;
@@ -85,7 +84,6 @@ namespace DALVIREX
             btnMode.Font = new Font(FontFamily.GenericSerif, 6);
             btnMode.Text = "Mode";
             btnMode.DrawToBitmap(map, new Rectangle(0, 0, btnMode.Width, btnMode.Height));
-            gf = Graphics.FromImage(map);
             img_lst.Images.Add(map);
 
             btn_act_none = img_lst.Images.Count;
@@ -95,7 +93,6 @@ namespace DALVIREX
             btnActNone.Font = new Font(FontFamily.GenericSerif, 7);
             btnActNone.Text = "No Act";
             btnActNone.DrawToBitmap(map, new Rectangle(0, 0, btnActNone.Width, btnActNone.Height));
-            gf = Graphics.FromImage(map);
             img_lst.Images.Add(map);
 
             btn_act_on = img_lst.Images.Count;
@@ -105,7 +102,6 @@ namespace DALVIREX
             btnActOn.Font = new Font(FontFamily.GenericSerif, 7);
             btnActOn.Text = "Act On";
             btnActOn.DrawToBitmap(map, new Rectangle(0, 0, btnActOn.Width, btnActOn.Height));
-            gf = Graphics.FromImage(map);
             img_lst.Images.Add(map);
 
             btn_act_off = img_lst.Images.Count;
@@ -115,7 +111,6 @@ namespace DALVIREX
             btnActOff.Font = new Font(FontFamily.GenericSerif, 7);
             btnActOff.Text = "Act Off";
             btnActOff.DrawToBitmap(map, new Rectangle(0, 0, btnActOff.Width, btnActOff.Height));
-            gf = Graphics.FromImage(map);
             img_lst.Images.Add(map);
 
             btn_x = img_lst.Images.Count;
@@ -123,7 +118,6 @@ namespace DALVIREX
             btnx.BackColor = Color.White;
             btnx.Size = new Size(32, 32);
             btnx.DrawToBitmap(map, new Rectangle(0, 0, btnx.Width, btnx.Height));
-            gf = Graphics.FromImage(map);
             img_lst.Images.Add(map);
 
             for (byte row = 0; row < 8; row++)
@@ -135,7 +129,6 @@ namespace DALVIREX
                 btnActTimer.Font = new Font(FontFamily.GenericSerif, 6);
                 btnActTimer.Text = "State " + row.ToString();
                 btnActTimer.DrawToBitmap(map, new Rectangle(0, 0, btnActTimer.Width, btnActTimer.Height));
-                gf = Graphics.FromImage(map);
                 img_lst.Images.Add(map);
             }
 

@@ -414,8 +414,7 @@ namespace DALVIREX
 
 			void rename()
 			{
-				Rectangle rect = new Rectangle();
-				rect = TitleNode.Bounds;
+				Rectangle rect = TitleNode.Bounds;
 				rect.X += rect.Width + 10;
 
 				frm_edit renForm = new frm_edit();
@@ -475,7 +474,7 @@ namespace DALVIREX
 
 				foreach (mcs_input_select inp_sel in parent.mcsd.inp_selects)
 				{
-					if (((UInt16)inp_sel.InputBit != 0) && (inp_sel.InputBit == info.flag))
+					if ((inp_sel.InputBit != 0) && (inp_sel.InputBit == info.flag))
 						inp_sel.Refresh();
 				}
 			}
@@ -904,7 +903,7 @@ namespace DALVIREX
 			{
 				// A walk test counts as enabled only when a start input is assigned (non-zero) and
 				// the handset is enabled.
-				return (((UInt16)WalkStart.InputBit != 0) && (enable));
+				return ((WalkStart.InputBit != 0) && (enable));
 			}
 
 			void EnMoment(object sender, EventArgs e)

@@ -75,7 +75,7 @@ namespace DALVIREX
 			public UInt16Setting ClearTime, DebTime;
 			public mcs_bit flag_base;
 
-			public mcs_tamper(McsDevice Parent, ushort flag_base_pos, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, (mcs_bit)0, -1, "Tamper Module", allow_desc_change, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
+			public mcs_tamper(McsDevice Parent, ushort flag_base_pos, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, 0, -1, "Tamper Module", allow_desc_change, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
 			{
 				// Tamper inputs use indices 0 to 15. ClearAll reuses index 0.
 				Tamper = new mcs_input_select[16];
@@ -219,7 +219,7 @@ namespace DALVIREX
 			public UInt16Setting DoorTime;
 			public mcs_boolean FullOnDim;
 			
-			public mcs_saloon(McsDevice Parent, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, (mcs_bit)0x00, -1, "Saloon Lighting Module", ChangeOptions.DenyChange, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
+			public mcs_saloon(McsDevice Parent, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, 0x00, -1, "Saloon Lighting Module", ChangeOptions.DenyChange, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
 			{
 				// Settings take consecutive indices 0 to 11 in the order they are constructed, so
 				// adding or moving an item shifts every index after it.
@@ -359,17 +359,17 @@ namespace DALVIREX
 			public mcs_input_select[] OptiOut;
 			public mcs_input_select EnTx;
 
-			public mcs_opti(McsDevice Parent, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, (mcs_bit)0, -1, "PWM Serial Controller", ChangeOptions.DenyChange, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
+			public mcs_opti(McsDevice Parent, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, 0, -1, "PWM Serial Controller", ChangeOptions.DenyChange, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
 			{
 				// EnTx takes index 0 and the 15 output channels take 1 to 15.
 				byte i = 0;
 				byte x = 0;
 
-				EnTx = new mcs_input_select(parent, "Enable Transmission [on Low Power Output 10]", 0x15, isEnabled, (byte)i++);
+				EnTx = new mcs_input_select(parent, "Enable Transmission [on Low Power Output 10]", 0x15, isEnabled, i++);
 				OptiOut = new mcs_input_select[15];
 				for (x=0; x<15; x++)
 				{
-					OptiOut[x] = new mcs_input_select(parent, "Output Channel " + (x + 1).ToString(), 0x15, isEnabled, (byte)i++);
+					OptiOut[x] = new mcs_input_select(parent, "Output Channel " + (x + 1).ToString(), 0x15, isEnabled, i++);
 				}
 
 				McsDevice.lst_Summary.Add(Summary); McsDevice.lst_Clear.Add(Clear); McsDevice.lst_Inputs.Add(Add_Inputs);
@@ -478,7 +478,7 @@ namespace DALVIREX
 				}
 			}
 
-			public mcs_stream(McsDevice Parent, string Desc, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, (mcs_bit)0, -1, Desc, ChangeOptions.DenyChange, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
+			public mcs_stream(McsDevice Parent, string Desc, int enabled_idx, int disabled_idx, mcsTreeNode NewParent) : base(Parent, 0, -1, Desc, ChangeOptions.DenyChange, enabled_idx, disabled_idx, NewParent, null, NotesOption.NoNotes)
 			{
 				int i = 0;
 

@@ -119,8 +119,8 @@ namespace DALVIREX
                             SetPoints[j].enable = check_bit(data[3], 0x01);
                             // The name bytes at 8..39 are not read back. The displayed name is
                             // derived from source.Option.
-                            SetPoints[j].source.Option = (ushort)u16_from_array(ref data, 4);
-                            SetPoints[j].point.Limit = (ushort)u16_from_array(ref data, 6);
+                            SetPoints[j].source.Option = u16_from_array(ref data, 4);
+                            SetPoints[j].point.Limit = u16_from_array(ref data, 6);
                         }
                         break;
                     default:

@@ -12,7 +12,7 @@ namespace DALVIREX
     /// </summary>
     public void process_pkt(byte[] data)
         {
-            ushort r_id = (ushort)data[0];
+            ushort r_id = data[0];
             bool handled = false;
             byte idx, idx2, type_net;
             ushort temp_idx;
@@ -660,9 +660,9 @@ namespace DALVIREX
                         {
                             // Stat inputs are 16 two-byte pairs from byte 3, with the high byte at
                             // the odd offset (i*2 + 4).
-                            temp_idx = (ushort)data[(i * 2) + 4];
+                            temp_idx = data[(i * 2) + 4];
                             temp_idx <<= 8;
-                            temp_idx |= temp_idx |= (ushort)data[(i * 2) + 3];
+                            temp_idx |= temp_idx |= data[(i * 2) + 3];
                             system.teleStat[i].InputBit = (mcs_bit)temp_idx;
                         }
                         break;
@@ -671,7 +671,7 @@ namespace DALVIREX
                         // 0x00 enables options 0 and 2 and clears all others.
                         temp_idx = (ushort)(data[2] + (data[3] << 8));
                         for (int i = 0; i < 16; i++)
-                            if ((temp_idx & ((int)1 << i)) > 0)
+                            if ((temp_idx & (1 << i)) > 0)
                                 system.teleOpts[i].Option = true;
                             else
                                 system.teleOpts[i].Option = false;

@@ -460,7 +460,7 @@ namespace DALVIREX
                                 }
                                 // A name set on the function itself takes precedence over the name
                                 // from the flags table.
-                                sources.Add(new selectItems((int)canlib.conpoints[i].Functions[j].ID,
+                                sources.Add(new selectItems(canlib.conpoints[i].Functions[j].ID,
                                                             canlib.conpoints[i].Functions[j].Name ?? new_name,
                                                             new_unit
                                                             ));

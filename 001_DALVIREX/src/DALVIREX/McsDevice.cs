@@ -480,13 +480,13 @@ namespace DALVIREX
                 if (aNode.TreeView.InvokeRequired)
                 {
                     aNode.TreeView.Invoke(
-                        (MethodInvoker) (() => { aNode.ImageIndex = (int) img_index; }));
-                    aNode.TreeView.Invoke((MethodInvoker) (() => { aNode.SelectedImageIndex = (int) img_index; }));
+                        (MethodInvoker) (() => { aNode.ImageIndex = img_index; }));
+                    aNode.TreeView.Invoke((MethodInvoker) (() => { aNode.SelectedImageIndex = img_index; }));
                     return;
                 }
 
-                aNode.ImageIndex = (int) img_index;
-                aNode.SelectedImageIndex = (int) img_index;
+                aNode.ImageIndex = img_index;
+                aNode.SelectedImageIndex = img_index;
             }
         }
 
@@ -541,7 +541,7 @@ namespace DALVIREX
                         int read;
                         while ((read = wr.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            ((Stream) waveFileWriter).Write(buffer, 0, read);
+                            waveFileWriter.Write(buffer, 0, read);
                         }
                     }
                     File.Delete(converted);
@@ -771,8 +771,7 @@ namespace DALVIREX
         /// </summary>
         public static bool renameNode(mcsTreeNode aNode, node_info nodeInfo)
         {
-            var rectangle = default(Rectangle);
-            rectangle = aNode.Bounds;
+            var rectangle = aNode.Bounds;
             rectangle.X += rectangle.Width + 10;
             var frm_edit = new frm_edit();
             frm_edit.maskedTextBox1.Mask = new string('a', 32);

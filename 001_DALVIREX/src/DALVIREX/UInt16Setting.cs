@@ -69,7 +69,7 @@ namespace DALVIREX
                 {
                     // millix display: e.g. 12500 is shown as 12.5. The "00.0" format keeps only
                     // one decimal place, so 12345 is shown as 12.3.
-                    float limit = (float)_limit;
+                    float limit = _limit;
                     limit = limit / 1000;
 
                     safe_node_text(Node, _desc + ": " + limit.ToString("00.0") + " " + units);
@@ -78,7 +78,7 @@ namespace DALVIREX
                 if (Node.Click == edit_deci_handler)
                 {
                     // deci display: e.g. 125 is shown as 12.5.
-                    float limit = (float)_limit;
+                    float limit = _limit;
                     limit = limit / 10;
 
                     safe_node_text(Node, _desc + ": " + limit.ToString("00.0") + " " + units);
@@ -196,7 +196,7 @@ namespace DALVIREX
                     edt.maskedTextBox1.PromptChar = '_';
                     // The deci dialog shows the value divided by 10 in the "00.0" mask, e.g. 125
                     // becomes 12.5.
-                    float val = (float)Limit;
+                    float val = Limit;
                     val = val / 10.0f;
                     string mtext = val.ToString("00.0");
                     edt.maskedTextBox1.Text = mtext;
@@ -245,7 +245,7 @@ namespace DALVIREX
                     frm_edit edt = new frm_edit();
                     edt.maskedTextBox1.Mask = "00.0";
                     edt.maskedTextBox1.PromptChar = '_';
-                    float val = (float)Limit;
+                    float val = Limit;
                     // The "00.0" mask holds at most 99.9, so stored millix values are limited to
                     // 99900 before the ushort limit of 65535 applies.
                     val = val / 1000.0f;

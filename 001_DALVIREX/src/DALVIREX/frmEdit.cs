@@ -101,7 +101,6 @@ namespace DALVIREX
 		public static string GetPlacement(IntPtr windowHandle)
 		{
 			WINDOWPLACEMENT placement;
-			placement = new WINDOWPLACEMENT();
 			GetWindowPlacement(windowHandle, out placement);
 
 			using (MemoryStream memoryStream = new MemoryStream())

@@ -171,8 +171,8 @@ namespace DALVIREX
 
 			// Names have the form handset digit, "BTN", then a two-digit index; e.g. "2BTN07"
 			// gives handset 2, button 7. init_layout builds this format.
-			iHand = (Int16)(System.Convert.ToInt16(sBtnName.Substring(0, 1)));
-			iDBtn = (Int16)(System.Convert.ToInt16(sBtnName.Substring(4, 2)));
+			iHand = System.Convert.ToInt16(sBtnName.Substring(0, 1));
+			iDBtn = System.Convert.ToInt16(sBtnName.Substring(4, 2));
 
 			// -----------------------------------------------
 
@@ -506,8 +506,8 @@ namespace DALVIREX
 
 			Int16 iHand, iDBtn;
 
-			iHand = (Int16)(System.Convert.ToInt16(sBtnName.Substring(0, 1)));
-			iDBtn = (Int16)(System.Convert.ToInt16(sBtnName.Substring(4, 2)));
+			iHand = System.Convert.ToInt16(sBtnName.Substring(0, 1));
+			iDBtn = System.Convert.ToInt16(sBtnName.Substring(4, 2));
 
 			if (Edit == edit_mode.groups && e.Button == System.Windows.Forms.MouseButtons.Left)
 			{
@@ -640,11 +640,11 @@ namespace DALVIREX
 			{
 				// Convert.ToInt16 rounds to the nearest value with ties to even, and throws
 				// OverflowException above 32767.
-				btnCol[h, i].Left = (int)(System.Convert.ToInt16(HandsetGroups[h].Width * btn_pos[h, i].Left));
-				btnCol[h, i].Width = (int)(System.Convert.ToInt16(HandsetGroups[h].Width * btn_pos[h, i].Width));
+				btnCol[h, i].Left = System.Convert.ToInt16(HandsetGroups[h].Width * btn_pos[h, i].Left);
+				btnCol[h, i].Width = System.Convert.ToInt16(HandsetGroups[h].Width * btn_pos[h, i].Width);
 
-				btnCol[h, i].Top = (int)(System.Convert.ToInt16(HandsetGroups[h].Height * btn_pos[h, i].Top));
-				btnCol[h, i].Height = (int)(System.Convert.ToInt16(HandsetGroups[h].Height * btn_pos[h, i].Height));
+				btnCol[h, i].Top = System.Convert.ToInt16(HandsetGroups[h].Height * btn_pos[h, i].Top);
+				btnCol[h, i].Height = System.Convert.ToInt16(HandsetGroups[h].Height * btn_pos[h, i].Height);
 
 				// Resize relative to group size
 				btnCol[h, i].Font = new System.Drawing.Font(btnCol[h, i].Font.FontFamily, HandsetGroups[h].Width * f_size[h, i]);
@@ -685,12 +685,12 @@ namespace DALVIREX
 		{
 			// Update handset per resize
 			// -------------------------------------------------------------
-			HandsetGroups[h].Left = (int)(System.Convert.ToInt16(ClientSize.Width * grp_pos[h].Left));
+			HandsetGroups[h].Left = System.Convert.ToInt16(ClientSize.Width * grp_pos[h].Left);
 			// Handset boxes scale with the client area, as the ratios were taken from it.
-			HandsetGroups[h].Width = (int)(System.Convert.ToInt16(ClientSize.Width * grp_pos[h].Width));
+			HandsetGroups[h].Width = System.Convert.ToInt16(ClientSize.Width * grp_pos[h].Width);
 
-			HandsetGroups[h].Top = (int)(System.Convert.ToInt16(ClientSize.Height * grp_pos[h].Top));
-			HandsetGroups[h].Height = (int)(System.Convert.ToInt16(ClientSize.Height * grp_pos[h].Height));
+			HandsetGroups[h].Top = System.Convert.ToInt16(ClientSize.Height * grp_pos[h].Top);
+			HandsetGroups[h].Height = System.Convert.ToInt16(ClientSize.Height * grp_pos[h].Height);
 			// -------------------------------------------------------------
 		}
 

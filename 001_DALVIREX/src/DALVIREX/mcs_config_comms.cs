@@ -316,7 +316,7 @@ namespace DALVIREX
                             myDevice.PriBootVer = (ushort)((data[5] << 8) + data[6]);
                             // Serial is little-endian, unlike the big-endian version fields. For
                             // example, bytes 0x01,0x00,0x00,0x00 give 1.
-                            myDevice.Serial = (uint)(data[9] + (uint)(data[10] << 8) + (uint)(data[11] << 16) + (uint)(data[12] << 24));
+                            myDevice.Serial = data[9] + (uint)(data[10] << 8) + (uint)(data[11] << 16) + (uint)(data[12] << 24);
                             serial = " Serial: " + myDevice.Serial + " ";
                             myDevice.gotSerial = true;
                         }
@@ -373,7 +373,7 @@ namespace DALVIREX
                         {
                             // RVN is a 24-bit little-endian value in bytes 19 to 21. The name is
                             // 32 bytes from offset 22, so the packet needs at least 54 bytes.
-                            uint rvn = (uint)data[19] + (uint)(data[20] << 8) + (uint)(data[21] << 16);
+                            uint rvn = data[19] + (uint)(data[20] << 8) + (uint)(data[21] << 16);
                             string nm = "";
                             for (byte x = 0; x < 32; x++)
                             {
@@ -516,7 +516,7 @@ namespace DALVIREX
                         ul_flash[(recv_page << 8) + p] = data[3 + p];
                     }
 
-                    progress((ushort)((UL_Pages >> 8) + 1), (ushort)recv_page, "", ProgressBarTextStyle.Percent);
+                    progress((ushort)((UL_Pages >> 8) + 1), recv_page, "", ProgressBarTextStyle.Percent);
                     if(UL_Ptr == recv_page)
                     {
                         UL_Ptr++;

@@ -20,7 +20,7 @@ namespace DALVIREX
             mcsTreeNode ip;
             mcsTreeNode ip_dis;
             public mcs_lbc(McsDevice Parent, byte idx, ushort flag_base_pos, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent, mcsTreeNode DisParent)
-                : base(Parent, 0, (byte)idx, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
+                : base(Parent, 0, idx, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
             {
                 List<selectItems> lcl_options = new List<selectItems>();
                 lcl_options.Clear();
@@ -50,7 +50,7 @@ namespace DALVIREX
                 {
                     // Only the low 4 bits of the index are added to the base flag position, so
                     // input i uses flag flag_base_pos + i.
-                    ushort lcl_position = (ushort)(((int)flag_base_pos) + (i & 0x0f));
+                    ushort lcl_position = (ushort)(flag_base_pos + (i & 0x0f));
                     ins[i] = new InputChannel(parent, i, lcl_position, "Exp Input", ChangeOptions.AllowChange,
                         0, 1, ip, ip_dis, false);
                 }

@@ -204,7 +204,6 @@ namespace DALVIREX
             /// </summary>
             private void Cms_Closing(object sender, ToolStripDropDownClosingEventArgs e)
             {
-                ContextMenuStrip cms = (ContextMenuStrip)sender;
                 if (e.CloseReason == ToolStripDropDownCloseReason.ItemClicked)
                 {
                     e.Cancel = true;

@@ -65,7 +65,7 @@ namespace DALVIREX
             }
 
             public mcs_out(McsDevice Parent, byte ch_num, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, bool dual_polarity, mcsTreeNode NewParent, mcsTreeNode DisParent, bool UsesCurrent, bool UsesDropout, bool UsesAllowSleep) : 
-                base(Parent, (mcs_bit)(UInt16)0x00, ch_num, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.UsesNotes)
+                base(Parent, 0x00, ch_num, Desc, allow_desc_change, enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.UsesNotes)
             {
                 Parent_Node = NewParent;
                 use_current = UsesCurrent;

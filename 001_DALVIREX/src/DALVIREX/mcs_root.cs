@@ -480,8 +480,7 @@ namespace DALVIREX
                 {
                     frm_edit fm = new frm_edit();
                     fm.edt_type = 1;
-                    Rectangle rect = new Rectangle();
-                    rect = this.NotesNode.Bounds;
+                    Rectangle rect = this.NotesNode.Bounds;
                     // Puts the notes editor 10 pixels to the right of the notes node. Node bounds
                     // are relative to the tree, so the active form's position is added, if a form
                     // is active.

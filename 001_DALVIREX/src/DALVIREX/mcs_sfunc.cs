@@ -24,7 +24,7 @@ namespace DALVIREX
             public mcs_list_select Type;
 
             public mcs_sfunc(McsDevice Parent, byte ch_num, UInt16 flag_position, string Desc, ChangeOptions allow_desc_change, int enabled_idx, int disabled_idx, mcsTreeNode NewParent, mcsTreeNode DisParent):
-                base(Parent,  (mcs_bit)flag_position, (int)ch_num, Desc, allow_desc_change,enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
+                base(Parent,  (mcs_bit)flag_position, ch_num, Desc, allow_desc_change,enabled_idx, disabled_idx, NewParent, DisParent, NotesOption.NoNotes)
             {
                 List<selectItems> from;
                 {
@@ -135,21 +135,21 @@ namespace DALVIREX
                     rtb_add(rtb, "\n\t" + Type.Node.Text, System.Drawing.Color.DarkBlue, "Tahoma", System.Drawing.FontStyle.Regular, 8);
                     for (int i = 0; i < Set.Length; i++)
                     {
-                        if ((ushort)Set[i].InputBit != 0)
+                        if (Set[i].InputBit != 0)
                         {
                             rtb_add(rtb, "\n\t" + Set[i].Node.Text, System.Drawing.Color.DarkBlue, "Tahoma", System.Drawing.FontStyle.Regular, 8);
                         }
                     }
                     for (int i = 0; i < Reset.Length; i++)
                     {
-                        if ((ushort)Reset[i].InputBit != 0)
+                        if (Reset[i].InputBit != 0)
                         {
                             rtb_add(rtb, "\n\t" + Reset[i].Node.Text, System.Drawing.Color.DarkBlue, "Tahoma", System.Drawing.FontStyle.Regular, 8);
                         }
                     }
                     for (int i = 0; i < Toggle.Length; i++)
                     {
-                        if ((ushort)Toggle[i].InputBit != 0)
+                        if (Toggle[i].InputBit != 0)
                         {
                             rtb_add(rtb, "\n\t" + Toggle[i].Node.Text, System.Drawing.Color.DarkBlue, "Tahoma", System.Drawing.FontStyle.Regular, 8);
                         }

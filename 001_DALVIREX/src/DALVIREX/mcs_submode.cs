@@ -197,7 +197,7 @@ namespace DALVIREX
                 node_ins(Node, func.Node, c++);
                 for (byte i = 0; i < 8; i++)
                 {
-                    if ((ushort)enables[i].InputBit == 0x0000)
+                    if (enables[i].InputBit == 0x0000)
                     {
                         enables[i].Node.Remove();
                     }
@@ -210,7 +210,7 @@ namespace DALVIREX
                     bool not_done_yet = true;
                     for (byte i = 0; (i < 8) && (not_done_yet); i++)
                     {
-                        if ((ushort)enables[i].InputBit == 0x0000)
+                        if (enables[i].InputBit == 0x0000)
                         {
                             not_done_yet = false;
                             node_ins(Node, enables[i].Node, c++);
@@ -219,7 +219,7 @@ namespace DALVIREX
                 }
                 for (byte i = 0; i < 4; i++)
                 {
-                    if ((ushort)inhibits[i].InputBit == 0x0000)
+                    if (inhibits[i].InputBit == 0x0000)
                     {
                         inhibits[i].Node.Remove();
                     }
@@ -232,7 +232,7 @@ namespace DALVIREX
                     bool not_done_yet = true;
                     for (byte i = 0; (i < 4) && (not_done_yet); i++)
                     {
-                        if ((ushort)inhibits[i].InputBit == 0x0000)
+                        if (inhibits[i].InputBit == 0x0000)
                         {
                             not_done_yet = false;
                             node_ins(Node, inhibits[i].Node, c++);

@@ -658,7 +658,7 @@ namespace canlib
                                 if (cbPhrase != null) { ctb.AddCell(cbPhrase); }
                                 else { ctb.AddCell(""); }
 
-                                long tx = (long)conpoints[c].Functions[f].Stamp;
+                                long tx = conpoints[c].Functions[f].Stamp;
                                 // A stamp of 0 means none was given, so the date cell is left
                                 // empty.
                                 if (tx != 0)
