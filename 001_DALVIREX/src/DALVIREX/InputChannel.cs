@@ -31,14 +31,14 @@ namespace DALVIREX
                         if (_activeLow == true)
                         {
                             alow_node.Text = "Active When Low (Input<1V)";
-                            alow_node.ImageIndex = 13;
-                            alow_node.SelectedImageIndex = 13;
+                            alow_node.ImageIndex = img_alow;
+                            alow_node.SelectedImageIndex = img_alow;
                         }
                         else
                         {
                             alow_node.Text = "Active When High (Input>1V)";
-                            alow_node.ImageIndex = 14;
-                            alow_node.SelectedImageIndex = 14;
+                            alow_node.ImageIndex = img_ahigh;
+                            alow_node.SelectedImageIndex = img_ahigh;
                         }
                     }
                 }
@@ -103,8 +103,8 @@ namespace DALVIREX
             {
                 // PosIndex 0 places the notes node first among this channel's children.
                 NotesNode.PosIndex = 0;
-                tele_name = new mcs_boolean("Send output name to telematics interface", "Enabled", "Disabled", 17, 18, 1, false);
-                tele_data = new mcs_boolean("Send output state to telematics interface", "Enabled", "Disabled", 17, 18, 2, false);
+                tele_name = new mcs_boolean("Send output name to telematics interface", "Enabled", "Disabled", img_checkyes, img_checkno, 1, false);
+                tele_data = new mcs_boolean("Send output state to telematics interface", "Enabled", "Disabled", img_checkyes, img_checkno, 2, false);
 
                 alow_dflt = alow_default;
 

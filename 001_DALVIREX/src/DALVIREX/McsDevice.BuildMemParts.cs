@@ -72,8 +72,8 @@ namespace DALVIREX
             // The buffer is one byte longer than the 5 header bytes plus data that are written, so
             // its last byte stays zero.
             db = new byte[aud.Length + 6];
-            db[i++] = byte0((nordatec.mcs_rec)(ushort)nordatec.mcs_rec.audio_v1);
-            db[i++] = byte1((nordatec.mcs_rec)(ushort)nordatec.mcs_rec.audio_v1);
+            db[i++] = byte0(nordatec.mcs_rec.audio_v1);
+            db[i++] = byte1(nordatec.mcs_rec.audio_v1);
          
             // Length is stored in 24 bits, low byte first. Data over 16 MiB would lose its upper
             // bits.

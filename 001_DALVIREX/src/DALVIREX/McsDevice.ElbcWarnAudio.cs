@@ -610,8 +610,8 @@ namespace DALVIREX
                 Interval = new UInt16Setting("Repeat Interval", 0, 60, "", 0, u16_edit.norm, 1);
                 if (multi_channel)
                 {
-                    PlayLeft = new mcs_boolean("Play on Left Channel", "Enabled", "Disabled", 17, 18, 2, false);
-                    PlayRight = new mcs_boolean("Play on Right Channel", "Enabled", "Disabled", 17, 18, 3, false);
+                    PlayLeft = new mcs_boolean("Play on Left Channel", "Enabled", "Disabled", img_checkyes, img_checkno, 2, false);
+                    PlayRight = new mcs_boolean("Play on Right Channel", "Enabled", "Disabled", img_checkyes, img_checkno, 3, false);
                 }
 
                 McsDevice.lst_Summary.Add(new rtb_func(this.Summary));

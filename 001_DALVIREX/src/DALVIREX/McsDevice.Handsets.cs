@@ -394,7 +394,7 @@ namespace DALVIREX
 				indOn.InputBit = btn_pos;
 
 
-				advancedNode = new mcsTreeNode("Advanced", 23, 23);
+				advancedNode = new mcsTreeNode("Advanced", img_adv, img_adv);
 				advancedNode.PosIndex = 1;
 
 				alt1 = new mcs_btn_col("Alternate 1", TitleNode, false, 0);
@@ -851,7 +851,7 @@ namespace DALVIREX
 				tscVol = new UInt16Setting("Volume", 0, 100, "%", 100, u16_edit.norm, 4);
 				tscBright = new UInt16Setting("Full Brightness", 0, 100, "%", 100, u16_edit.norm, 5);
 				tscDim = new UInt16Setting("Dimmed Brightness", 0, 100, "%", 75, u16_edit.norm, 6);
-				tscVib = new mcs_boolean("Vibration", "Enable", "Disable", 17, 18, 7, true);
+				tscVib = new mcs_boolean("Vibration", "Enable", "Disable", img_checkyes, img_checkno, 7, true);
 
 				tscNode.setAsParent(tscPageSelect1.Node);
 				tscPageSelect1.Node.setAsParent(tscPage1.Node);

@@ -236,7 +236,7 @@ namespace DALVIREX
 				DoorButton2 = new mcs_input_select(parent, "Door Button 2", 0x00, isEnabled, (byte)i++);
 				DoorSwitch2 = new mcs_input_select(parent, "Door Switch 2", 0x00, isEnabled, (byte)i++);
 				DoorTime = new UInt16Setting("Auto Cancel Time", 1, 10000, "Seconds", 3, u16_edit.norm, (byte)i++);
-				FullOnDim = new mcs_boolean("Enable Bright Output when Dim Output Active", "Enabled", "Disabled", 0x11, 0x12, (byte)i++, false);
+				FullOnDim = new mcs_boolean("Enable Bright Output when Dim Output Active", "Enabled", "Disabled", img_checkyes, img_checkno, (byte)i++, false);
 				Inhibit = new mcs_input_select(parent, "Inhibit", 0x08, isEnabled, (byte)i++);
 
 				McsDevice.lst_Summary.Add(Summary); McsDevice.lst_Clear.Add(Clear); McsDevice.lst_Inputs.Add(Add_Inputs);
@@ -493,32 +493,32 @@ namespace DALVIREX
 				// The array has 32 slots, but only indices 0 to 25 get a flag. The loops over all
 				// 32 skip the null slots.
 				TransmitFlags = new mcs_boolean[32];
-				TransmitFlags[0] = new mcs_boolean("HP Outputs 1~8", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[1] = new mcs_boolean("HP Outputs 9~16", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[2] = new mcs_boolean("LP Outputs 1~8", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[3] = new mcs_boolean("LP Outputs 9~16", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[4] = new mcs_boolean("Positive Inputs", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[5] = new mcs_boolean("Negative Inputs", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[6] = new mcs_boolean("CAN Handset 1", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[7] = new mcs_boolean("CAN Handset 2", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[8] = new mcs_boolean("CAN Handset 3", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[9] = new mcs_boolean("CAN Handset 4", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[10] = new mcs_boolean("Combinations 1~4", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[11] = new mcs_boolean("Combinations 5~8", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[12] = new mcs_boolean("CAN Data 1", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[13] = new mcs_boolean("CAN Data 2", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[14] = new mcs_boolean("CAN Data 3", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[15] = new mcs_boolean("CAN Data 4", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[16] = new mcs_boolean("CAN Data RPM", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[17] = new mcs_boolean("CAN Data Speed", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[18] = new mcs_boolean("Primary Battery Voltage", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[19] = new mcs_boolean("Seconda`ry Battery Voltage", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[20] = new mcs_boolean("Configurable Flags 1", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[21] = new mcs_boolean("Configurable Flags 2", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[22] = new mcs_boolean("Configurable Flags 3", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[23] = new mcs_boolean("Configurable Flags 4", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[24] = new mcs_boolean("System Flags 1", "Transmit", "Ignore", 17, 18, (byte)i++, false);
-				TransmitFlags[25] = new mcs_boolean("System Flags 2", "Transmit", "Ignore", 17, 18, (byte)i++, false);
+				TransmitFlags[0] = new mcs_boolean("HP Outputs 1~8", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[1] = new mcs_boolean("HP Outputs 9~16", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[2] = new mcs_boolean("LP Outputs 1~8", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[3] = new mcs_boolean("LP Outputs 9~16", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[4] = new mcs_boolean("Positive Inputs", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[5] = new mcs_boolean("Negative Inputs", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[6] = new mcs_boolean("CAN Handset 1", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[7] = new mcs_boolean("CAN Handset 2", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[8] = new mcs_boolean("CAN Handset 3", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[9] = new mcs_boolean("CAN Handset 4", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[10] = new mcs_boolean("Combinations 1~4", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[11] = new mcs_boolean("Combinations 5~8", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[12] = new mcs_boolean("CAN Data 1", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[13] = new mcs_boolean("CAN Data 2", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[14] = new mcs_boolean("CAN Data 3", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[15] = new mcs_boolean("CAN Data 4", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[16] = new mcs_boolean("CAN Data RPM", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[17] = new mcs_boolean("CAN Data Speed", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[18] = new mcs_boolean("Primary Battery Voltage", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[19] = new mcs_boolean("Seconda`ry Battery Voltage", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[20] = new mcs_boolean("Configurable Flags 1", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[21] = new mcs_boolean("Configurable Flags 2", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[22] = new mcs_boolean("Configurable Flags 3", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[23] = new mcs_boolean("Configurable Flags 4", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[24] = new mcs_boolean("System Flags 1", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
+				TransmitFlags[25] = new mcs_boolean("System Flags 2", "Transmit", "Ignore", img_checkyes, img_checkno, (byte)i++, false);
 
 				// The monitor index carries on from i after the format and the 26 flags, so the
 				// monitors take indices 27 to 58.

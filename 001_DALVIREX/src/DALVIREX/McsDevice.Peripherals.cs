@@ -276,8 +276,8 @@ namespace DALVIREX
                 Outwards = new mcs_input_select(parent, "Center Out", 21, isEnabled, 2);
                 // "Bar" is the true choice and "Dot" the false one. The constructor starts at
                 // false while Clear sets true.
-                Build = new mcs_boolean("Style", "Bar", "Dot", 17, 18, 3, false);
-                Break = new mcs_boolean("Break", "Yes", "No", 17, 18, 4, false);
+                Build = new mcs_boolean("Style", "Bar", "Dot", img_checkyes, img_checkno, 3, false);
+                Break = new mcs_boolean("Break", "Yes", "No", img_checkyes, img_checkno, 4, false);
                 // Lamps ranges from 5 to 8 with a default of 8. Interval ranges from 50 to 10000
                 // milliseconds with a default of 250.
                 Lamps = new UInt16Setting("Lamps", 5, 8, "Lamps", 8, u16_edit.norm, 5);
@@ -520,7 +520,7 @@ namespace DALVIREX
                 SecondaryChargedVoltage = new UInt16Setting("Primary Battery Charged Voltage", 7000, 31000, "Volts", 13800, u16_edit.millix, 0);
                 SecondaryLowVoltage = new UInt16Setting("Primary Battery Low Voltage", 7000, 31000, "Volts", 13200, u16_edit.millix, 1);
                 Force2 = new mcs_input_select(parent, "Force 2nd Battery Charge", 21, isEnabled, 2);
-                Charge3En = new mcs_boolean("3rd Battery Charging", "Enable", "Disable", 17, 18, 3, false);
+                Charge3En = new mcs_boolean("3rd Battery Charging", "Enable", "Disable", img_checkyes, img_checkno, 3, false);
                 // The tertiary settings reuse slot indexes 0 and 1 from the secondary ones, and
                 // Force3 shares slot 2 with Force2.
                 TertiaryChargedVoltage = new UInt16Setting("2nd Battery Charged Voltage", 7000, 31000, "Volts", 13800, u16_edit.millix, 0);
@@ -831,7 +831,7 @@ namespace DALVIREX
             public mcs_list_select audOpts;
 
             public mcs_system(McsDevice Parent, mcsTreeNode enParent)
-                : base(Parent, mcs_bit.sys, -1, "System Settings", ChangeOptions.DenyChange, 48, 48, enParent, null, NotesOption.NoNotes)
+                : base(Parent, mcs_bit.sys, -1, "System Settings", ChangeOptions.DenyChange, img_cog, img_cog, enParent, null, NotesOption.NoNotes)
             {
                 McsDevice.lst_Summary.Add(Summary);
                 McsDevice.lst_Clear.Add(Clear);
@@ -841,7 +841,7 @@ namespace DALVIREX
                 inh_disable = true;
                 inh_enable = true;
 
-                teleStatEn = new mcs_boolean("Telematics Status Enable", "Enabled", "Disabled", 17, 18, 0, false);
+                teleStatEn = new mcs_boolean("Telematics Status Enable", "Enabled", "Disabled", img_checkyes, img_checkno, 0, false);
                 teleStatEn.bool_changed = this.populate;
 
                 // There are 16 telematics status inputs with slot indexes 0..15. They are created
@@ -854,11 +854,11 @@ namespace DALVIREX
 
                 // There are 16 renamable telematics options. Each gets its own node_info so a user
                 // name can differ from its default, e.g. "Telematics Option 1".
-                teleNode = new mcsTreeNode("Telematics Options", 48, 48, EditOptions.Mutable);
+                teleNode = new mcsTreeNode("Telematics Options", img_cog, img_cog, EditOptions.Mutable);
                 teleOpts = new mcs_boolean[16];
                 for (int i = 0; i < 16; i++)
                 {
-                    teleOpts[i] = new mcs_boolean("Telematics Option " + (i + 1), "True", "False", 17, 18, i, false);
+                    teleOpts[i] = new mcs_boolean("Telematics Option " + (i + 1), "True", "False", img_checkyes, img_checkno, i, false);
                     teleOpts[i].info = new node_info(teleOpts[i].Node);
                     teleOpts[i].info.defaultName = "Telematics Option " + (i + 1);
                     teleOpts[i].info.userName = "Telematics Option " + (i + 1);
@@ -874,7 +874,7 @@ namespace DALVIREX
                 lst.Add(new selectItems(0, "8 KHz"));
                 lst.Add(new selectItems(1, "11 kHz"));
                 lst.Add(new selectItems(2, "16 kHz"));
-                audOpts = new mcs_list_select("Audio Frequency", lst, 44, 2);
+                audOpts = new mcs_list_select("Audio Frequency", lst, img_spkr, 2);
                 audOpts.Option = 0;
 
                 // Enabled from construction because inh_enable and inh_disable block the user from

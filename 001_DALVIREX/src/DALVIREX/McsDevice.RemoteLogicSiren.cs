@@ -624,16 +624,16 @@ namespace DALVIREX
                 HornRingTransfer.input_changed = populate;
 
                 // This flag takes a fixed position of 0 rather than the running index.
-                hrt_scrollonly = new mcs_boolean("HRT Scroll Only", "Enabled", "Disabled", 0x11, 0x12, 0, false);
+                hrt_scrollonly = new mcs_boolean("HRT Scroll Only", "Enabled", "Disabled", img_checkyes, img_checkno, 0, false);
                 hrt_scrollonly.bool_changed = populate;
                 hrt_doubletaps = new mcs_boolean("Taps To Start", "Double", "Single", 0x16, 0x16, 1, false);
 
                 scroll_to_off = new mcs_boolean("HRT Scroll to Off", "Enabled", "Normal", 0x16, 0x16, 3, false);
 
-                autostart = new mcs_boolean("Auto Start", "Enabled", "Disabled", 0x11, 0x12, idx++, false);
+                autostart = new mcs_boolean("Auto Start", "Enabled", "Disabled", img_checkyes, img_checkno, idx++, false);
                 autostart.bool_changed = populate;
 
-                autoscroll = new mcs_boolean("Auto Scroll", "Enabled", "Disabled", 0x11, 0x12, idx++, false);
+                autoscroll = new mcs_boolean("Auto Scroll", "Enabled", "Disabled", img_checkyes, img_checkno, idx++, false);
                 autoscroll.bool_changed = populate;
 
 
@@ -667,7 +667,7 @@ namespace DALVIREX
                 //bits
                 bench = new mcs_boolean("Bench Mode", "Enabled", "Disabled", 0x16, 0x16, idx++, false);
                 ext_sync = new mcs_boolean("External Sync Output", "Enabled", "Disabled", 0x16, 0x16, idx++, false);
-                autoscroll_airhorn = new mcs_boolean("Sound Airhorn On Scroll", "Enabled", "Disabled", 0x11, 0x12, idx++, false);
+                autoscroll_airhorn = new mcs_boolean("Sound Airhorn On Scroll", "Enabled", "Disabled", img_checkyes, img_checkno, idx++, false);
 
                 // Test volume runs from 1 to 32 with a default of 14, and takes position 0 rather
                 // than the running index.

@@ -36,7 +36,7 @@ namespace DALVIREX
                 Trigger = new mcs_input_select(parent, "Trigger (Momentary)", 21, new mcs_bool_func(isEnabled), 1);
                 // The cancel option hangs under the trigger node, so it is shown and hidden
                 // together with the trigger.
-                TrigCanClear = new mcs_boolean("Allow Trigger to Cancel", "Cancel Allowed", "Cancel not allowed", 17, 18, 0, false);
+                TrigCanClear = new mcs_boolean("Allow Trigger to Cancel", "Cancel Allowed", "Cancel not allowed", img_checkyes, img_checkno, 0, false);
                 TitleNode.Nodes.Add(Set.Node);
                 TitleNode.Nodes.Add(Trigger.Node);
                 Trigger.Node.Nodes.Add(TrigCanClear.Node);

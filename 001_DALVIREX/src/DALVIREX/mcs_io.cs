@@ -66,14 +66,14 @@ namespace DALVIREX
                 lcl_options.Add(new selectItems(3, name_H16));
                 typeList = new mcs_list_select("Device Type", lcl_options, 0, 0);
                 typeList.OnChange += TypeList_OnChange;
-                ip_pos = new mcsTreeNode("Positive Inputs", 1, 1);
-                ip_pos_dis = new mcsTreeNode("Unused", 1, 1, 200);
-                ip_neg = new mcsTreeNode("Negative Inputs", 1, 1);
-                ip_neg_dis = new mcsTreeNode("Unused", 1, 1, 200);
-                op_hi = new mcsTreeNode("High Power Outputs", 2, 2);
-                op_hi_dis = new mcsTreeNode("Unused High Power Outputs", 2, 2, 200);
-                op_lo = new mcsTreeNode("Low Power Outputs", 2, 2);
-                op_lo_dis = new mcsTreeNode("Unused Low Power Output", 2, 2, 200);
+                ip_pos = new mcsTreeNode("Positive Inputs", img_input_off, img_input_off);
+                ip_pos_dis = new mcsTreeNode("Unused", img_input_off, img_input_off, 200);
+                ip_neg = new mcsTreeNode("Negative Inputs", img_input_off, img_input_off);
+                ip_neg_dis = new mcsTreeNode("Unused", img_input_off, img_input_off, 200);
+                op_hi = new mcsTreeNode("High Power Outputs", img_output_off, img_output_off);
+                op_hi_dis = new mcsTreeNode("Unused High Power Outputs", img_output_off, img_output_off, 200);
+                op_lo = new mcsTreeNode("Low Power Outputs", img_output_off, img_output_off);
+                op_lo_dis = new mcsTreeNode("Unused Low Power Output", img_output_off, img_output_off, 200);
                 highpow = new mcs_out[16];
                 bool iPull;
                 for (byte i = 0; i < 16; i++)

@@ -32,13 +32,13 @@ namespace DALVIREX
                 // available are hidden.
                 deviceType.OnChange += DeviceType_OnChange;
 
-                ip = new mcsTreeNode("Inputs", 1, 1);
+                ip = new mcsTreeNode("Inputs", img_input_off, img_input_off);
                 ip.PosIndex = 1;
                 // The "Unused" nodes are given position 200 so they sort after the real channels.
-                ip_dis = new mcsTreeNode("Unused", 1, 1, 200);
-                op = new mcsTreeNode("Outputs", 2, 2);
+                ip_dis = new mcsTreeNode("Unused", img_input_off, img_input_off, 200);
+                op = new mcsTreeNode("Outputs", img_output_off, img_output_off);
                 op.PosIndex = 2;
-                op_dis = new mcsTreeNode("Unused", 2, 2, 200);
+                op_dis = new mcsTreeNode("Unused", img_output_off, img_output_off, 200);
                 outs = new mcs_out[10];
                 for (byte i = 0; i < 10; i++)
                 {

@@ -71,8 +71,8 @@ namespace DALVIREX
                 use_current = UsesCurrent;
                 use_dropout = UsesDropout;
                 use_allowSleep = UsesAllowSleep;
-                tele_name = new mcs_boolean("Send output name to telematics interface", "Enabled", "Disabled", 17, 18, 0, false);
-                tele_data = new mcs_boolean("Send output state to telematics interface", "Enabled", "Disabled", 17, 18, 1, false);
+                tele_name = new mcs_boolean("Send output name to telematics interface", "Enabled", "Disabled", img_checkyes, img_checkno, 0, false);
+                tele_data = new mcs_boolean("Send output state to telematics interface", "Enabled", "Disabled", img_checkyes, img_checkno, 1, false);
 
                 mode = new mcs_submode[3];
                 mode[0] = new mcs_submode(parent, TitleNode, 1, dual_polarity, false, false, isEnabled, 2);
@@ -85,7 +85,7 @@ namespace DALVIREX
                 // seconds.
                 VDeb = new UInt16Setting("Dropout Timer Index", 9, 250, "x320 mSeconds", 9, u16_edit.norm, 6);
                 ILim = new UInt16Setting("Current Limit", 0, 20000, "Amps", 20000, u16_edit.millix, 7);
-                allow_sleep = new mcs_boolean("Allow device to sleep even if output is on.", "Enabled", "Disabled", 17, 18, 8, false);
+                allow_sleep = new mcs_boolean("Allow device to sleep even if output is on.", "Enabled", "Disabled", img_checkyes, img_checkno, 8, false);
 
                 // Must come after the mode array is built, because the setter loops over mode.
                 DualPolarity = dual_polarity;

@@ -83,8 +83,8 @@ namespace DALVIREX
             public mcs_out_func(mcsTreeNode ParentNode, string Description, bool AllowPolarityEdit, bool AllowPwmEdit, func_const FuncList)
             {
                 Node = new mcsTreeNode(click_handler, null, 0);
-                Node.ImageIndex = 7;
-                Node.SelectedImageIndex = 7;
+                Node.ImageIndex = img_function;
+                Node.SelectedImageIndex = img_function;
                 _allowPolarityEdit = AllowPolarityEdit;
                 _allowPwmEdit = AllowPwmEdit;
                 _funcList = FuncList;

@@ -255,8 +255,8 @@ namespace DALVIREX
                 {
                     this.NotesNode = new mcsTreeNode(this.notes_click_handler, null, 0);
                     this.NotesNode.Text = "Notes";
-                    this.NotesNode.SelectedImageIndex = 12;
-                    this.NotesNode.ImageIndex = 12;
+                    this.NotesNode.SelectedImageIndex = img_pencil;
+                    this.NotesNode.ImageIndex = img_pencil;
                 }
 
                 this.enabled_img_idx = enabled_idx;

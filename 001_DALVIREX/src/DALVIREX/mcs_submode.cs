@@ -27,8 +27,8 @@ namespace DALVIREX
                 Parent_Node = ParentNode;
                 Node = new mcsTreeNode("Mode Level " + mode_num.ToString());
                 Node.PosIndex = PosIndex;
-                Node.ImageIndex = 63;
-                Node.SelectedImageIndex = 63;
+                Node.ImageIndex = img_priority;
+                Node.SelectedImageIndex = img_priority;
 
                 func = new mcs_out_func(Node, "Output Function", userSetPolarity, simple_mode, Parent.OutputFuncs);
 
