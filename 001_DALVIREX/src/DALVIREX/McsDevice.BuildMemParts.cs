@@ -359,7 +359,6 @@ namespace DALVIREX
             byte phrase = 0;
 
             System.Collections.Generic.List<byte> tmp_table_bytes = new System.Collections.Generic.List<byte>();
-            System.Collections.Generic.List<byte> tmp_word_bytes = new System.Collections.Generic.List<byte>();
 
             uint tmp_audio_size = 0;
 

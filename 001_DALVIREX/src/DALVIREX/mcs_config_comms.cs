@@ -73,10 +73,10 @@ namespace DALVIREX
             public ushort NewAppVer;
             public string FileDesc;
             /// <summary>
-            /// Not a constructor; handle_rx_pkt and upload_start reset the device record by
+            /// Unused: handle_rx_pkt and upload_start reset the device record by
             /// creating a new aDevice instead.
             /// </summary>
-            public void myDevice()
+            public void reset()
             {
                 gotSecVer = false;
                 gotType = false;
@@ -379,7 +379,7 @@ namespace DALVIREX
                             {
                                 nm += (char)(data[22 + x]);
                             }
-                            nm = TrimNonAscii(nm.ToString());
+                            nm = TrimNonAscii(nm);
                             nm = nm.Trim(' ');
                             set_note("Application Name: " + nm + " (RVN: " + rvn.ToString("X6") + ")", Color.DarkBlue);
 
