@@ -249,7 +249,7 @@ namespace DALVIREX
             }
 
 
-            if ((FlashMemory.Used + note_bytes) < 1048576)
+            if ((FlashMemory.Used + note_bytes) < mcs_config_comms.mcs_flash_size)
             {
 
                 foreach (note_item item in in_list)
@@ -614,7 +614,7 @@ namespace DALVIREX
             
             // When the tables do not fit, nothing is copied, but the CRC and pointer are still
             // written.
-            if ((FlashMemory.Used + tmp_table_bytes2.Count + tmp_word_bytes2.Count + tmp_table_bytes.Count + 2) < 1048576)
+            if ((FlashMemory.Used + tmp_table_bytes2.Count + tmp_word_bytes2.Count + tmp_table_bytes.Count + 2) < mcs_config_comms.mcs_flash_size)
             {
                 System.Console.WriteLine("Phrase Table Start: " + FlashMemory.Used);
                 for (int i = 0; i < tmp_table_bytes.Count; i++)
@@ -682,7 +682,7 @@ namespace DALVIREX
                 
             if ((getMCS8Firmware)&&(mcs8_update_flash != null))
                 {
-                    if ((FlashMemory.Used + mcs8_update_flash.Length+ 2) < 1048576)
+                    if ((FlashMemory.Used + mcs8_update_flash.Length+ 2) < mcs_config_comms.mcs_flash_size)
                     {
                         for (uint i = 0; i < mcs8_update_flash.Length; i++)
                         {
@@ -693,7 +693,7 @@ namespace DALVIREX
 
             if ((getMCS16Firmware) && (mcs16_update_flash != null))
             {
-                if ((FlashMemory.Used + mcs16_update_flash.Length + 2) < 1048576)
+                if ((FlashMemory.Used + mcs16_update_flash.Length + 2) < mcs_config_comms.mcs_flash_size)
                 {
                     for (uint i = 0; i < mcs16_update_flash.Length; i++)
                     {
@@ -707,7 +707,7 @@ namespace DALVIREX
 
 
 
-                    if ((FlashMemory.Used + mcs32_update_flash.Length + 2) < 1048576)
+                    if ((FlashMemory.Used + mcs32_update_flash.Length + 2) < mcs_config_comms.mcs_flash_size)
                     {
 
                         for (uint i = 0; i < mcs32_update_flash.Length; i++)
@@ -719,7 +719,7 @@ namespace DALVIREX
 
             if ((getMCSH16Firmware) && (mcsh16_update_flash != null))
             {
-                if ((FlashMemory.Used + mcsh16_update_flash.Length + 2) < 1048576)
+                if ((FlashMemory.Used + mcsh16_update_flash.Length + 2) < mcs_config_comms.mcs_flash_size)
                 {
                     for (uint i = 0; i < mcsh16_update_flash.Length; i++)
                     {
@@ -775,7 +775,7 @@ namespace DALVIREX
 
                 if (mdt_config != null)
                 {
-                    if ((tmp_mdt + mdt_config.Length) < 1048576)
+                    if ((tmp_mdt + mdt_config.Length) < mcs_config_comms.mcs_flash_size)
                     {
                         for (uint i = 0; i < mdt_config.Length; i++)
                         {
