@@ -373,7 +373,7 @@ namespace DALVIREX
                         {
                             // RVN is a 24-bit little-endian value in bytes 19 to 21. The name is
                             // 32 bytes from offset 22, so the packet needs at least 54 bytes.
-                            uint rvn = data[19] + (uint)(data[20] << 8) + (uint)(data[21] << 16);
+                            uint rvn = (uint)data[19] + (uint)(data[20] << 8) + (uint)(data[21] << 16);
                             string nm = "";
                             for (byte x = 0; x < 32; x++)
                             {
