@@ -193,7 +193,7 @@ public class SerialPacket {
     public UInt16 crc_ccitt_update(UInt16 crc, byte data) {
         data ^= (byte)crc;
         data ^= (byte)(data << 4);
-        return (UInt16)((((UInt16)data << 8) | ((UInt16)((byte)(crc >> 8)))) ^ (byte)(data >> 4) ^ ((UInt16)data << 3));
+        return (UInt16)(((data << 8) | ((byte)(crc >> 8))) ^ (byte)(data >> 4) ^ (data << 3));
     }
 
     public void comm_list_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) {
@@ -214,7 +214,7 @@ public class SerialPacket {
     public void SendPacket(byte[] data) {
         if (Port.IsOpen) {
             byte pkt_len = (byte)(data.Length + 9);
-            byte len_hi = (byte)((byte)((data.Length + 9) >> 8));
+            byte len_hi = (byte)((data.Length + 9) >> 8);
 
             string header = string.Empty;
             string res = string.Empty;
@@ -255,7 +255,7 @@ public class SerialPacket {
 
             //Continue building packet
             for (i = 0; i < data.Length; i++) {
-                res += ((char)(byte)data[i]).ToString();
+                res += ((char)data[i]).ToString();
             }
 
             //Build crc
@@ -305,7 +305,7 @@ public class SerialPacket {
                                 UInt16 crc = 0;
                                 //verify frame check crc
                                 for (byte i = 1; i < 6; i++) {
-                                    byte aByte = (byte)rx_data[i];
+                                    byte aByte = rx_data[i];
                                     crc = this.crc_ccitt_update(crc, aByte); // update crc
                                 }
 
@@ -328,14 +328,14 @@ public class SerialPacket {
                                 //verify full packet check crc
                                 UInt16 crc = 0;
                                 for (UInt16 i = 1; i < (this.rx_length - 1); i++) {
-                                    byte aByte = (byte)rx_data[i];
+                                    byte aByte = rx_data[i];
                                     crc = this.crc_ccitt_update(crc, aByte); // update crc
                                 }
                                 if (crc == 0) {
                                     //start pull packet
                                     byte[] tmp_data = new byte[(this.rx_length - 9)];
                                     for (UInt16 i = 0; i < (this.rx_length - 9); i++) {
-                                        tmp_data[i] = (byte)rx_data[i + 6];
+                                        tmp_data[i] = rx_data[i + 6];
                                     }
                                     //end pull packet
 

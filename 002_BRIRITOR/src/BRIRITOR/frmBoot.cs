@@ -814,7 +814,7 @@ namespace BRIRITOR
                                     string timeStamp = ((DateTime.Now.Ticks - startTicks) / 10000).ToString("00,000");
                                     rtbv("Program Encrypted Ack: " + rec_addr.ToString("X4")+ "  " + timeStamp, Color.Black);
                                     send_next_enc_pkt();
-                                    float Progression = (float) enc_send_ptr;
+                                    float Progression = enc_send_ptr;
                                     // The program bar is acked blocks over listed blocks, in
                                     // thousandths: 30 of 120 blocks gives 250.
                                     Progression /= enc_send_list_start.Count;   // '/' percent between 0 and 1.0
@@ -986,12 +986,12 @@ namespace BRIRITOR
                     if (appFlash.secboot_pi != null)
                     {
                         rec_addr -= appFlash.secboot_pi.Start;
-                        upd_erase((UInt32)((rec_addr * 1000) / (appFlash.app_pi.End + 1 - appFlash.secboot_pi.Start)));
+                        upd_erase((rec_addr * 1000) / (appFlash.app_pi.End + 1 - appFlash.secboot_pi.Start));
                     }
                     else
                     {
                         rec_addr -= appFlash.app_pi.Start;
-                        upd_erase((UInt32)((rec_addr * 1000) / (appFlash.app_pi.End + 1 - appFlash.app_pi.Start)));
+                        upd_erase((rec_addr * 1000) / (appFlash.app_pi.End + 1 - appFlash.app_pi.Start));
                     }
                     rtbv("Flash Erase Progress: " + rec_addr.ToString("X8"), Color.Black);
                     break;
@@ -1184,43 +1184,43 @@ namespace BRIRITOR
                             // in 15 and 16. The address selects a field, not a flash location.
                             address = Convert.ToUInt32(input.Substring(4, 8), 16);
 
-                            byte LogicInMate = Convert.ToByte(input.Substring(15, 2), 16);
+                            byte option_value = Convert.ToByte(input.Substring(15, 2), 16);
 
                             switch(address)
                             {
                                 case 0x00000004:    // SysVer - sysinfo.host_sysver;
-                                    appFlash.SysVer = LogicInMate;
+                                    appFlash.SysVer = option_value;
                                     rtbv("Option Read - SysVer:" + appFlash.SysVer.ToString(), Color.Black);
                                     break;
                                 case 0x00000009:    // cust
-                                    appFlash.AppCust = LogicInMate;
-                                    rtbv("Option Read - AppCust:" + LogicInMate.ToString("X2"), Color.Black);
+                                    appFlash.AppCust = option_value;
+                                    rtbv("Option Read - AppCust:" + option_value.ToString("X2"), Color.Black);
                                     break;
                                 case 0x0000000A:    // prod
-                                    appFlash.AppProd = LogicInMate;
-                                    rtbv("Option Read - AppProd:" + LogicInMate.ToString("X2"), Color.Black);
+                                    appFlash.AppProd = option_value;
+                                    rtbv("Option Read - AppProd:" + option_value.ToString("X2"), Color.Black);
                                     break;
                                 case 0x0000000B:    // boot cust
-                                    appFlash.BootCust = LogicInMate;
-                                    rtbv("Option Read - BootCust:" + LogicInMate.ToString("X2"), Color.Black);
+                                    appFlash.BootCust = option_value;
+                                    rtbv("Option Read - BootCust:" + option_value.ToString("X2"), Color.Black);
                                     break;
                                 case 0x0000000C:    // boot prod
-                                    appFlash.BootProd = LogicInMate;
-                                    rtbv("Option Read - BootProd:" + LogicInMate.ToString("X2"), Color.Black);
+                                    appFlash.BootProd = option_value;
+                                    rtbv("Option Read - BootProd:" + option_value.ToString("X2"), Color.Black);
                                     break;
                                 case 0x0000000D:    // app major
-                                    appFlash.AppMajor = LogicInMate;
-                                    rtbv("Option Read - AppMajor:" + LogicInMate.ToString("X2"), Color.Black);
+                                    appFlash.AppMajor = option_value;
+                                    rtbv("Option Read - AppMajor:" + option_value.ToString("X2"), Color.Black);
                                     break;
                                 case 0x0000000E:    // app minor
-                                    appFlash.AppMinor = LogicInMate;
-                                    rtbv("Option Read - AppMinor:" + LogicInMate.ToString("X2"), Color.Black);
+                                    appFlash.AppMinor = option_value;
+                                    rtbv("Option Read - AppMinor:" + option_value.ToString("X2"), Color.Black);
                                     break;
                                 case 0x0000000F:    // app time 1st char
                                     // A first-character option restarts the string, so time and date
                                     // come out whole only if their characters arrive in address order.
                                     appFlash.Time = "";
-                                    appFlash.Time += (char)LogicInMate;
+                                    appFlash.Time += (char)option_value;
                                     break;
 
                                 case 0x00000010:
@@ -1230,12 +1230,12 @@ namespace BRIRITOR
                                 case 0x00000014:
                                 case 0x00000015:
                                 case 0x00000016:    // app time 8th char
-                                    appFlash.Time += (char)LogicInMate;
+                                    appFlash.Time += (char)option_value;
                                     rtbv("Options Read - Time:" + appFlash.Time,Color.Black);
                                     break;
                                 case 0x00000017:    // app date 1st char
                                     appFlash.Date = "";
-                                    appFlash.Date += (char)LogicInMate;
+                                    appFlash.Date += (char)option_value;
                                     rtbv("Options Read - Date:" + appFlash.Date,Color.Black);
                                     break;
 
@@ -1249,7 +1249,7 @@ namespace BRIRITOR
                                 case 0x0000001F:
                                 case 0x00000020:
                                 case 0x00000021:    // app date 11th char
-                                    appFlash.Date += (char)LogicInMate;
+                                    appFlash.Date += (char)option_value;
                                     break;
                                 default:
                                     break;
@@ -2224,7 +2224,7 @@ namespace BRIRITOR
                     // flash_pgm_wait, which sends the block at enc_send_ptr again. After four
                     // ticks with no matching ack, the same block goes out again on the next tick
                     // (about 400 ms at the timer's default 100 ms interval).
-                    prog_seq = (prg_seq)(prog_seq + 1);
+                    prog_seq = prog_seq + 1;
                     break;
 
                 case prg_seq.seq39:

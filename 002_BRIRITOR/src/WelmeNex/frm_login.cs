@@ -152,8 +152,7 @@ namespace WelmeNex
 
                     if (LoginSettings.ValidPermissions != null)
                     {
-                        String foo = row["PERM"].ToString();
-                        List<int> workperms = parse_perms(foo);
+                        List<int> workperms = parse_perms(row["PERM"].ToString());
                         for (int i = 0; i < LoginSettings.ValidPermissions.Length && add_user == false; i++)
                         {
                             if (workperms.Contains<int>(LoginSettings.ValidPermissions[i]))
