@@ -47,7 +47,6 @@ namespace OutFuncEd
             func_list[8].options[1] = "75 BPM";
             func_list[8].options[2] = "90 BPM";
             func_list[8].options[3] = "120 BPM";
-            return;
         }
     }
 
@@ -71,9 +70,7 @@ namespace OutFuncEd
         public int ch_count;
         public list_opt(string new_name, int opt_size, int num_channels)
         {
-            this.opt_count = 0;
             this.opt_count = opt_size;
-            this.ch_count = 0;
             this.ch_count = num_channels;
             this.name = new_name;
             // Every slot gets an empty string so each option entry is non-null; opt_size 0
@@ -83,7 +80,6 @@ namespace OutFuncEd
             {
                 this.options[i] = "";
             }
-            this.channels = 0;
             this.channels = num_channels;
         }
     }
@@ -127,7 +123,6 @@ namespace DALVIREX
             comboBox1.SelectedIndex = this._edParam.Func;
             comboBox3.SelectedIndex = this._edParam.Channel;
             comboBox2.SelectedIndex = this._edParam.Opt;
-            return;
         }
 
         private void ComboBox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
